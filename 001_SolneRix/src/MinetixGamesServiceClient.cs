@@ -1,0 +1,19 @@
+using SolneRix.MinetixGamesServiceReference;
+using Android.Util;
+
+
+namespace SolneRix
+{
+	/// <summary>
+	/// Holds no state and makes no calls.
+	/// </summary>
+	public class MinetixGamesServiceClient
+	{
+		/// <summary>
+		/// endPointName is accepted but never stored or used.
+		/// </summary>
+		public MinetixGamesServiceClient(string endPointName)
+		{
+		}
+	}
+}

@@ -1,0 +1,93 @@
+using System;
+using SolneRix.MexondGamesServiceReference;
+
+//This class replaces a highscore - Basically the same thing but it's called scoreboard to avoid some naming conflicts.
+namespace SharedClasses
+{
+    /// <summary>
+    /// One scoreboard row that can be built from a service Score or read back from a save stream.
+    /// </summary>
+    public class ScoreboardEntry
+    {
+        public string positionstring;
+
+        public string username;
+        public string serviceid_string;
+        public int userid;
+        public string data;
+
+
+        public int score_raw;
+        public string score_string;
+
+        public bool isOnline;
+        public DateTime date;
+
+        public Microsoft.Xna.Framework.Rectangle srcrec;
+
+        public ScoreboardEntry() { 
+        
+        }
+
+        public ScoreboardEntry(Score score) {
+
+            if (score != null) {
+                username = score.UserName;
+                userid = score.UserId;
+
+                if (score.Data == null) {
+                    data = "";
+                } else {
+                    data = score.Data;
+                }
+
+                // score_string always mirrors score_raw at construction and load, so both must be
+                // changed together.
+                score_raw = score.Points;
+
+                score_string = score_raw.ToString ();
+                date = score.Dated;
+
+                isOnline = false;
+
+
+            }
+        }
+
+        public void Read (System.IO.BinaryReader reader) { 
+            username = reader.ReadString ();
+            userid = 0;
+            // Files saved at base version 1000 or below have no userid field, and it is read as 0.
+            if (GameSettings.Global.SaveManager.loadedFileBaseVersion > 1000) {
+                userid = reader.ReadInt32 ();
+            }
+
+            data = reader.ReadString ();
+            score_raw = reader.ReadInt32 ();
+            score_string = score_raw.ToString (); 
+            long datastr = reader.ReadInt64 ();
+            date = new DateTime (datastr);
+
+
+            isOnline = reader.ReadBoolean ();
+        }
+
+
+        /// <summary>
+        /// Always writes userid, so the output matches Read only for file versions above 1000;
+        /// fields keep the same order as in Read, and null strings are written as empty.
+        /// </summary>
+        public void Write(System.IO.BinaryWriter writer)
+        {
+
+            writer.Write (username != null ? username : Convert.ToString (""));
+            writer.Write (userid);
+            writer.Write (data != null ? data : Convert.ToString (""));
+            writer.Write (score_raw);
+            long date_long = 0;
+            date_long = date.Ticks;
+            writer.Write (date_long);
+            writer.Write (isOnline);
+        }
+    }
+}
