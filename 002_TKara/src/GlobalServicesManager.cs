@@ -6,7 +6,7 @@ using SharedClasses;
 using Microsoft.Xna.Framework;
 using Java.Net;
 using SolneRix;
-using SolneRix.MexondGamesServiceReference;
+using SolneRix.MinetixGamesServiceReference;
 
 public class GlobalServicesManager : GlobalServicesManagerBase
 {

@@ -10,7 +10,7 @@ using MexondGames.Game;
 using SharedClasses;
 
 
-namespace PelveTor
+namespace TKara
 {
 	public abstract class BackgroundScreen
 	{

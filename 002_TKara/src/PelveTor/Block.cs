@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using FloodedRenderEngine;
 using FloodedRenderEngine.SceneItems;
 
-namespace PelveTor
+namespace TKara
 {
 	public class Block
 	{

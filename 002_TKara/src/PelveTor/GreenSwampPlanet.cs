@@ -13,7 +13,7 @@ using Microsoft.Xna.Framework.Storage;
 
 using FloodedRenderEngine.Helpers;
 
-namespace PelveTor
+namespace TKara
 {
 	/// <summary>
 	/// Animated swamp backdrop: sky fill, tiled sky and ground strips, two planets and scrolling
@@ -56,7 +56,7 @@ namespace PelveTor
 			// Owns a separate content manager so Dispose and UnloadContent can release this
 			// background's assets without touching the shared one.
 			content = new ThreadSafeContentManager(
-				PelveTor.TeakGame.screenManager.Game.Services,
+				TKara.TeakGame.screenManager.Game.Services,
 				"Content");
 			Load(content);
 		}

@@ -6,12 +6,12 @@ using Microsoft.Xna.Framework.Input.Touch;
 using FloodedRenderEngine;
 using FloodedRenderEngine.Helpers;
 using System.IO;
-using PelveTor.PivotMenuSystem;
+using TKara.PivotMenuSystem;
 using SharedClasses;
 using SharedClasses.PivotMenuSystem;
 
 
-namespace PelveTor
+namespace TKara
 {
     class PicturePuzzleScreen : PivotMenuScreen, IDisposable
     {
@@ -176,7 +176,7 @@ namespace PelveTor
                 // load.
                 foreach (var s in categories)
                 {
-                    var p = (PelveTor.PivotMenuSystem.PicturePuzzlePivot)s;
+                    var p = (TKara.PivotMenuSystem.PicturePuzzlePivot)s;
                     if (!p.ContentLoaded || !p.GraphicsContentLoaded)
                         return;
                     if (p.IsLoading)

@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-namespace PelveTor {
+namespace TKara {
 	
 	
 	/// <summary>
@@ -16,8 +16,8 @@ namespace PelveTor {
 		}
 		
 		public static void UpdateIdValues() {
-			global::SolneRix_portable.Resource.String.library_name = global::PelveTor.Resource.String.library_name;
-			global::Xamarin.InAppBilling.Resource.String.library_name = global::PelveTor.Resource.String.library_name;
+			global::SolneRix_portable.Resource.String.library_name = global::TKara.Resource.String.library_name;
+			global::Xamarin.InAppBilling.Resource.String.library_name = global::TKara.Resource.String.library_name;
 		}
 		
 		public partial class Attribute {

@@ -12,7 +12,7 @@ using FloodedRenderEngine;
 
 using SharedClasses;
 
-namespace PelveTor
+namespace TKara
 {
 	/// <summary>
 	/// Dialog telling the player they lack social points, with a meter plus cancel and earn-points

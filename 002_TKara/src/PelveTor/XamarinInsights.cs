@@ -1,4 +1,4 @@
-namespace PelveTor
+namespace TKara
 {
     /// <summary>
     /// Key handed to Xamarin Insights at startup.

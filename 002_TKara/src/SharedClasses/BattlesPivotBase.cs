@@ -58,12 +58,12 @@ namespace SharedClasses
             onlyPlayMyTurn = _onlyPlayMyTurn;
             // The item data is either a TurnInfo or a ChallengeData, and isTurn decides which cast
             // every later branch uses.
-            isTurn = _itemDataObject is SolneRix.MexondGamesServiceReference.TurnInfo;
+            isTurn = _itemDataObject is SolneRix.MinetixGamesServiceReference.TurnInfo;
             battleListType = _battleListType;
 
             if (isTurn)
             {
-                SolneRix.MexondGamesServiceReference.TurnInfo[] thearrayn;
+                SolneRix.MinetixGamesServiceReference.TurnInfo[] thearrayn;
                 switch (_battleListType)
                 {
                     case BattleListType.myTurn:
@@ -83,7 +83,7 @@ namespace SharedClasses
                         // itemListIndex is this item's position in the global array for its list,
                         // matched by turnID. If no entry matches, it stays 0 and the item shares
                         // index 0 with the first entry.
-                        if (thearrayn[i].turnID == ((SolneRix.MexondGamesServiceReference.TurnInfo)_itemDataObject).turnID)
+                        if (thearrayn[i].turnID == ((SolneRix.MinetixGamesServiceReference.TurnInfo)_itemDataObject).turnID)
                         {
                             itemListIndex = i;
                             break;
@@ -93,7 +93,7 @@ namespace SharedClasses
             }
             else
             {
-                SolneRix.MexondGamesServiceReference.ChallengeData[] thechallenges;
+                SolneRix.MinetixGamesServiceReference.ChallengeData[] thechallenges;
                 switch (_battleListType)
                 {
                     case BattleListType.myTurn:
@@ -110,7 +110,7 @@ namespace SharedClasses
                 {
                     for (int i = 0; i < thechallenges.Length; ++i)
                     {
-                        if (thechallenges[i].challengeID == ((SolneRix.MexondGamesServiceReference.ChallengeData)_itemDataObject).challengeID)
+                        if (thechallenges[i].challengeID == ((SolneRix.MinetixGamesServiceReference.ChallengeData)_itemDataObject).challengeID)
                         {
                             itemListIndex = i;
                             break;
@@ -127,7 +127,7 @@ namespace SharedClasses
             {
                 if (isTurn)
                 {
-                    SolneRix.MexondGamesServiceReference.TurnInfo ti = (SolneRix.MexondGamesServiceReference.TurnInfo)_itemDataObject;
+                    SolneRix.MinetixGamesServiceReference.TurnInfo ti = (SolneRix.MinetixGamesServiceReference.TurnInfo)_itemDataObject;
                     if (ti.isNews)
                     {
                         wantsToPlayAnim = true;
@@ -140,7 +140,7 @@ namespace SharedClasses
                 }
                 else
                 {
-                    SolneRix.MexondGamesServiceReference.ChallengeData cd = (SolneRix.MexondGamesServiceReference.ChallengeData)_itemDataObject;
+                    SolneRix.MinetixGamesServiceReference.ChallengeData cd = (SolneRix.MinetixGamesServiceReference.ChallengeData)_itemDataObject;
                     if (cd.isNews)
                     {
                         wantsToPlayAnim = true;
@@ -162,7 +162,7 @@ namespace SharedClasses
 
             showRemoveBtn = false;
             showPlayBtn = false;
-            string thepasscode = isTurn ? ((SolneRix.MexondGamesServiceReference.TurnInfo)itemDataObject).passcode : ((SolneRix.MexondGamesServiceReference.ChallengeData)itemDataObject).passcode;
+            string thepasscode = isTurn ? ((SolneRix.MinetixGamesServiceReference.TurnInfo)itemDataObject).passcode : ((SolneRix.MinetixGamesServiceReference.ChallengeData)itemDataObject).passcode;
             // Buttons appear only when there is no passcode. Open battles get Play. Completed
             // turns get Remove. Completed challenges get neither.
             if (thepasscode == null || thepasscode.Length == 0)
@@ -184,7 +184,7 @@ namespace SharedClasses
             vsstring = null;
             if (isTurn)
             {
-                SolneRix.MexondGamesServiceReference.TurnInfo tiface = (SolneRix.MexondGamesServiceReference.TurnInfo)_itemDataObject;
+                SolneRix.MinetixGamesServiceReference.TurnInfo tiface = (SolneRix.MinetixGamesServiceReference.TurnInfo)_itemDataObject;
                 if (tiface.playerIDs.Length > 1)
                 {
                     // The opponent is whichever of the first two players is not the local user. If
@@ -199,7 +199,7 @@ namespace SharedClasses
             }
             else
             {
-                SolneRix.MexondGamesServiceReference.ChallengeData cdt = (SolneRix.MexondGamesServiceReference.ChallengeData)_itemDataObject;
+                SolneRix.MinetixGamesServiceReference.ChallengeData cdt = (SolneRix.MinetixGamesServiceReference.ChallengeData)_itemDataObject;
                 theNames = cdt.challangerName;
                 if (cdt.challangerServiceID != null && cdt.challangerServiceID.Length > 0)
                 {

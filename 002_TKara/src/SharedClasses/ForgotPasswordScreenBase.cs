@@ -5,7 +5,7 @@ using SolneRix;
 using Microsoft.Xna.Framework;
 using FloodedRenderEngine.Drawing;
 using Microsoft.Xna.Framework.Graphics;
-using SolneRix.MexondGamesServiceReference;
+using SolneRix.MinetixGamesServiceReference;
 
 namespace SharedClasses
 {

@@ -605,7 +605,7 @@ namespace SharedClasses
         public SaveManager SaveManager;
         public PushManager PushManager;
 
-        public SolneRix.MexondGamesServiceReference.UserData GetOnlineUser() {
+        public SolneRix.MinetixGamesServiceReference.UserData GetOnlineUser() {
             if (ServiceManager == null) {
                 return null;
             }

@@ -30,7 +30,7 @@ namespace SharedClasses
             if (pushtoken != null && GameSettings.Global != null && GameSettings.Global.ServiceManager != null && GameSettings.Global.ServiceManager.OnlineUser != null)
             {
                 GameSettings gameSettings = GameSettings.Global;
-                gameSettings.GlobalServicesManager.GlobalServices.AddPushNotificationChannel(pushtoken, gameSettings.ServiceManager.OnlineUserID, gameSettings.GameId, global::SolneRix.MexondGamesServiceReference.UserServiceEnum.wp8);
+                gameSettings.GlobalServicesManager.GlobalServices.AddPushNotificationChannel(pushtoken, gameSettings.ServiceManager.OnlineUserID, gameSettings.GameId, global::SolneRix.MinetixGamesServiceReference.UserServiceEnum.wp8);
             }
         }
 
@@ -41,7 +41,7 @@ namespace SharedClasses
             if (pushtoken != null && GameSettings.Global != null && GameSettings.Global.ServiceManager != null && GameSettings.Global.ServiceManager.OnlineUser != null)
             {
                 GameSettings gameSettings = GameSettings.Global;
-                gameSettings.GlobalServicesManager.GlobalServices.RemovePushNotificationChannel(pushtoken, gameSettings.ServiceManager.OnlineUserID, gameSettings.GameId, global::SolneRix.MexondGamesServiceReference.UserServiceEnum.wp8);
+                gameSettings.GlobalServicesManager.GlobalServices.RemovePushNotificationChannel(pushtoken, gameSettings.ServiceManager.OnlineUserID, gameSettings.GameId, global::SolneRix.MinetixGamesServiceReference.UserServiceEnum.wp8);
             }
         }
 

@@ -1,5 +1,5 @@
 using System;
-using SolneRix.MexondGamesServiceReference;
+using SolneRix.MinetixGamesServiceReference;
 
 //This class replaces a highscore - Basically the same thing but it's called scoreboard to avoid some naming conflicts.
 namespace SharedClasses

@@ -12,7 +12,7 @@ using FloodedRenderEngine.Helpers;
 using SharedClasses;
 using SharedClasses.PivotMenuSystem;
 
-namespace TDalnoro
+namespace TKara
 {
     /// <summary>
     /// Battle list menu: a new-battle button pivot followed by three list pivots for my turn, their

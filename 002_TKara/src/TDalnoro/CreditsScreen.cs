@@ -7,7 +7,7 @@ using System;
 
 using Microsoft.Xna.Framework.Input.Touch;
 
-namespace TDalnoro
+namespace TKara
 {
     /// <summary>
     /// Credits roll: a fixed list of lines scrolls upward, fading in near the bottom and out near

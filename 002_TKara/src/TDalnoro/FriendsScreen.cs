@@ -7,7 +7,7 @@ using SharedClasses.PivotMenuSystem;
 using System;
 using Microsoft.Xna.Framework.Input.Touch;
 
-namespace TDalnoro
+namespace TKara
 {
     /// <summary>
     /// Friend list with favourite and platform-friend pivots; in select mode, picking a friend

@@ -7,7 +7,7 @@ using SharedClasses;
 using SharedClasses.PivotMenuSystem;
 using System;
 
-namespace TDalnoro
+namespace TKara
 {
     /// <summary>
     /// Screen for setting up a challenge against one chosen friend: a create button and a game mode

@@ -174,7 +174,7 @@ namespace TKara
 			base.ResolutionChanged();
 		}
 		
-		public override void HandleInput(SharedClasses.InputState input)
+		public override void HandleInput(InputState input)
 		{
 			if (!this.myContentLoaded) return;
 			base.HandleInput(input);

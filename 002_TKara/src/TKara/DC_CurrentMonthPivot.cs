@@ -6,13 +6,13 @@ namespace TKara
 	/// </summary>
 	internal class DC_CurrentMonthPivotItem : SharedClasses.PivotMenuSystem.PivotMenuItem_BotLine
 	{
-		public SolneRix.MexondGamesServiceReference.DC_MonthDayData DayData;
+		public SolneRix.MinetixGamesServiceReference.DC_MonthDayData DayData;
 		private Microsoft.Xna.Framework.Rectangle ico_done_srcRec;
 		private Microsoft.Xna.Framework.Rectangle ico_play_srcRec;
 		private string completedString;
 		private Microsoft.Xna.Framework.Vector2 completedStringPivot;
 		
-		public DC_CurrentMonthPivotItem(string _name, SharedClasses.PivotMenuSystem.PivotCategory _motherPivot, SolneRix.MexondGamesServiceReference.DC_MonthDayData _dayData) : 
+		public DC_CurrentMonthPivotItem(string _name, SharedClasses.PivotMenuSystem.PivotCategory _motherPivot, SolneRix.MinetixGamesServiceReference.DC_MonthDayData _dayData) : 
 				base(_name, _motherPivot, null, SharedClasses.PivotMenuSystem.PivotCategory.menuTile_150x150SourceRectangle)
 		{
 			this.DayData = _dayData;
@@ -120,7 +120,7 @@ namespace TKara
 			base.ResolutionChanged();
 		}
 		
-		protected void GetMonthDaysCompletedEvent(object sender, SolneRix.MexondGamesServiceReference.DC_MonthDayData[] daysData)
+		protected void GetMonthDaysCompletedEvent(object sender, SolneRix.MinetixGamesServiceReference.DC_MonthDayData[] daysData)
 		{
 			// The list is rebuilt from scratch on each service reply, one tile per calendar day; a
 			// day with no service record gets null data.
@@ -131,14 +131,14 @@ namespace TKara
 			// Walking by date stops at the month's true length, including leap-year February.
 			while (((date.Year == this.year) && (date.Month == this.month)))
 			{
-				SolneRix.MexondGamesServiceReference.DC_MonthDayData dayData = null;
+				SolneRix.MinetixGamesServiceReference.DC_MonthDayData dayData = null;
 				if ((daysData != null))
 				{
 					int dayCount = daysData.Length;
 					int dayIndex = 0;
 					while (((dayIndex < dayCount) && (dayData == null)))
 					{
-						SolneRix.MexondGamesServiceReference.DC_MonthDayData candidate = daysData[dayIndex];
+						SolneRix.MinetixGamesServiceReference.DC_MonthDayData candidate = daysData[dayIndex];
 						if ((candidate.day == date.Day))
 						{
 							dayData = candidate;

@@ -130,7 +130,7 @@ namespace TKara
 			if (!GameSettings.Global.GlobalServicesManager.GlobalServices_DC_GetMonth(true, year, month))
 			{
 				GameSettings.Global.GlobalServicesManager.GlobalServices_GetUser();
-				if (GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction == WebServices_UserEvent.LoadingUser)
+				if (GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction == GlobalServicesManagerBase.WebServiceUserAction.getuser)
 				{
 					tryingToSignIn = true;
 				}
@@ -194,7 +194,7 @@ namespace TKara
 			// path.
 			if (tryingToSignIn)
 			{
-				if (GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction != WebServices_UserEvent.LoadingUser)
+				if (GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction != GlobalServicesManagerBase.WebServiceUserAction.getuser)
 				{
 					tryingToSignIn = false;
 					if (!GameSettings.Global.GlobalServicesManager.GlobalServices_DC_GetMonth(true, year, month))

@@ -1,7 +1,7 @@
 using SharedClasses;
-using GameSettings;
+using static TKara.GameSettings;
 using SolneRix;
-using SolneRix.MexondGamesServiceReference;
+using SolneRix.MinetixGamesServiceReference;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

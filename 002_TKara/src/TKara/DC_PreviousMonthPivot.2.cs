@@ -1,6 +1,6 @@
 using SharedClasses.PivotMenuSystem;
 using Microsoft.Xna.Framework.Content;
-using SolneRix.MexondGamesServiceReference;
+using SolneRix.MinetixGamesServiceReference;
 using System;
 
 namespace TKara

@@ -24,7 +24,7 @@ namespace TKara
         
         Rectangle ico_FavOn_srcRec;
         int opponent_isfav = -1;
-        SolneRix.MexondGamesServiceReference.ChallengeData challengeData = null;
+        SolneRix.MinetixGamesServiceReference.ChallengeData challengeData = null;
 
         Texture2D btnTexture;
 
@@ -289,7 +289,7 @@ namespace TKara
                                     if (friend == null)
                                     {
                                         string opponentName = challengeData.challangerName;
-                                        GameSettings.Global.GlobalServicesManager.GlobalServices_AddFriend(opponentUID.ToString(), opponentName, SolneRix.MexondGamesServiceReference.UserServiceEnum.GooglePlayGames);
+                                        GameSettings.Global.GlobalServicesManager.GlobalServices_AddFriend(opponentUID.ToString(), opponentName, SolneRix.MinetixGamesServiceReference.UserServiceEnum.GooglePlayGames);
 
                                         // The value is set to 1 right away so the button
                                         // disappears on the next frame and cannot send the add

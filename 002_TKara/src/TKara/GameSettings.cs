@@ -515,7 +515,8 @@ namespace TKara
                 sharescoreonmywall,
                 sharegameonwall,
                 winbattleagainstnewopponent,//from queue screen where players start challenges with other users 
-                length
+                length,
+                winbattleagainstmyopponent
             }
 
             public enum SocialNetworkEnum
@@ -4403,7 +4404,7 @@ namespace TKara
             CommonMsgScreenBase.SetDefault(0.8f, 0.7f, 0, TeakGame.screenManager.FontBold, null);
             float minHeight = 0.34f ;
             Vector2 titleSize = new Vector2(10, 5);
-            PivotMenuSystem.PivotCategory.PreLoadContent(TeakGame.screenManager.Content, TeakGame.screenManager.FontBold,
+            SharedClasses.PivotMenuSystem.PivotCategory.PreLoadContent(TeakGame.screenManager.Content, TeakGame.screenManager.FontBold,
                                                          true, true, new Color(229, 221, 209) * 0.8f, new Color(229, 221, 209),  new Color(229, 221, 209), minHeight, 0.65f, titleSize);
         }
 

@@ -132,19 +132,19 @@ namespace TKara
         /// a free slot and releases a slot back to -1 when its touch lifts.
         /// </summary>
         private int[] mouseTouchIndex = new int[GameSettings.MaxSimDrags];
-        private bool[] isMousePressed = new bool[GameSettings.MaxSimDrags] { false, false };
-        private Vector2[] mousePosition = new Vector2[GameSettings.MaxSimDrags] { Vector2.Zero, Vector2.Zero };
-        private Vector2[] mouseDownPosition = new Vector2[GameSettings.MaxSimDrags] { Vector2.Zero, Vector2.Zero };
+        private bool[] isMousePressed = new bool[GameSettings.MaxSimDrags];
+        private Vector2[] mousePosition = new Vector2[GameSettings.MaxSimDrags];
+        private Vector2[] mouseDownPosition = new Vector2[GameSettings.MaxSimDrags];
         /// <summary>
         /// Accumulated slide offset per drag slot since the grab. DirectHit uses it to slide a
         /// failed move back to zero.
         /// </summary>
-        private Vector2[] lastMovement = new Vector2[GameSettings.MaxSimDrags] { Vector2.Zero, Vector2.Zero };
+        private Vector2[] lastMovement = new Vector2[GameSettings.MaxSimDrags];
         /// <summary>
         /// Grid cell where each drag began. (-1,-1) marks a DirectHit move that made a match and
         /// must not be undone.
         /// </summary>
-        private Point[] lastBlockPos = new Point[GameSettings.MaxSimDrags] { Point.Zero, Point.Zero };
+        private Point[] lastBlockPos = new Point[GameSettings.MaxSimDrags];
         private HelpScreen patternsScreen;
         private PuzzleInfoScreen puzzleInfoScreen;
         private float messageTextTime = 0f;
@@ -712,7 +712,7 @@ namespace TKara
         /// </summary>
         private void turn_RefreshPlayfield()
         {
-            SolneRix.MexondGamesServiceReference.TurnData td = GameSettings.Global.GlobalServicesManager.Turn_CurrentData;
+            SolneRix.MinetixGamesServiceReference.TurnData td = GameSettings.Global.GlobalServicesManager.Turn_CurrentData;
             blocks.Load(screenManager.Content, GameMode.DirectHit, null, false);
             turn_last_round = td.turnInfo.currentround;
             turn_last_send_moves = GameSettings.moves;
@@ -746,7 +746,7 @@ namespace TKara
                 if (!turn_hasRecievedData && !IsExiting && TransitionPosition > 0)
                     this.OpenPauseMenu();
 
-                SolneRix.MexondGamesServiceReference.TurnData td = GameSettings.Global.GlobalServicesManager.Turn_CurrentData;
+                SolneRix.MinetixGamesServiceReference.TurnData td = GameSettings.Global.GlobalServicesManager.Turn_CurrentData;
 
                 bool nextupisme = false;
                 // Turn sync runs only once the board has fully slid in.

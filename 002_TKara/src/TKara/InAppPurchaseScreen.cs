@@ -1,6 +1,6 @@
 using SolneRix;
 using SharedClasses;
-using GameSettings;
+using static TKara.GameSettings;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -194,7 +194,7 @@ namespace TKara
             // repeated prompts.
             GameSettings.Global.DisplayQuestionMessageEH -= ConfirmExitMessageBoxAccepted;
 
-            if (e.result == SharedClasses.ValidationResult.Yes)
+            if (e.result == GameSettingsBase.QuestionMessageBoxResult.OK)
             {
                 if (!IsExiting)
                 {

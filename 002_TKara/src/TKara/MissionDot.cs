@@ -28,7 +28,7 @@ namespace TKara
             public Vector2 Position;
             public enum LineTypes
             {
-                beizerCurve,
+                bezier,
                 line
             }
 

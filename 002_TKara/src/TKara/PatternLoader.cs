@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Flood_Game;
-using Object = Flood_Game.Object;
 
 namespace TKara
 {

@@ -513,7 +513,7 @@ namespace TKara
             {
                 if (GameSettings.Global.ServiceManager.GetFriend(turn_opponent_userid).HasValue)
                 {
-                    GameSettings.Global.GlobalServicesManager.GlobalServices.RemoveFriend(GameSettings.Global.ServiceManager.OnlineUserID, GameSettings.Global.ServiceManager.OnlineUserKey, turn_opponent_userid + "", SolneRix.MexondGamesServiceReference.UserServiceEnum.MexondGames, GameSettings.Global.GameId);
+                    GameSettings.Global.GlobalServicesManager.GlobalServices.RemoveFriend(GameSettings.Global.ServiceManager.OnlineUserID, GameSettings.Global.ServiceManager.OnlineUserKey, turn_opponent_userid + "", SolneRix.MinetixGamesServiceReference.UserServiceEnum.MexondGames, GameSettings.Global.GameId);
                     // The local friend list is updated at once so GetFriend agrees without waiting
                     // for a refresh. The add path does not update the local list here.
                     GameSettings.Global.ServiceManager.OnlineFriends.RemoveAll(x => x.UserID == turn_opponent_userid);
@@ -521,7 +521,7 @@ namespace TKara
                 }
                 else
                 {
-                    GameSettings.Global.GlobalServicesManager.GlobalServices_AddFriend(turn_opponent_userid + "", GameSettings.Global.GlobalServicesManager.Turn_CurrentData.turnInfo.playerNames[opponent],SolneRix.MexondGamesServiceReference.UserServiceEnum.MexondGames);
+                    GameSettings.Global.GlobalServicesManager.GlobalServices_AddFriend(turn_opponent_userid + "", GameSettings.Global.GlobalServicesManager.Turn_CurrentData.turnInfo.playerNames[opponent],SolneRix.MinetixGamesServiceReference.UserServiceEnum.MexondGames);
                     turn_opponent_isfav = 1;
                 }
 

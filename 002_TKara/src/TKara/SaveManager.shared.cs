@@ -677,7 +677,7 @@ namespace TKara
 
 				StorageContainerUniversal storageContainerS = new StorageContainerUniversal(savePath);
 				
-				foreach (SolneRix.MexondGamesServiceReference.ChallengeData cd in GameSettings.Global.GlobalServicesManager.Challenges_MyTurn)
+				foreach (SolneRix.MinetixGamesServiceReference.ChallengeData cd in GameSettings.Global.GlobalServicesManager.Challenges_MyTurn)
 				{
 					string puzzlename = null;
 					puzzlename = cd.challengeID.ToString() + "_challenge";

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 using SharedClasses;
 using SharedClasses.Sound;
 using TKara.PivotMenuSystem;
-using SolneRix.MexondGamesServiceReference;
+using SolneRix.MinetixGamesServiceReference;
 
 namespace TKara
 {

@@ -1,5 +1,5 @@
 using SharedClasses;
-using GameSettings;
+using static TKara.GameSettings;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -1,4 +1,4 @@
-using GameSettings;
+using static TKara.GameSettings;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

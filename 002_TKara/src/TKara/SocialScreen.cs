@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Graphics;
-using GameSettings;
+using static TKara.GameSettings;
 using SharedClasses;
 using SharedClasses.PivotMenuSystem;
 
@@ -114,19 +114,19 @@ namespace TKara
             if (socialpointstype == SharedItem.SocialPointsType.winbattleagainstmyopponent)
             {
                 if (socialnetwork == SharedItem.SocialNetworkEnum.Facebook)
-                    TeakGame.screenManager.AddScreen(new Facebook_ShareMsg(socialpointstype, string.Format(StringsBase.Get("sp_forpoints"), pointValues.ToString())));
+                    TeakGame.screenManager.AddScreen(new Facebook_ShareMsg(socialpointstype, string.Format(StringsBase.Get("sp_forpoints"), pointValues.ToString()), null, false));
 
                 else if (socialnetwork == SharedItem.SocialNetworkEnum.Twitter)
-                    TeakGame.screenManager.AddScreen(new Twitter_ShareMsg(socialpointstype, string.Format(StringsBase.Get("sp_forpoints"), pointValues.ToString())));
+                    TeakGame.screenManager.AddScreen(new Twitter_ShareMsg(socialpointstype, string.Format(StringsBase.Get("sp_forpoints"), pointValues.ToString()), null));
             }
 
             else if (socialpointstype == SharedItem.SocialPointsType.sharegameonwall)
             {
                 if (socialnetwork == SharedItem.SocialNetworkEnum.Facebook)
-                    TeakGame.screenManager.AddScreen(new Facebook_ShareMsg(socialpointstype, StringsBase.Get("sp_spreadtheword")));
+                    TeakGame.screenManager.AddScreen(new Facebook_ShareMsg(socialpointstype, StringsBase.Get("sp_spreadtheword"), null, false));
 
                 else if (socialnetwork == SharedItem.SocialNetworkEnum.Twitter)
-                    TeakGame.screenManager.AddScreen(new Twitter_ShareMsg(socialpointstype, StringsBase.Get("sp_spreadtheword")));
+                    TeakGame.screenManager.AddScreen(new Twitter_ShareMsg(socialpointstype, StringsBase.Get("sp_spreadtheword"), null));
             }
 
             base.ClickedItem(sender, e);

@@ -1,6 +1,6 @@
 using System;
 
-namespace Teak
+namespace TKara
 {
     /// <summary>
     /// Accumulates elapsed ticks over repeated Start/Stop pairs so a mean per iteration can be

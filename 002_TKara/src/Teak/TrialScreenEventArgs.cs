@@ -1,6 +1,6 @@
 using System;
 
-namespace Teak
+namespace TKara
 {
     /// <summary>
     /// Immutable snapshot of a finished play: score, move count, level and elapsed time, all fixed

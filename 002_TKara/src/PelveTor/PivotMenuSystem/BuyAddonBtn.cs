@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SharedClasses.PivotMenuSystem;
 
-namespace PelveTor.PivotMenuSystem
+namespace TKara.PivotMenuSystem
 {
     /// <summary>
     /// Menu button that sells an add-on pack and switches to a create icon once the pack is owned.

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 using SharedClasses.PivotMenuSystem;
 
-namespace PelveTor.PivotMenuSystem
+namespace TKara.PivotMenuSystem
 { 
     /// <summary>
     /// Plain menu item for the store, with no behaviour beyond the base item.

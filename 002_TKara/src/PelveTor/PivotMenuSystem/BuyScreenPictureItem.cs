@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 
 using SharedClasses.PivotMenuSystem;
 
-namespace PelveTor.PivotMenuSystem
+namespace TKara.PivotMenuSystem
 {
     /// <summary>
     /// Store-screen tile that shows a picture on top of a back tile turned a quarter turn.

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 using SharedClasses.PivotMenuSystem;
 
-namespace PelveTor.PivotMenuSystem
+namespace TKara.PivotMenuSystem
 {
     /// <summary>
     /// Main-menu tile drawn exactly like a bottom-line item.

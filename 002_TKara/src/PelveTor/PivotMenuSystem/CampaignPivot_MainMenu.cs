@@ -4,7 +4,7 @@ using SharedClasses;
 using SharedClasses.GameStates;
 using SharedClasses.PivotMenuSystem;
 
-namespace PelveTor.PivotMenuSystem
+namespace TKara.PivotMenuSystem
 {
     /// <summary>
     /// Main-menu category with the campaign, score attack, picture puzzle and daily challenge

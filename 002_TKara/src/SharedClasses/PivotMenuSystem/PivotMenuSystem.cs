@@ -476,7 +476,7 @@ namespace SharedClasses.PivotMenuSystem
 			if (!contentLoaded)
 				return;
 
-			if (motherScreen.scrollDirection == ScrollDirection.LeftRight)
+			if (motherScreen.scrollDirection == PivotMenuScreenBase.ScrollDirection.Horizontal)
 			{
 				if (_position.X > GameSettings.Global.screenResolution.X)
 					return;
@@ -611,7 +611,7 @@ namespace SharedClasses.PivotMenuSystem
 			// runs so the extent can be measured.
 			if (alpha == 0 && Width>0)
 				return;
-			if (motherScreen.scrollDirection == ScrollDirection.LeftRight)
+			if (motherScreen.scrollDirection == PivotMenuScreenBase.ScrollDirection.Horizontal)
 			{
 				if(Width >0){
 					if (_position.X > GameSettings.Global.screenResolution.X)
@@ -753,7 +753,7 @@ namespace SharedClasses.PivotMenuSystem
                 }
 
                 // check for Width
-                if (motherScreen.scrollDirection == ScrollDirection.LeftRight)
+                if (motherScreen.scrollDirection == PivotMenuScreenBase.ScrollDirection.Horizontal)
                 {
                     if (drawPosition.X - _position.X + menuitem.Width * (menuItemSize.X + menuItemSpacing.X) * GameSettings.Global.MenuScale > Width)
                     {

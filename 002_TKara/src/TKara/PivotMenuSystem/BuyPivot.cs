@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using SharedClasses;
 using SharedClasses.PivotMenuSystem;
 using FloodedRenderEngine.Helpers;
-using GameSettings;
+using static TKara.GameSettings;
 
 namespace TKara.PivotMenuSystem
 {

@@ -3,9 +3,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
-using TKara.Localization;
-using TKara.SharedClasses;
-using TKara.SolneRix.MinetixGamesServiceReference;
+using SharedClasses.PivotMenuSystem;
+using SharedClasses;
+using SolneRix.MinetixGamesServiceReference;
 
 namespace TKara.PivotMenuSystem
 {
@@ -237,7 +237,7 @@ namespace TKara.PivotMenuSystem
                     // The play texture is used for new games and the wait texture otherwise. Both
                     // are centered on the play texture's size.
                     _spriteBatch.Draw(BattleScreenBase.BattleMenuMaterial.Texture, _position,
-                        ((int)battleListType == (int)BattleListType.newGames) ? BattlesPivotItemBase.puzzleList_PlayTexture :
+                        ((int)battleListType == (int)BattleListType.myTurn) ? BattlesPivotItemBase.puzzleList_PlayTexture :
                         BattlesPivotItemBase.puzzleList_WaitTexture,
                         colorPlayBtn, 0, new Vector2(BattlesPivotItemBase.puzzleList_PlayTexture.Width * 0.5f, BattlesPivotItemBase.puzzleList_PlayTexture.Height * 0.5f), scale * 1.0f,
                         SpriteEffects.None, 0.5f);
@@ -338,7 +338,7 @@ namespace TKara.PivotMenuSystem
                     
                     _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, _position,
                         puzzleList_IsNewsTexture,
-                        colorWhite, 0, new Vector2(BattlesPivotItemBase.puzzleList_IsNewsTexture.Width * 0.5f, BattlesPivotItemBase.puzzleList_IsNewsTexture.Height * 0.5f),
+                        colorWhite, 0, new Vector2(puzzleList_IsNewsTexture.Width * 0.5f, puzzleList_IsNewsTexture.Height * 0.5f),
                     scale_temp, SpriteEffects.None, 0.3f);
                 }
 
@@ -368,7 +368,7 @@ namespace TKara.PivotMenuSystem
                         // middle third it goes dark for a loss or grows a starburst for a win.
                         // Over the last third it flies from center to the row and shrinks from
                         // double scale to normal.
-                        float completedAlpha = (1 - this.motherPivot.BattleAnimTime);
+                        float completedAlpha = (1 - ((BattlesPivotBase)this.motherPivot).BattleAnimTime);
                         // The same Clamp(completedAlpha * 3 - 2) drives both the position here and
                         // the scale on the next line, so the two stay in step. At completedAlpha
                         // 0.83 both are about halfway.
@@ -411,7 +411,7 @@ namespace TKara.PivotMenuSystem
                         //Draw crown
                         _spriteBatch.Draw(BattleScreenBase.BattleMenuMaterial.Texture, animCenter,
                             puzzleList_CrownTexture,
-                            fullColorWhite, 0, new Vector2(BattlesPivotItemBase.puzzleList_CrownTexture.Width * 0.5f, BattlesPivotItemBase.puzzleList_CrownTexture.Height * 0.5f), scaleAnim * 0.5f,
+                            fullColorWhite, 0, new Vector2(puzzleList_CrownTexture.Width * 0.5f, puzzleList_CrownTexture.Height * 0.5f), scaleAnim * 0.5f,
                             SpriteEffects.None, 0.01f);
                     }
                     else if (!this.wantsToPlayAnim)

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using MexondGames;
-using SolneRix.MexondGamesServiceReference;
+using SolneRix.MinetixGamesServiceReference;
 namespace TKara.PivotMenuSystem
 {
 	/// <summary>
@@ -108,7 +108,7 @@ namespace TKara.PivotMenuSystem
         {
             get
             {
-                TurnInfo[] menuData = battleListType == BattlesPivotItemBase.BattleListType.yourTurn ? GameSettings.Global.GlobalServicesManager.Turn_MyTurn : battleListType == BattlesPivotItemBase.BattleListType.theirTurn ? GameSettings.Global.GlobalServicesManager.Turn_Waiting : GameSettings.Global.GlobalServicesManager.Turn_Completed;
+                TurnInfo[] menuData = battleListType == BattlesPivotItemBase.BattleListType.myTurn ? GameSettings.Global.GlobalServicesManager.Turn_MyTurn : battleListType == BattlesPivotItemBase.BattleListType.theirTurn ? GameSettings.Global.GlobalServicesManager.Turn_Waiting : GameSettings.Global.GlobalServicesManager.Turn_Completed;
                 if (menuData != null) return menuData.Length;
                 else return 0;
             }
@@ -149,7 +149,7 @@ namespace TKara.PivotMenuSystem
             // Turn icons follow the title only for the your-turn and their-turn lists.
             if (name != null && name.Length > 0 && isSet && battleListType != BattlesPivotItemBase.BattleListType.completed)
             {
-                Rectangle ico_tempSrcRec = battleListType == BattlesPivotItemBase.BattleListType.yourTurn ? ico_yourTurnSrcRec : ico_theirTurnSrcRec;
+                Rectangle ico_tempSrcRec = battleListType == BattlesPivotItemBase.BattleListType.myTurn ? ico_yourTurnSrcRec : ico_theirTurnSrcRec;
                 Vector2 nameSize = PivotCategory.font.MeasureString(name);
                 _spriteBatch.Draw(BattleScreenBase.BattleMenuMaterial.Texture, _position + new Vector2((20 + nameSize.X) * GameSettings.Global.MenuScale * PivotCategory.categoryFontScale , PivotCategory.titleHeight * 0.5f * GameSettings.Global.MenuScale * PivotCategory.categoryFontScale), ico_tempSrcRec, Color.White * alpha, 0, new Vector2(0, ico_tempSrcRec.Height * 0.5f), GameSettings.Global.MenuScale, SpriteEffects.None, 0);
 
@@ -157,7 +157,7 @@ namespace TKara.PivotMenuSystem
 			
 			if (refreshingAlpha > 0 || GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction == GlobalServicesManagerBase.WebServiceUserAction.turn_getgames || GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction == GlobalServicesManagerBase.WebServiceUserAction.getchallenges)
 			{
-                TurnInfo[] menuData = battleListType == BattlesPivotItemBase.BattleListType.yourTurn ? GameSettings.Global.GlobalServicesManager.Turn_MyTurn : battleListType == BattlesPivotItemBase.BattleListType.theirTurn ? GameSettings.Global.GlobalServicesManager.Turn_Waiting : GameSettings.Global.GlobalServicesManager.Turn_Completed;
+                TurnInfo[] menuData = battleListType == BattlesPivotItemBase.BattleListType.myTurn ? GameSettings.Global.GlobalServicesManager.Turn_MyTurn : battleListType == BattlesPivotItemBase.BattleListType.theirTurn ? GameSettings.Global.GlobalServicesManager.Turn_Waiting : GameSettings.Global.GlobalServicesManager.Turn_Completed;
 				// "Refreshing.." fades in only while fetching with nothing to show, and fades out
 				// by 0.032 per frame otherwise.
 				if (GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction == GlobalServicesManagerBase.WebServiceUserAction.turn_getgames && (menuData == null || menuData.Length == 0))
@@ -176,7 +176,7 @@ namespace TKara.PivotMenuSystem
 			// open, so items are not disposed under an open game.
 			if (NeedRefresh && motherScreen.ScreenState == SharedClasses.ScreenState.Active && GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction != GlobalServicesManagerBase.WebServiceUserAction.getchallenges && GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction != GlobalServicesManagerBase.WebServiceUserAction.turn_getgames && !TeakGame.screenManager.ContainsScreen(typeof(LoadingScreen)))
 			{
-                TurnInfo[] menuData = battleListType == BattlesPivotItemBase.BattleListType.yourTurn ? GameSettings.Global.GlobalServicesManager.Turn_MyTurn : battleListType == BattlesPivotItemBase.BattleListType.theirTurn ? GameSettings.Global.GlobalServicesManager.Turn_Waiting : GameSettings.Global.GlobalServicesManager.Turn_Completed;
+                TurnInfo[] menuData = battleListType == BattlesPivotItemBase.BattleListType.myTurn ? GameSettings.Global.GlobalServicesManager.Turn_MyTurn : battleListType == BattlesPivotItemBase.BattleListType.theirTurn ? GameSettings.Global.GlobalServicesManager.Turn_Waiting : GameSettings.Global.GlobalServicesManager.Turn_Completed;
                 if (firstLoad) contentLoaded = false;
 				// Old items are disposed before the list is cleared.
 				foreach (PivotMenuItem pmi in menuItems)

@@ -33,7 +33,7 @@ namespace TKara.PivotMenuSystem
     static bool refreshServiceFriendList;
 
     string removefriend_ServiceID = null;
-    SolneRix.MexondGamesServiceReference.UserServiceEnum removefriend_UserService = SolneRix.MexondGamesServiceReference.UserServiceEnum.Mexond;
+    SolneRix.MinetixGamesServiceReference.UserServiceEnum removefriend_UserService = SolneRix.MinetixGamesServiceReference.UserServiceEnum.Mexond;
     int menuItemIndexToRemove;
     /// <summary>
     /// Removal is split in two steps: the question handler only sets this flag, and Update removes
@@ -88,7 +88,7 @@ namespace TKara.PivotMenuSystem
     /// IDs that are null or shorter than three characters are dropped without any request.
     /// </summary>
     private void TryAddFriend(string friend_serviceId, string friend_displayname,
-      SolneRix.MexondGamesServiceReference.UserServiceEnum _userService)
+      SolneRix.MinetixGamesServiceReference.UserServiceEnum _userService)
     {
       if (friend_serviceId == null || friend_serviceId.Length < 3)
         return;
@@ -121,12 +121,12 @@ namespace TKara.PivotMenuSystem
         if (fr.UserID > 0)
         {
           removefriend_ServiceID = fr.UserID.ToString();
-          removefriend_UserService = SolneRix.MexondGamesServiceReference.UserServiceEnum.Mexond;
+          removefriend_UserService = SolneRix.MinetixGamesServiceReference.UserServiceEnum.Mexond;
         }
         else
         {
           removefriend_ServiceID = fr.PlayID;
-          removefriend_UserService = SolneRix.MexondGamesServiceReference.UserServiceEnum.googleService;
+          removefriend_UserService = SolneRix.MinetixGamesServiceReference.UserServiceEnum.googleService;
         }
         this.menuItemIndexToRemove = this.menuItems.IndexOf(menuItem);
 
@@ -142,7 +142,7 @@ namespace TKara.PivotMenuSystem
     {
       // Unsubscribed first, so one answer is handled only once even if more questions follow.
       GameSettings.Global.DisplayQuestionMessageEH -= new GameSettingsBase.DisplayQuestionEventHandler(Global_RemoveQuestionMessageEH);
-      if (e.result == GameSettingsBase.DisplayMessageResult.OK)
+      if (e.result == GameSettingsBase.QuestionMessageBoxResult.OK)
       {
         GameSettings.Global.GlobalServicesManager.GlobalServices.RemoveFriend(
           GameSettings.Global.ServiceManager.OnlineUserID, GameSettings.Global.ServiceManager.OnlineUserKey,
@@ -157,7 +157,7 @@ namespace TKara.PivotMenuSystem
       if (menuItem != null)
       {
         ServiceManagerBase.OnlineFriend fr = (ServiceManagerBase.OnlineFriend)menuItem.Object;
-        TryAddFriend(fr.PlayID, fr.DisplayName, SolneRix.MexondGamesServiceReference.UserServiceEnum.googleService);
+        TryAddFriend(fr.PlayID, fr.DisplayName, SolneRix.MinetixGamesServiceReference.UserServiceEnum.googleService);
       }
     }
 
@@ -195,7 +195,7 @@ namespace TKara.PivotMenuSystem
         {
           // Convert.ToInt32 throws if the stored ID is not numeric. Only the Mexond branch stores
           // UserID text here.
-          if (removefriend_UserService == SolneRix.MexondGamesServiceReference.UserServiceEnum.Mexond)
+          if (removefriend_UserService == SolneRix.MinetixGamesServiceReference.UserServiceEnum.Mexond)
             GameSettings.Global.ServiceManager.OnlineFriends.RemoveAll(x => x.UserID == Convert.ToInt32(removefriend_ServiceID));
           else
             GameSettings.Global.ServiceManager.OnlineFriends.RemoveAll(x => x.PlayID == removefriend_ServiceID);

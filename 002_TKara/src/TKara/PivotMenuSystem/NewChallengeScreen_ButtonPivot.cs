@@ -5,12 +5,11 @@ using Microsoft.Xna.Framework.Graphics;
 using FloodedRenderEngine.Drawing;
 using Microsoft.Xna.Framework.Content;
 using SolneRix;
-using SolneRix.MexondGamesServiceReference;
+using SolneRix.MinetixGamesServiceReference;
 using SharedClasses.PivotMenuSystem;
 using SharedClasses;
 using SharedClasses.NoticeItemSystem;
 using SharedClasses.StatsManagerData;
-using NoticeItemData = SharedClasses.NoticeItemSystem.NoticeItemData;
 
 namespace TKara.PivotMenuSystem
 {
@@ -88,9 +87,9 @@ namespace TKara.PivotMenuSystem
         ServiceManagerBase.OnlineFriend localOnlineFriend = ((NewChallengeScreen)this.motherScreen).selectedFriend;
 
         if (GameSettings.Global.GlobalServicesManager.UseTurn == true)
-          GameSettings.Global.GlobalServicesManager.GlobalServices_Turn_NewGame(selectedMapDataHash, localOnlineFriend.PlayID.ToString(), localOnlineFriend.DisplayName, SolneRix.MexondGamesServiceReference.UserServiceEnum.googleService, 0, selectedMapOptions);
+          GameSettings.Global.GlobalServicesManager.GlobalServices_Turn_NewGame(selectedMapDataHash, localOnlineFriend.PlayID.ToString(), localOnlineFriend.DisplayName, SolneRix.MinetixGamesServiceReference.UserServiceEnum.googleService, 0, selectedMapOptions);
         else
-          GameSettings.Global.GlobalServicesManager.GlobalServices_SendChallenge(selectedMapDataHash, localOnlineFriend.UserID, localOnlineFriend.PlayID.ToString(), localOnlineFriend.DisplayName, SolneRix.MexondGamesServiceReference.UserServiceEnum.googleService, selectedMapOptions);
+          GameSettings.Global.GlobalServicesManager.GlobalServices_SendChallenge(selectedMapDataHash, localOnlineFriend.UserID, localOnlineFriend.PlayID.ToString(), localOnlineFriend.DisplayName, SolneRix.MinetixGamesServiceReference.UserServiceEnum.googleService, selectedMapOptions);
       }
       else if (((NewChallengeScreen)this.motherScreen).selectedFriend.UserID > 0)
       {
@@ -99,7 +98,7 @@ namespace TKara.PivotMenuSystem
         if (GameSettings.Global.GlobalServicesManager.UseTurn == true)
           GameSettings.Global.GlobalServicesManager.GlobalServices_Turn_NewGame(selectedMapDataHash, localOnlineFriend.UserID.ToString(), null, UserServiceEnum.Mexond, 0, selectedMapOptions);
         else
-          GameSettings.Global.GlobalServicesManager.GlobalServices_SendChallenge(selectedMapDataHash, localOnlineFriend.UserID, null, localOnlineFriend.DisplayName, SolneRix.MexondGamesServiceReference.UserServiceEnum.Mexond, selectedMapOptions);
+          GameSettings.Global.GlobalServicesManager.GlobalServices_SendChallenge(selectedMapDataHash, localOnlineFriend.UserID, null, localOnlineFriend.DisplayName, SolneRix.MinetixGamesServiceReference.UserServiceEnum.Mexond, selectedMapOptions);
       }
 
       else

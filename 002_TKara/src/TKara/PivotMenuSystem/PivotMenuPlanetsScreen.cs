@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Media;
 using SharedClasses;
 using SharedClasses.PivotMenuSystem;
 using FloodedRenderEngine.Helpers;
-using GameSettings;
+using static TKara.GameSettings;
 
 namespace TKara.PivotMenuSystem
 {

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using SharedClasses;
 using SharedClasses.PivotMenuSystem;
-using GameSettings;
+using static TKara.GameSettings;
 
 namespace TKara.PivotMenuSystem
 {

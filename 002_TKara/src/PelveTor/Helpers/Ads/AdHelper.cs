@@ -15,7 +15,7 @@ using FlexibleGameAds.Enums;
 
 using SharedClasses.Helpers.Ads;
 
-namespace PelveTor.Helpers.Ads
+namespace TKara.Helpers.Ads
 {
     /// <summary>
     /// Android ad helper built on the shared ad base class.
