@@ -120,6 +120,11 @@ namespace SolneRix
 					result.Data = (T)(object)result.Raw;
 				else
 					result.Data = JsonConvert.DeserializeObject<T>(result.Raw);
+				if (result.Data == null)
+				{
+					result.Error = new Exception("The service sent an empty reply to " + action);
+					return result;
+				}
 				result.Success = true;
 			}
 			catch (Exception e)

@@ -18,7 +18,7 @@ namespace SolneRix
 
 		public GlobalServices()
 		{
-			endPoint = "https://gamesservice.example/GS/service.ashx";
+			endPoint = Environment.GetEnvironmentVariable("TKARA_SERVICE_URL") ?? "https://gamesservice.example/GS/service.ashx";
 		}
 
 		#region events
@@ -176,6 +176,10 @@ namespace SolneRix
 					{
 						r.Data = r.Raw;
 						error = r.Data;
+					}
+					else
+					{
+						error = r.Error.Message;
 					}
 
 					if (this.ForgotPasswordCompletedEvent != null)
@@ -1552,12 +1556,12 @@ namespace SolneRix
 				};
 
 				var com = new Communicator(this.endPoint);
-				com.SendPayload<Achievement>("POST", "AchievementEarnedUID", parms, (r) =>
+				com.SendPayload<MinetixGamesServiceReference.Achievement>("POST", "AchievementEarnedUID", parms, (r) =>
 				{
-					Achievement a = null;
+					MinetixGamesServiceReference.Achievement a = null;
 					if (r.Success)
 					{
-						r.Data = JsonConvert.DeserializeObject<Achievement>(r.Raw);
+						r.Data = JsonConvert.DeserializeObject<MinetixGamesServiceReference.Achievement>(r.Raw);
 						a = r.Data;
 					}
 

@@ -1,5 +1,4 @@
 using SolneRix.MinetixGamesServiceReference;
-using Android.Util;
 
 
 namespace SolneRix

@@ -117,7 +117,7 @@ namespace Android.Content
         {
             get
             {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TKara", "shared_prefs.txt");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "TKara", "shared_prefs.txt");
             }
         }
 

@@ -25,11 +25,22 @@ namespace SolneRix.MinetixGamesServiceReference
 		MI = 3,
 		GooglePlay = 4,
 		GameCenter = 5,
+		/// <summary>Windows Phone push notifications.</summary>
+		wp8 = 6,
 		/// <summary>
-		/// Equals the count of real services (0 through 5), so it must be raised whenever a service
+		/// Equals the count of real services (0 through 6), so it must be raised whenever a service
 		/// is added.
 		/// </summary>
-		length = 6,
+		length = 7,
+		/// <summary>Other names the game uses for the maker's own account service.</summary>
+		Mexond = MI,
+		MexondGames = MI,
+		Local = MI,
+		/// <summary>Other names the game uses for Google Play games.</summary>
+		googleService = GooglePlay,
+		GooglePlayGames = GooglePlay,
+		GooglePlus = GooglePlay,
+		Android = GooglePlay,
 	}
 	/// <summary>
 	/// Numbers are fixed and not ordered by platform family, so new platforms take the next free
@@ -71,6 +82,9 @@ namespace SolneRix.MinetixGamesServiceReference
 		Weekly = 2,
 		Overall = 3,
 		Yesterday = 4,
+		/// <summary>The scores around the player's own.</summary>
+		Rivals = 5,
+		Global = Overall,
 	}
 	public class Ranks
 	{

@@ -88,6 +88,10 @@ namespace SharedClasses
                    new Color(32, 32, 32), Color.White)
         { }
 
+        public CommonMsgScreenBase(string _title, SpriteFont _title_font, float _title_scale, string _message)
+            : this(_title, _title_font, _title_scale, _message, 0f, true)
+        { }
+
         public CommonMsgScreenBase(string _title, SpriteFont _title_font, float _title_scale,
             string _message, float _message_scale)
             : this(_title, _title_font, _title_scale,

@@ -107,6 +107,10 @@ namespace SharedClasses
             TargetElapsedTime = TimeSpan.FromTicks(333333);
             InactiveSleepTime = TimeSpan.FromSeconds(1);
 
+            // Constructing GameSettings sets GameSettings.Global, which the calls below read, so
+            // it must come before them.
+            GameSettings gameSettings = new GameSettings(this);
+
             // Custom music is assumed when the game lacks control of the media player, and also
             // when that check throws.
             try
@@ -120,10 +124,6 @@ namespace SharedClasses
             {
                 GameSettings.Global.CustomMusic = true;
             }
-
-            // Constructing GameSettings sets GameSettings.Global, which the calls below read, so
-            // it must come before them.
-            GameSettings gameSettings = new GameSettings(this);
 
             Create_InAppPurchaseManager();
             
@@ -308,7 +308,7 @@ namespace SharedClasses
         /// <summary>
         /// GameIsExiting is set before saving, so the later deactivation skips its duplicate save.
         /// </summary>
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             if (GameSettings.Global != null)
             {

@@ -118,6 +118,7 @@ namespace SharedClasses
 
         public virtual void Update(float _elapsedTime)
         {
+            Communicator.DispatchCallbacks();
             if (CurrentWebServiceUserAction != WebServiceUserAction.none)
             {
                 if (CurrentWebServiceUserAction != lastWebServiceUserAction)

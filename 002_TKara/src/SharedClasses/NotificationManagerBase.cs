@@ -72,6 +72,11 @@ namespace SharedClasses
 			Add (message, 0, null, 0, null, Rectangle.Empty);
 		}
 
+		public void Add(string message, int itemid, string itemtype)
+		{
+			Add (message, itemid, itemtype, 0);
+		}
+
 		public virtual void Add(string message, int itemid, string itemtype,int userid)
 		{
 			Add (message, itemid, itemtype, userid, null, Rectangle.Empty);

@@ -8,7 +8,7 @@ using FloodedRenderEngine.Drawing.FloodedEffects;
 using FloodedRenderEngine.Helpers;
 using Microsoft.Xna.Framework.Content;
 using SharedClasses;
-using FloodedRenderEngine.SceneManager;
+using static FloodedRenderEngine.SceneManager;
 using FloodedRenderEngine.Drawing;
 
 namespace TKara
@@ -891,7 +891,7 @@ namespace TKara
                 {
                     if (nextFinalSmokeParticleTime < 0)
                     {
-                        fsys = ParticleEffectManager.GetParticleSystem(16);
+                        fsys = SceneManager.ParticleEffectManager.GetParticleSystem(16);
                         nextFinalSmokeParticleTime = 0.1f;
                     }
                     else

@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using FloodedRenderEngine.Helpers;
 using FloodedRenderEngine.Drawing;
-using FloodedRenderEngine.SceneManager;
+using static FloodedRenderEngine.SceneManager;
 using Microsoft.Xna.Framework.Input.Touch;
 using SharedClasses;
 
@@ -124,8 +124,8 @@ namespace TKara
 			// the blocks this level unlocks. It also updates the unlocked blocks in GameSettings.
 			LevelHelper.UnlockedBlocksForLevel(GameSettings.currentLevel, ref GameSettings.unlockedBlocks, ref headerMessage, ref infoMessage, ref newPattern, ref nrofLocks);
 
-			tankSmokeRightEmitter = new PersonalParticleEmittor(15f, ParticleEffectManager.GetParticleSystem(9), Vector2.Zero, Vector2.Zero, false);
-			tankSmokeLeftEmitter = new PersonalParticleEmittor(15f, ParticleEffectManager.GetParticleSystem(10), Vector2.Zero, Vector2.Zero, false);
+			tankSmokeRightEmitter = new PersonalParticleEmittor(15f, SceneManager.ParticleEffectManager.GetParticleSystem(9), Vector2.Zero, Vector2.Zero, false);
+			tankSmokeLeftEmitter = new PersonalParticleEmittor(15f, SceneManager.ParticleEffectManager.GetParticleSystem(10), Vector2.Zero, Vector2.Zero, false);
 
 			
 			// The static flag lets other screens see that this popup is showing. ExitScreen clears
@@ -884,7 +884,7 @@ namespace TKara
 
 			// Particles are drawn here and flagged as drawn, so the screen manager does not draw
 			// them a second time.
-			ParticleEffectManager.Draw(spriteBatch, BlendState.AlphaBlend, ScreenManager.CameraMain);
+			SceneManager.ParticleEffectManager.Draw(spriteBatch, BlendState.AlphaBlend, ScreenManager.CameraMain);
 			ScreenManager.ParticlesHasBeenDrawn = true;
 			
 			if (whiteAnim > 0f)

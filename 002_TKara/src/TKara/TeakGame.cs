@@ -218,7 +218,7 @@ namespace TKara
                                     text = String.Format(StringsBase.Get("feedb_rate_textstars"), "T-Kara Puzzles");
 
 
-                                MessageBox.Show(
+                                SharedClasses.MessageBox.Show(
                                     text,
                                     String.Format(StringsBase.Get("feedb_rate_title"), "T-Kara Puzzles"),
                                     delegate(object s, MessageBoxEventArgs args)

@@ -1,0 +1,72 @@
+// Stand-in for the FloodedRenderEngine renderer (not available here): a tile atlas material; tile names without a known rectangle get a cell covering the whole texture.
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using FloodedRenderEngine.Drawing;
+
+namespace FloodedRenderEngine
+{
+    /// <summary>An atlas texture and its named tiles.</summary>
+    public class Material
+    {
+        public Texture2D Texture { get; set; }
+
+        /// <summary>Tiles in the order they were first asked for; a tile's TileIndex is its place here.</summary>
+        public MaterialTile[] Tiles = new MaterialTile[0];
+
+        private readonly Dictionary<string, MaterialTile> tilesByName = new Dictionary<string, MaterialTile>();
+        private Rectangle bounds;
+
+        /// <summary>
+        /// Loads the atlas texture through the content manager; a texture that cannot be loaded
+        /// is replaced by a 1x1 white texture.
+        /// </summary>
+        public static Material LoadMaterial(ContentManager content, string path)
+        {
+            Texture2D texture;
+            try
+            {
+                texture = content.Load<Texture2D>(path.Replace('\\', '/'));
+            }
+            catch (ContentLoadException)
+            {
+                IGraphicsDeviceService service = content.ServiceProvider.GetService(typeof(IGraphicsDeviceService)) as IGraphicsDeviceService;
+                GraphicsDevice device = service != null && service.GraphicsDevice != null ? service.GraphicsDevice : DrawingManager.GraphicsDevice;
+                texture = DrawingManager.CreateTexture(device, Color.White);
+            }
+
+            Material material = new Material();
+            material.Texture = texture;
+            material.bounds = texture.Bounds;
+            return material;
+        }
+
+        /// <summary>The tile of that name; never null: a name with no rectangle gets a cell covering the whole texture.</summary>
+        public MaterialTile GetTileByName(string name)
+        {
+            lock (tilesByName)
+            {
+                MaterialTile tile;
+                if (!tilesByName.TryGetValue(name, out tile))
+                {
+                    tile = new MaterialTile { SourceRectangle = bounds, TileIndex = Tiles.Length };
+                    MaterialTile[] tiles = Tiles;
+                    Array.Resize(ref tiles, tiles.Length + 1);
+                    tiles[tiles.Length - 1] = tile;
+                    Tiles = tiles;
+                    tilesByName[name] = tile;
+                }
+                return tile;
+            }
+        }
+    }
+
+    /// <summary>One cell of a material's atlas.</summary>
+    public class MaterialTile
+    {
+        public Rectangle SourceRectangle;
+        public int TileIndex;
+    }
+}
