@@ -33,6 +33,20 @@ INT32_READER = "Microsoft.Xna.Framework.Content.Int32Reader"
 
 # (asset name, width, height[, (r, g, b, a) premultiplied])
 TEXTURES = [
+    # Achievement images (AchievementManager)
+    ("Textures/Achievements/achievement_neutral", 96, 96),
+    ("Textures/Achievements/Puzzled", 96, 96),
+    ("Textures/Achievements/MorePuzzled", 96, 96),
+    ("Textures/Achievements/JustEnough", 96, 96),
+    ("Textures/Achievements/MoreIsMore", 96, 96),
+    ("Textures/Achievements/Crosser", 96, 96),
+    ("Textures/Achievements/Survivor", 96, 96),
+    ("Textures/Achievements/Squared", 96, 96),
+    ("Textures/Achievements/GoldDiggerDirect", 96, 96),
+    ("Textures/Achievements/GoldDiggerLimited", 96, 96),
+    ("Textures/Achievements/GoldDiggerTime", 96, 96),
+    ("Textures/Achievements/IChallangeYou", 96, 96),
+    ("Textures/Achievements/Challenger", 96, 96),
     # Menu and screen pictures (Textures/Menu/...)
     ("Textures/Menu/loading", 64, 64),
     ("Textures/Menu/Minetix_Logo", 512, 128),

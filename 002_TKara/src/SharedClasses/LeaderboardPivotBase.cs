@@ -136,6 +136,11 @@ namespace SharedClasses
 
         void StartRequest()
         {
+            if (GameSettings.Global.ServiceManager.OnlineUser == null)
+            {
+                loadState = LoadState.signedOut;
+                return;
+            }
             requestOwner = this;
             requestTime = 0;
             loadState = LoadState.loading;

@@ -99,7 +99,7 @@ namespace TKara
             // Profile info is shown only while this screen is on top and uncovered.
             if (!otherScreenHasFocus && !coveredByOtherScreen)
             {
-                ScreenManager.DisplayProfileInfo();
+                TeakGame.screenManager.DisplayProfileInfo();
             }
         }
 

@@ -194,7 +194,7 @@ namespace TKara
             // the map is 864 px wide, giving -(720-864)/2 = 72.
             basemapXOffset = -(GameSettings.Global.screenResolution.X - (mapSize.X * mapScale)) / 2f;
             mapXOffset = basemapXOffset;
-            this.az.X = mapXOffset;
+            this.scrollPosition.X = mapXOffset;
 
             // Reset scroll position if we're not loading anything
             if (missionDots != null && missionDots.Count > 0)
@@ -262,7 +262,7 @@ namespace TKara
             camera.Enabled = true;
             // Uses GameSettings.Global.Scale here; Update later switches to mapScale, so the first
             // frame may place the camera differently.
-            camera.Position = camera.ScreenCenter / GameSettings.Global.Scale + az;
+            camera.Position = camera.ScreenCenter / GameSettings.Global.Scale + scrollPosition;
             camera.Update(0);
             camera.GetMatrix(Vector3.One);
 
@@ -345,7 +345,7 @@ namespace TKara
             initialScroll = true;
             // The map starts scrolled 1.2 map heights down, past the end, so the clamped initial
             // scroll carries it into view.
-            az.Y = ((float)mapSize.Y * mapScale) * 1.2f;
+            scrollPosition.Y = ((float)mapSize.Y * mapScale) * 1.2f;
         }
 
         public void Dispose()
@@ -410,7 +410,7 @@ namespace TKara
             // scroll while initialScroll is set.
             ScrollStop( ref wantedScrollPosition, false);
 
-            ScrollStop( ref az, true);
+            ScrollStop( ref scrollPosition, true);
         }
 
         /// <summary>
@@ -726,7 +726,7 @@ namespace TKara
         {
             firstTime = false;
             // Scrolls the map up by 600 map units while the screen transitions off.
-            wantedScrollPosition.Y = this.az.Y - 600f * mapScale;
+            wantedScrollPosition.Y = this.scrollPosition.Y - 600f * mapScale;
  
             base.ExitScreen();
         }
@@ -751,18 +751,18 @@ namespace TKara
                 {
                     if (!missionDots[i].Locked)
                     {
-                        // Touch positions are screen-space and dots are map-space: adding az to
+                        // Touch positions are screen-space and dots are map-space: adding scrollPosition to
                         // the touch and scaling the dot by mapScale puts both in the same space. A
                         // new tap starts the first open dot hit; a held finger only marks it as
                         // pressed.
-                        if (input.NewClick && (Vector2.Distance(pos + az, missionDots[i].Position * mapScale) < dotradius * mapScale))
+                        if (input.NewClick && (Vector2.Distance(pos + scrollPosition, missionDots[i].Position * mapScale) < dotradius * mapScale))
                         {
                             mapItem_Selected(missionDots[i]);
                             break;
                         }
                         else
                             // Update missionpressed index to show reaction in draw
-                            if (Vector2.Distance(mousePos + az, missionDots[i].Position * mapScale) < dotradius * mapScale)
+                            if (Vector2.Distance(mousePos + scrollPosition, missionDots[i].Position * mapScale) < dotradius * mapScale)
                             {
                                 missionPressedIndex = i;
                                 break;
@@ -777,7 +777,7 @@ namespace TKara
             // wantedScrollPosition.Y of -1 means no automatic scroll. Touching cancels an
             // automatic scroll, except during the initial scroll while it is still 300 scaled
             // units or more from its target.
-            if (Math.Abs(wantedScrollPosition.Y + 1f) > float.Epsilon && (!initialScroll || Math.Abs(az.Y - wantedScrollPosition.Y) < 300f * mapScale))
+            if (Math.Abs(wantedScrollPosition.Y + 1f) > float.Epsilon && (!initialScroll || Math.Abs(scrollPosition.Y - wantedScrollPosition.Y) < 300f * mapScale))
                 if (input.IsMouseDown())
                     wantedScrollPosition.Y = -1f;
 
@@ -786,7 +786,7 @@ namespace TKara
 
             // Clamped after the base input so a drag cannot leave the bounds within the same
             // frame.
-            ScrollStop( ref az, true);
+            ScrollStop( ref scrollPosition, true);
         }
 
         /// <summary>
@@ -811,7 +811,7 @@ namespace TKara
                 _scrollPos.Y = Math.Min(minScroll, maxScroll);
                 // An automatic scroll that hits the bound it was moving towards ends there, and
                 // the initial scroll is finished as well.
-                if (_isRealScroll && Math.Abs(wantedScrollPosition.Y + 1f) > float.Epsilon && wantedScrollPosition.Y < az.Y)
+                if (_isRealScroll && Math.Abs(wantedScrollPosition.Y + 1f) > float.Epsilon && wantedScrollPosition.Y < scrollPosition.Y)
                 {
                     initialScroll = false;
                     wantedScrollPosition.Y = -1f;
@@ -820,7 +820,7 @@ namespace TKara
             else if (_scrollPos.Y > Math.Max(minScroll, maxScroll)) // Bottom position
             {
                 _scrollPos.Y = Math.Max(minScroll, maxScroll);
-                if (_isRealScroll && Math.Abs(wantedScrollPosition.Y + 1f) > float.Epsilon && wantedScrollPosition.Y > az.Y)
+                if (_isRealScroll && Math.Abs(wantedScrollPosition.Y + 1f) > float.Epsilon && wantedScrollPosition.Y > scrollPosition.Y)
                 {
                     initialScroll = false;
                     wantedScrollPosition.Y = -1f;
@@ -859,8 +859,8 @@ namespace TKara
                     // The scroll position is kept, and the map slides down 800 scaled units.
                     // Update restores the position when the mission is left and this screen is
                     // fully back.
-                    lastScrollPositionY = this.az.Y;
-                    this.wantedScrollPosition.Y = this.az.Y + 800f * mapScale;
+                    lastScrollPositionY = this.scrollPosition.Y;
+                    this.wantedScrollPosition.Y = this.scrollPosition.Y + 800f * mapScale;
                 }
         }
         #endregion
@@ -941,25 +941,25 @@ namespace TKara
                 }
 
                 // Update camera
-                camera.Position = camera.ScreenCenter / mapScale + az / mapScale;
+                camera.Position = camera.ScreenCenter / mapScale + scrollPosition / mapScale;
                 camera.Update(elapsedTime);
                 camera.GetMatrix(Vector3.One);
             }
 
-            if (Math.Abs(wantedScrollPosition.Y + 1f) > float.Epsilon && Math.Abs(wantedScrollPosition.Y - az.Y) > float.Epsilon)
+            if (Math.Abs(wantedScrollPosition.Y + 1f) > float.Epsilon && Math.Abs(wantedScrollPosition.Y - scrollPosition.Y) > float.Epsilon)
             {
-                ba.X = ba.Y = 0f;
+                scrollSpeed.X = scrollSpeed.Y = 0f;
 
                 // Speed is three times the remaining distance, clamped to 100..1000, then scaled.
                 // With 200 units left that is 600 per second before scaling, and Min/Max stop any
                 // overshoot.
-                if (wantedScrollPosition.Y > az.Y)
-                    az.Y = MathHelper.Min(wantedScrollPosition.Y, az.Y + elapsedTime * Math.Max(100f, Math.Min(1000f, (wantedScrollPosition.Y - az.Y) * 3f)) * mapScale);
+                if (wantedScrollPosition.Y > scrollPosition.Y)
+                    scrollPosition.Y = MathHelper.Min(wantedScrollPosition.Y, scrollPosition.Y + elapsedTime * Math.Max(100f, Math.Min(1000f, (wantedScrollPosition.Y - scrollPosition.Y) * 3f)) * mapScale);
                 else
-                    az.Y = MathHelper.Max(wantedScrollPosition.Y, az.Y - elapsedTime * Math.Max(100f, Math.Min(1000f, (az.Y - wantedScrollPosition.Y) * 3f)) * mapScale);
+                    scrollPosition.Y = MathHelper.Max(wantedScrollPosition.Y, scrollPosition.Y - elapsedTime * Math.Max(100f, Math.Min(1000f, (scrollPosition.Y - wantedScrollPosition.Y) * 3f)) * mapScale);
 
                 // Stop if we have reached our position
-                if (Math.Abs(wantedScrollPosition.Y - az.Y) <= float.Epsilon)
+                if (Math.Abs(wantedScrollPosition.Y - scrollPosition.Y) <= float.Epsilon)
                 {
                     // Reaching the target ends both the automatic scroll and the initial scroll.
                     initialScroll = false;
@@ -1007,7 +1007,7 @@ namespace TKara
             {
                 mapXOffset = basemapXOffset;
             }
-            az.X = mapXOffset;
+            scrollPosition.X = mapXOffset;
 
             lastFocus = otherScreenHasFocus || coveredByOtherScreen;
             base.Update(elapsedTime, otherScreenHasFocus, coveredByOtherScreen);
@@ -1041,12 +1041,12 @@ namespace TKara
                     {
                         if (firstTime)
                         {
-                            this.az.Y = ((float)mapSize.Y * mapScale) * 1.2f;
+                            this.scrollPosition.Y = ((float)mapSize.Y * mapScale) * 1.2f;
                             initialScroll = true;
                         }
                         else
                         {
-                            az.Y = this.wantedScrollPosition.Y + 100f * mapScale;
+                            scrollPosition.Y = this.wantedScrollPosition.Y + 100f * mapScale;
                         }
                     }
                 }
@@ -1082,12 +1082,12 @@ namespace TKara
             {
                 if( yValue + background_square_SrcRec.Height*mapScale > 0f )
                 {
-                    float y2Value = -(az.Y + background_square_SrcRec.Height * mapScale);
+                    float y2Value = -(scrollPosition.Y + background_square_SrcRec.Height * mapScale);
                     if (y2Value > 0f)
                     {
                         // When the first tile would start below the top, it is moved up by whole
                         // tiles to stay aligned with the scroll.
-                        y2Value -= background_square_SrcRec.Height * mapScale * (float)Math.Ceiling((float)Math.Abs(az.Y) / (float)(background_square_SrcRec.Height*mapScale));
+                        y2Value -= background_square_SrcRec.Height * mapScale * (float)Math.Ceiling((float)Math.Abs(scrollPosition.Y) / (float)(background_square_SrcRec.Height*mapScale));
                     }
                     while (y2Value < GameSettings.Global.screenResolution.Y)
                     {
@@ -1151,7 +1151,7 @@ namespace TKara
 
                             // Draw locked one always
                             if (alpha < 1f)
-                                screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, linePositions[i][j] * mapScale - az,
+                                screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, linePositions[i][j] * mapScale - scrollPosition,
                                     line_srcRec, lineColorLocked,
                                     rotation,
                                     new Vector2((float)line_srcRec.Width * 0.5f, (float)line_srcRec.Height * 0.5f), mapScale,
@@ -1160,7 +1160,7 @@ namespace TKara
 
                         if (alpha > 0f)
                             // Draw unlocked one only if alpha is greater than 0
-                            screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, linePositions[i][j] * mapScale - az,
+                            screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, linePositions[i][j] * mapScale - scrollPosition,
                              line_srcRec, lineColor,
                              rotation,
                              new Vector2((float)line_srcRec.Width * 0.5f, (float)(line_srcRec.Height) * 0.5f), scale,
@@ -1264,7 +1264,7 @@ namespace TKara
                         float offAlpha = (drawLockedAnim && drawMapNr && scale > 0f) ? 1 - (scale / mapScale) : alpha;
 
                         // Draw dotoff
-                        Vector2 pos = missionDots[i].Position * mapScale - az;
+                        Vector2 pos = missionDots[i].Position * mapScale - scrollPosition;
                         screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, pos,
                                                        dotoff_srcRec, 
                                                        (i == missionPressedIndex) ? Color.DarkGray * TransitionAlpha * transitionInMapAlpha * offAlpha : drawColor * offAlpha,
@@ -1285,7 +1285,7 @@ namespace TKara
                         // Draw effect
                         if (missionDots[i].Stars <= 0)
                         {
-                            screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, missionDots[i].Position * mapScale - az,
+                            screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, missionDots[i].Position * mapScale - scrollPosition,
                                                            effect_starburst1_srcRec, drawColor * alpha * TransitionAlpha * TransitionAlpha * transitionInMapAlpha, 
                                                            (float)GameSettings.Global.TotalElapsedTime * 0.3f,
                                                            new Vector2((float)effect_starburst1_srcRec.Width * 0.5f, (float)effect_starburst1_srcRec.Height * 0.5f),
@@ -1297,7 +1297,7 @@ namespace TKara
                         float backgroundScale = (drawLockedAnim && drawMapNr) ? Math.Max(mapScale * 0.6f, scale) : scale;
                         // The open background fades in with the dot's growth.
                         float backgroundAlpha = (drawLockedAnim && drawMapNr) ? scale > 0f ? scale / mapScale : 0f : alpha;
-                        screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, missionDots[i].Position * mapScale - az,
+                        screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, missionDots[i].Position * mapScale - scrollPosition,
                                                        doton_srcRec, (i == missionPressedIndex) ? Color.DarkGray * TransitionAlpha * transitionInMapAlpha * backgroundAlpha : planet.medaltint * TransitionAlpha * TransitionAlpha * transitionInMapAlpha * backgroundAlpha,
                                                        0f,
                                                        new Vector2((float)doton_srcRec.Width * 0.5f, (float)doton_srcRec.Height * 0.5f), backgroundScale,
@@ -1306,7 +1306,7 @@ namespace TKara
                         // Draw Dot itself
                         if (missionDots[i].Stars > 0)
                         {
-                            screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, missionDots[i].Position * mapScale - az,
+                            screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, missionDots[i].Position * mapScale - scrollPosition,
                                                            ico_done_srcRec, (i == missionPressedIndex)? Color.DarkGray * TransitionAlpha * transitionInMapAlpha * alpha: drawColor * alpha, 0f,
                                                            new Vector2((float)ico_done_srcRec.Width * 0.4f, (float)ico_done_srcRec.Height * 0.55f), scale,
                                                            SpriteEffects.None, 0f);
@@ -1314,7 +1314,7 @@ namespace TKara
                         }
                         else
                         {
-                            screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, missionDots[i].Position * mapScale - az,
+                            screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, missionDots[i].Position * mapScale - scrollPosition,
                                                            play_srcRec, (i == missionPressedIndex) ? Color.DarkGray * TransitionAlpha * transitionInMapAlpha * alpha : drawColor * alpha, 0f,
                                                            new Vector2((float)play_srcRec.Width * 0.46f, (float)play_srcRec.Height * 0.5f), scaleStars,
                                                            SpriteEffects.None, 0f);
@@ -1324,7 +1324,7 @@ namespace TKara
                         for (int s = 0; s < 3; s++)
                         {
                             // The middle star sits 15 scaled units above the outer two.
-                            Vector2 starPos = missionDots[i].Position * mapScale - az + new Vector2((-star_srcRec.Width + s * star_srcRec.Width) * .9f * mapScale, (s == 1) ? -60f * mapScale : -45f * mapScale);
+                            Vector2 starPos = missionDots[i].Position * mapScale - scrollPosition + new Vector2((-star_srcRec.Width + s * star_srcRec.Width) * .9f * mapScale, (s == 1) ? -60f * mapScale : -45f * mapScale);
                             //Missing stars, draw gray star for WHOLE star. A gold star will be added below it as necessary.
                             if (missionDots[i].Stars > 0 && starscale[s] < 1f)
                             {
