@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using FloodedRenderEngine.Drawing;
+using FloodedRenderEngine.SceneItems.TileGridClasses;
 
 namespace FloodedRenderEngine
 {
@@ -63,6 +64,10 @@ namespace FloodedRenderEngine
         }
     }
 
+}
+
+namespace FloodedRenderEngine.SceneItems.TileGridClasses
+{
     /// <summary>One cell of a material's atlas.</summary>
     public class MaterialTile
     {

@@ -26,7 +26,7 @@ namespace GamesServer
 			{
 				var ctx = listener.GetContext();
 				try { Answer(server, ctx); }
-				catch (Exception e) { Console.Error.WriteLine("request failed: " + e.Message); }
+				catch (HttpListenerException e) { Console.Error.WriteLine("reply not sent: " + e.Message); }
 			}
 		}
 
@@ -61,7 +61,12 @@ namespace GamesServer
 				}
 			}
 			catch (ServerError e) { status = e.Status; body = e.Message; }
-			catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException) { status = 400; body = e.Message; }
+			catch (Exception e)
+			{
+				// Unreadable parameters are the caller's fault; anything else is a fault here.
+				status = e is FormatException || e is ArgumentException || e is OverflowException ? 400 : 500;
+				body = e.Message;
+			}
 
 			Console.WriteLine(req.HttpMethod + " " + action + " -> " + status + (status != 200 ? " " + body : ""));
 			var bytes = Encoding.UTF8.GetBytes(body);

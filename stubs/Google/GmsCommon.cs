@@ -13,13 +13,11 @@ namespace Android.Gms.Common
 {
     public class ConnectionResult : Java.Lang.Object
     {
-        public const int Success = 0;
         public const int SignInRequired = 4;
 
         internal ConnectionResult(int errorCode) { ErrorCode = errorCode; }
 
         public int ErrorCode { get; private set; }
-        public bool IsSuccess { get { return ErrorCode == Success; } }
         public bool HasResolution { get { return ErrorCode == SignInRequired; } }
 
         /// <summary>

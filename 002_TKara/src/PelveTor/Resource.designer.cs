@@ -145,6 +145,8 @@ namespace TKara {
 			
 			public const int ic_stat_ic_notification = 2130837535;
 			
+			public const int icon = 2130837536;
+			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

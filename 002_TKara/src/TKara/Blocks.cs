@@ -76,6 +76,9 @@ namespace TKara
             return blocks;
         }
 
+        /// <summary>The plain block types by colour, as the campaign's goals name them.</summary>
+        public enum BlockType { CakeColor, ChocolateColor, CreamColor, MarzipanColor, NougatColor }
+
         private enum MoveDirection
         {
             Left,

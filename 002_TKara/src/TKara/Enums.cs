@@ -59,6 +59,9 @@ namespace TKara
         puzzlepack1 = Puzzle1
     }
 
+    /// <summary>Pattern cell values: PatternPoints21 is the cell that any block type fills.</summary>
+    public enum BlockIndex { PatternPoints21 = -2 }
+
     public enum PatternType { Pattern, Puzzle }
 
     public enum MultiplierEffectType { Pattern, PatternImage, PatternImageNoRotation, PatternImagePump, BlockMultiplier, ExtraBlock }

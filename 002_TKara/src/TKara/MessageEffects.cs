@@ -29,13 +29,15 @@ namespace TKara
 		public float life;
 
 		/// <summary>
-		/// Reads the star (game tiles) and arrow (menu tiles) cells; the materials are loaded by
-		/// then.
+		/// Reads the star (game tiles) and arrow (menu tiles) cells; the gameplay screen has loaded
+		/// both materials by then.
 		/// </summary>
 		public static void LoadContent(ContentManager content)
 		{
-			starSource = GameSettings.ObjectMaterial.GetTileByName("mode_star").SourceRectangle;
-			arrowSource = GameSettings.Global.MenuMaterial.GetTileByName("messageArrowNext").SourceRectangle;
+			if (GameSettings.ObjectMaterial != null)
+				starSource = GameSettings.ObjectMaterial.GetTileByName("mode_star").SourceRectangle;
+			if (GameSettings.Global.MenuMaterial != null)
+				arrowSource = GameSettings.Global.MenuMaterial.GetTileByName("messageArrowNext").SourceRectangle;
 			loaded = true;
 		}
 
@@ -80,11 +82,11 @@ namespace TKara
 				}
 				case MessageEffectType.PickedStar:
 				{
-					if (!loaded || GameSettings.ObjectMaterial == null) return;
+					if (!loaded || GameSettings.ObjectMaterial == null || starSource.Width == 0) return;
 					float tiles = 1f + t;
 					Vector2 pos = position - new Vector2(0f, GameSettings.tileSize.Y * t * scale);
 					spriteBatch.Draw(GameSettings.ObjectMaterial.Texture, pos, starSource, Color.White * (1f - t), t * MathHelper.Pi,
-						new Vector2(starSource.Width * 0.5f, starSource.Height * 0.5f), tiles * GameSettings.tileSize.X * scale / Math.Max(1, starSource.Width), SpriteEffects.None, 0f);
+						new Vector2(starSource.Width * 0.5f, starSource.Height * 0.5f), tiles * GameSettings.tileSize.X * scale / starSource.Width, SpriteEffects.None, 0f);
 					break;
 				}
 				case MessageEffectType.ScoreToMeter:
@@ -99,11 +101,11 @@ namespace TKara
 				}
 				case MessageEffectType.HurryUpArrowDown:
 				{
-					if (!loaded || GameSettings.Global.MenuMaterial == null) return;
+					if (!loaded || GameSettings.Global.MenuMaterial == null || arrowSource.Width == 0) return;
 					float bob = (float)Math.Sin(age * 8f) * 6f * scale;
 					// The arrow points right; turned a quarter it points down, its tip at position.
 					spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, position + new Vector2(0f, bob), arrowSource, Color.White * alpha, MathHelper.PiOver2,
-						new Vector2(arrowSource.Width, arrowSource.Height * 0.5f), 0.6f * GameSettings.tileSize.X * scale / Math.Max(1, arrowSource.Width), SpriteEffects.None, 0f);
+						new Vector2(arrowSource.Width, arrowSource.Height * 0.5f), 0.6f * GameSettings.tileSize.X * scale / arrowSource.Width, SpriteEffects.None, 0f);
 					break;
 				}
 				case MessageEffectType.Careful:

@@ -119,6 +119,31 @@ namespace SharedClasses.Social {
 			}
 		}
 
+		/// <summary>
+		/// The account the Twitter follow page opens; the code names none, so this is a placeholder
+		/// like the other keys.
+		/// </summary>
+		private const string twitter_FollowAccount = "YOUR_TWITTER_ACCOUNT";
+
+		/// <summary>
+		/// Opens the game's page on the network so the player can follow it. Whether they did is
+		/// not reported back, so opening the page counts as done; failing to open it, as failed.
+		/// </summary>
+		public void Follow(SocialNetworkType _network) {
+			bool success = false;
+			try {
+				string url = (_network == SocialNetworkType.Facebook)
+					? "https://www.facebook.com/" + GameSettings.Global.facebook_MinetixPageId()
+					: "https://twitter.com/intent/follow?screen_name=" + twitter_FollowAccount;
+				Game.Activity.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
+				success = true;
+			} catch { }
+
+			if (SocialHelperCompleted_Event != null) {
+				SocialHelperCompleted_Event(this, new SocialHelperCompleted_EventArgs() { network = _network, success = success });
+			}
+		}
+
 		public void facebook_WebviewNavigated(SocialNetworkType _network, string _url) {
 			if (_url != null) {
 				Uri url = new Uri(_url);
