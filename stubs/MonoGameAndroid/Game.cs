@@ -26,7 +26,7 @@ namespace Microsoft.Xna.Framework
         public static Activity Activity { get; internal set; }
 
         /// <summary>The game made last (the one running).</summary>
-        internal static Game Current { get; private set; }
+        public static Game Current { get; private set; }
 
         /// <summary>The window as the Android build types it.</summary>
         public new AndroidGameWindow Window

@@ -1,3 +1,4 @@
+using System;
 using System.Net.NetworkInformation;
 
 namespace SharedClasses.Network
@@ -8,14 +9,19 @@ namespace SharedClasses.Network
     public static class Reachability
     {
         /// <summary>
-        /// True when a network interface other than loopback is up. It does not ask the service
-        /// itself, so a call may still fail when online.
+        /// True when a network interface other than loopback is up, or when the service endpoint
+        /// (the TKARA_SERVICE_URL setting) is on this machine. It does not ask the service itself,
+        /// so a call may still fail when online.
         /// </summary>
         public static bool IsOnline()
         {
             try
             {
-                return NetworkInterface.GetIsNetworkAvailable();
+                if (NetworkInterface.GetIsNetworkAvailable())
+                    return true;
+
+                Uri endPoint;
+                return Uri.TryCreate(Environment.GetEnvironmentVariable("TKARA_SERVICE_URL"), UriKind.Absolute, out endPoint) && endPoint.IsLoopback;
             }
             catch
             {

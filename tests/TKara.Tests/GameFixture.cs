@@ -1,0 +1,91 @@
+using System;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using SharedClasses;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TKara.Tests
+{
+	/// <summary>
+	/// The game started as stubs/Program.cs starts it (MainActivity's OnCreate runs the game loop),
+	/// on a thread of its own. Tests run their steps inside the loop's Update through
+	/// Application.SynchronizationContext, as the Android code posts its work.
+	/// </summary>
+	public sealed class GameFixture : IDisposable
+	{
+		readonly Thread thread;
+		public MainActivity Activity;
+		public TeakGame Game;
+
+		public GameFixture()
+		{
+			Activity = new MainActivity();
+			thread = new Thread(() => Activity.PerformCreate(null)) { IsBackground = true };
+			thread.Start();
+			for (int i = 0; i < 600 && !Android.App.GameThreadContext.LoopRunning; i++)
+				Thread.Sleep(50);
+			Game = (TeakGame)TeakGame.Current;
+		}
+
+		/// <summary>Runs the action in the game's next Update and waits for it.</summary>
+		public void Do(Action action)
+		{
+			ExceptionDispatchInfo error = null;
+			using (var done = new ManualResetEventSlim())
+			{
+				Android.App.Application.SynchronizationContext.Post(_ =>
+				{
+					try { action(); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); } finally { done.Set(); }
+				}, null);
+				Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the game loop did not run the step");
+			}
+			error?.Throw();
+		}
+
+		/// <summary>Lets frames pass until the condition holds; fails after maxFrames.</summary>
+		public void RunUntil(Func<bool> condition, int maxFrames = 900)
+		{
+			bool met = false;
+			for (int i = 0; i < maxFrames && !met; i++)
+				Do(() => met = condition());
+			Assert.True(met, "not reached after " + maxFrames + " frames; top screen: " + Top);
+		}
+
+		public static GameScreenBase Top
+		{
+			get { var screens = TeakGame.screenManager?.GetScreens(); return screens?.Length > 0 ? screens[screens.Length - 1] : null; }
+		}
+
+		/// <summary>A field of the object's class or of a base class, public or not.</summary>
+		public static T Field<T>(object target, string name)
+		{
+			for (var type = target.GetType(); type != null; type = type.BaseType)
+			{
+				var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (field != null) return (T)field.GetValue(target);
+			}
+			throw new MissingFieldException(target.GetType().Name, name);
+		}
+
+		/// <summary>A tap at the point, handed to the screen as the game's input would.</summary>
+		public static void Tap(GameScreenBase screen, Microsoft.Xna.Framework.Vector2 position)
+		{
+			var input = new InputState { NewClick = true, NewTap = true, ClickPosition = position, TapPosition = position };
+			screen.HandleInput(input);
+		}
+
+		public void Dispose()
+		{
+			Do(() => Game.Exit());
+			thread.Join(TimeSpan.FromSeconds(30));
+			Activity.PerformStop();
+			Activity.PerformDestroy();
+		}
+	}
+
+	[CollectionDefinition("game")]
+	public class GameCollection : ICollectionFixture<GameFixture> { }
+}
