@@ -30,6 +30,39 @@ namespace TKara.Tests
 			Game = (TeakGame)TeakGame.Current;
 		}
 
+		/// <summary>The screens that were on top, in order, while the game started.</summary>
+		public readonly System.Collections.Generic.List<Type> StartScreens = new System.Collections.Generic.List<Type>();
+
+		/// <summary>
+		/// The start job, once: frames pass through the logo splash to the title screen, whose
+		/// continue button is tapped, until the main menu is on top.
+		/// </summary>
+		public void EnsureStarted()
+		{
+			if (StartScreens.Count > 0) return;
+			RunUntil(() =>
+			{
+				var top = Top;
+				if (top != null && (StartScreens.Count == 0 || StartScreens[StartScreens.Count - 1] != top.GetType())) StartScreens.Add(top.GetType());
+				return top is IntroScreen intro && Field<Microsoft.Xna.Framework.Rectangle>(intro, "pressRectangle") != Microsoft.Xna.Framework.Rectangle.Empty;
+			});
+			Do(() => Tap(Top, Field<Microsoft.Xna.Framework.Rectangle>(Top, "pressRectangle").Center.ToVector2()));
+			RunUntil(() => Top is MainMenuScreen);
+			StartScreens.Add(typeof(MainMenuScreen));
+		}
+
+		/// <summary>Started, with every screen above the main menu taken off.</summary>
+		public void ToMainMenu()
+		{
+			EnsureStarted();
+			Do(() =>
+			{
+				foreach (var screen in TeakGame.screenManager.GetScreens())
+					if (!(screen is MainMenuScreen)) TeakGame.screenManager.RemoveScreen(screen);
+			});
+			RunUntil(() => Top is MainMenuScreen);
+		}
+
 		/// <summary>Runs the action in the game's next Update and waits for it.</summary>
 		public void Do(Action action)
 		{

@@ -1,5 +1,4 @@
 using System.Linq;
-using Microsoft.Xna.Framework;
 using SharedClasses.PivotMenuSystem;
 using Xunit;
 
@@ -14,13 +13,8 @@ namespace TKara.Tests
 		[Fact]
 		public void Start_LogoThenTitle_ContinueOpensTheMainMenu()
 		{
-			game.RunUntil(() => GameFixture.Top is IntroScreen intro && GameFixture.Field<Rectangle>(intro, "pressRectangle") != Rectangle.Empty);
-			game.Do(() =>
-			{
-				var intro = (IntroScreen)GameFixture.Top;
-				GameFixture.Tap(intro, GameFixture.Field<Rectangle>(intro, "pressRectangle").Center.ToVector2());
-			});
-			game.RunUntil(() => GameFixture.Top is MainMenuScreen);
+			game.EnsureStarted();
+			Assert.Equal(new[] { typeof(LogoScreen), typeof(IntroScreen), typeof(MainMenuScreen) }, game.StartScreens.Distinct().ToArray());
 			game.Do(() =>
 			{
 				var categories = GameFixture.Field<System.Collections.Generic.List<PivotCategory>>(GameFixture.Top, "categories");
