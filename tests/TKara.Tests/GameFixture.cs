@@ -22,6 +22,7 @@ namespace TKara.Tests
 
 		public GameFixture()
 		{
+			GameServer.Start();
 			Activity = new MainActivity();
 			thread = new Thread(() => Activity.PerformCreate(null)) { IsBackground = true };
 			thread.Start();
@@ -116,6 +117,43 @@ namespace TKara.Tests
 			thread.Join(TimeSpan.FromSeconds(30));
 			Activity.PerformStop();
 			Activity.PerformDestroy();
+		}
+	}
+
+	/// <summary>
+	/// The game server stand-in (stubs/GamesServer), built and started on a free port of 127.0.0.1
+	/// before the game, which reaches it through TKARA_SERVICE_URL as the start command does.
+	/// </summary>
+	public static class GameServer
+	{
+		static System.Diagnostics.Process process;
+		public static string Url;
+
+		public static void Start()
+		{
+			if (process != null) return;
+			var root = System.IO.Path.GetFullPath(System.IO.Path.Combine(SourceFolder(), "..", ".."));
+			string output = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tkara-server-" + Environment.ProcessId);
+			Run("build " + System.IO.Path.Combine(root, "stubs", "GamesServer") + " -o " + output).WaitForExit();
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			process = Run(System.IO.Path.Combine(output, "GamesServer.dll") + " " + port);
+			while (process.StandardOutput.ReadLine()?.StartsWith("listening") == false) { }
+			AppDomain.CurrentDomain.ProcessExit += (s, e) => process.Kill();
+			Url = "http://127.0.0.1:" + port + "/GS/service.ashx";
+			Environment.SetEnvironmentVariable("TKARA_SERVICE_URL", Url);
+		}
+
+		static string SourceFolder([System.Runtime.CompilerServices.CallerFilePath] string file = null)
+		{
+			return System.IO.Path.GetDirectoryName(file);
+		}
+
+		static System.Diagnostics.Process Run(string arguments)
+		{
+			return System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", arguments) { RedirectStandardOutput = true, UseShellExecute = false });
 		}
 	}
 
