@@ -22,6 +22,8 @@ namespace TKara.Tests
 
 		public GameFixture()
 		{
+			// A fresh install: the game's saves and preferences go to a folder of this run's own.
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tkara-data-" + Environment.ProcessId));
 			GameServer.Start();
 			Activity = new MainActivity();
 			thread = new Thread(() => Activity.PerformCreate(null)) { IsBackground = true };
