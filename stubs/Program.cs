@@ -7,6 +7,8 @@ static class Program
     static void Main(string[] args)
     {
         var activity = new TKara.MainActivity();
+        // A start argument (e.g. -score-) comes in as a notification's launch intent hands its extra.
+        if (args.Length > 0) activity.Intent.PutExtra("args", args[0]);
         // On the desktop the game's Run returns only when its window closes.
         activity.PerformCreate(null);
         activity.PerformStop();

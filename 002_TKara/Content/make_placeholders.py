@@ -118,6 +118,9 @@ TEXTURES = [
     ("Textures/Tiles/greenswamp", 256, 256),
     ("Textures/Tiles/greenswamp_low", 256, 256),
     # Puzzle pictures go here too: ("Textures/Tiles/<Puzzle.TextureName>", w, h).
+    # Picture puzzles (Content/Puzzles): 8 x 9 tiles of 88 x 86 (GameSettings.tileSize).
+    *[("Textures/Tiles/picture%d" % i, 704, 774) for i in range(1, 11)],
+    *[("Textures/Tiles/packpicture%d" % i, 704, 774) for i in range(1, 3)],
 ]
 
 # One silent SoundEffect per SoundName (src/TKara/Enums.cs), loaded as Audio/SFX/<name>.

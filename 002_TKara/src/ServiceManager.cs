@@ -29,6 +29,8 @@ public class ServiceManager : ServiceManagerBase
 
 	protected override void OpenLoginScreen()
 	{
+        if (!TeakGame.screenManager.ContainsScreen(typeof(TKara.LoginScreen)))
+            TeakGame.screenManager.AddScreen(new LoginScreen(), false);
 	}
 
     protected override void ReturnToMainMenu_IfNeeded()

@@ -48,6 +48,9 @@ namespace Android.App
         public void PerformStop() { OnStop(); }
         public void PerformDestroy() { OnDestroy(); }
 
+        /// <summary>The intent that started the activity; the host sets it before OnCreate.</summary>
+        public Intent Intent { get; set; } = new Intent(Intent.ActionMain);
+
         public IWindowManager WindowManager { get; } = new WindowManagerImpl();
 
         /// <summary>Nothing is drawn by Android views here; the game's window is the only one.</summary>

@@ -57,6 +57,7 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
+        public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionSendto = "android.intent.action.SENDTO";
@@ -77,6 +78,7 @@ namespace Android.Content
         public Type ComponentType { get; private set; }
 
         public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
+        public string GetStringExtra(string name) { return extras.TryGetValue(name, out var v) ? v as string : null; }
         public Intent PutExtra(string name, string[] value) { extras[name] = value; return this; }
         public Intent SetType(string type) { Type = type; return this; }
 

@@ -1,6 +1,7 @@
 // Stand-in for Android.Gms.Games (Google Play games services): players are made from names (id
-// "g_" + name), friends come from TKARA_FRIENDS (comma-separated), achievement unlocks and scores
-// are kept in memory for this run. Every call needs a connected client, as in Play services.
+// "g" + name: no "_", which joins the game's lists of ids), friends come from TKARA_FRIENDS
+// (comma-separated), achievement unlocks and scores are kept in memory for this run. Every call
+// needs a connected client, as in Play services.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,10 +20,10 @@ namespace Android.Gms.Games
         string IconImageUrl { get; }
     }
 
-    /// <summary>A player known only by name: the id is "g_" + name, and there is no picture.</summary>
+    /// <summary>A player known only by name: the id is "g" + name, and there is no picture.</summary>
     internal sealed class Player : Java.Lang.Object, IPlayer
     {
-        const string IdPrefix = "g_";
+        const string IdPrefix = "g";
 
         public string DisplayName { get; private set; }
         public string PlayerId { get { return IdPrefix + DisplayName; } }
@@ -82,7 +83,7 @@ namespace Android.Gms.Games
                 return GoogleApiClient.RequirePlayer(client);
             }
 
-            /// <summary>The player with that id ("g_" + name); an unknown id gives no players.</summary>
+            /// <summary>The player with that id ("g" + name); an unknown id gives no players.</summary>
             public static PendingResult LoadPlayer(GoogleApiClient client, string playerId)
             {
                 GoogleApiClient.RequirePlayer(client);

@@ -39,6 +39,12 @@ namespace Xamarin.InAppBilling
             lock (owned) owned.Add(productId);
         }
 
+        /// <summary>For tests only: takes back a TestMarkOwned, so later tests find the product unpaid.</summary>
+        public static void TestUnmarkOwned(string productId)
+        {
+            lock (owned) owned.Remove(productId);
+        }
+
         internal static bool IsOwned(string productId)
         {
             lock (owned) return owned.Contains(productId);

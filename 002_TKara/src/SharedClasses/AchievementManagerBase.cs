@@ -73,12 +73,12 @@ namespace SharedClasses
         /// <summary>
         /// Achievements queued for announcement
         /// </summary>
-        List<int> announcements;
+        protected List<int> announcements;
 
         /// <summary>
         /// Achievements animation time 
         /// </summary>
-        float animTime;
+        protected float animTime;
         float waitTime;
 
         /// <summary>
@@ -168,17 +168,17 @@ namespace SharedClasses
                                 {
                                     // Existing entries take the online state, so a local unlock
                                     // can be cleared if online reports it locked.
+                                    if (this.achievements[achievementInfo.AchievementType].Earned != isEarned)
+                                        NrOfEarnedAchievements += isEarned ? 1 : -1;
                                     this.achievements[achievementInfo.AchievementType].Earned = isEarned;
                                 }
                                 break;
                             }
                         }
-
-                        // Set inside the loop, so an empty result never sets it or raises the
-                        // completed event, and a non-empty one raises it once per achievement.
-                        HasCollectedOnlineProgress = true;
-                        GlobalServices_GetEarnedAchievementsCompletedEvent(null, new EarnedAchievementsEventArgs());
                     }
+
+                    HasCollectedOnlineProgress = true;
+                    GlobalServices_GetEarnedAchievementsCompletedEvent(null, new EarnedAchievementsEventArgs());
                 }
             }
             catch

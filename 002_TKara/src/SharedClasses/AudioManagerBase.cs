@@ -338,9 +338,8 @@ namespace SharedClasses
 
             public bool IsStopped
             {
-                // A disposed instance reports as not stopped, so Update never removes an
-                // already-disposed cue through this path.
-                get { return !soundEffectInstance.IsDisposed && soundEffectInstance.State == SoundState.Stopped; }
+                // A disposed instance reports as stopped, so Update drops an already-disposed cue.
+                get { return soundEffectInstance.IsDisposed || soundEffectInstance.State == SoundState.Stopped; }
             }
 
             public float Pitch

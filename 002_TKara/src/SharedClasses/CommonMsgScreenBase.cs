@@ -421,9 +421,9 @@ namespace SharedClasses
                     }
                 }
 
-                // With two buttons all leftover width goes into the single gap, so the outer edges
-                // of the buttons line up with the box edges.
-                float space = _buttoncount <= 2 ? (width - sumbuttonwidth) * screenScale : ((width - sumbuttonwidth) / (_buttoncount - 2)) * screenScale;
+                // The leftover width is shared among the gaps between the buttons, so the outer
+                // edges of the buttons line up with the box edges.
+                float space = ((width - sumbuttonwidth) / (_buttoncount - 1)) * screenScale;
                 // Layout starts at the box's left edge; SetPosition takes the button center, hence
                 // the half width added below.
                 float btn_xpos = (GameSettings.Global.screenResolution.X - width * screenScale) * 0.5f;

@@ -9,7 +9,7 @@ namespace SharedClasses
 		/// The ID associated with this touch. The ID will remain consistent from
 		/// frame to frame.
 		/// </summary>
-		public int TouchID;
+		public int TouchID = -1;
 		//
 		// Summary:
 		//     The delta of the movement of the contact, normalized to 1280x768. This is

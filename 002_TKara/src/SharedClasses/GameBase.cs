@@ -112,9 +112,10 @@ namespace SharedClasses
             GameSettings gameSettings = new GameSettings(this);
 
             // Custom music is assumed when the game lacks control of the media player, and also
-            // when that check throws.
+            // when that check throws, as it does when no sound device opens.
             try
             {
+                Microsoft.Xna.Framework.Audio.SoundEffect.Initialize();
                 if (!MediaPlayer.GameHasControl)
                 {
                     GameSettings.Global.CustomMusic = true;

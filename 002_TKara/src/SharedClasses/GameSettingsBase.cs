@@ -541,9 +541,7 @@ namespace SharedClasses
         public static bool ContainsIlligalPasswordCharacter(string text)
         {
 
-            // Within the brackets, "+-_" forms a range from '+' to '_', so more characters are
-            // allowed than those listed in password_AllowedSpecialCharacters.
-            System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex ("^[abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789!?@#¤$£+-_]+$");
+            System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex ("^[abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789!?@#¤$£+\\-_]+$");
 
             if (rgx.IsMatch (text) == false) {
                 return true;

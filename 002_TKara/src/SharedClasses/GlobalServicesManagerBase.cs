@@ -1113,7 +1113,7 @@ namespace SharedClasses
 
         public void GlobalServices_Turn_NewGame(string hostauthticket, string friendServiceID, string friendDisplayName, UserServiceEnum friendUserService, int nrofFreeSlots, string mapName)
         {
-            if (CurrentWebServiceUserAction != WebServiceUserAction.none) {
+            if (CurrentWebServiceUserAction == WebServiceUserAction.none) {
                 CurrentWebServiceUserAction = WebServiceUserAction.turn_newgame;
             }
 
@@ -1310,7 +1310,14 @@ namespace SharedClasses
             {
                 foreach (TurnInfo i in Turn_Waiting)
                 {
-                    if (i.passcode == passcode) { GameSettings.Global.DisplayMessage(msg_battlejoinowngame_string); return; }
+                    // The handler hears of it too, as of any other end of a join, so it does not stay subscribed.
+                    if (i.passcode == passcode) {
+                        if (GlobalServices_Turn_JoinPasscodeGameCompletedEH != null)
+                            GlobalServices_Turn_JoinPasscodeGameCompletedEH(msg_battlejoinowngame_string, null);
+                        else
+                            GameSettings.Global.DisplayMessage(msg_battlejoinowngame_string);
+                        return;
+                    }
                 }
             }
             CurrentWebServiceUserAction = WebServiceUserAction.turn_joinpasscodegame;

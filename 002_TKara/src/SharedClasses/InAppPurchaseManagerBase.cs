@@ -66,11 +66,13 @@ namespace SharedClasses {
                 _serviceConnection.BillingHandler.OnProductPurchased += (int response, Purchase purchase, string purchaseData, string purchaseSignature) => {
 
                     // product purchased
+                    tryingToBuying = false;
                     SetIAPOwned(purchase.ProductId);
                 };
 
                 _serviceConnection.BillingHandler.BuyProductError += (int responseCode, string sku) => {
 
+                    tryingToBuying = false;
                     if (responseCode == Xamarin.InAppBilling.BillingResult.ItemAlreadyOwned) { SetIAPOwned(sku); }
 
                 };
@@ -261,6 +263,7 @@ namespace SharedClasses {
 
 
             // try to purchase product
+            tryingToBuying = true;
             if (product != null) {
 
                 _serviceConnection.BillingHandler.BuyProduct(product);
@@ -317,6 +320,8 @@ namespace SharedClasses {
 
         public void MainActivityActivityResult(int requestCode, Result resultCode, Intent data) {
             
+            // the purchase screen (if one was open) has closed
+            tryingToBuying = false;
             if(_serviceConnection != null) {
                 // send info result to handler
                 _serviceConnection.BillingHandler.HandleActivityResult(requestCode, resultCode, data);

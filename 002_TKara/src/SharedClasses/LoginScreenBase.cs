@@ -207,9 +207,8 @@ namespace SharedClasses
             if (GameSettings.Global.GlobalServicesManager.CurrentWebServiceUserAction == GlobalServicesManagerBase.WebServiceUserAction.none)
             {
 
-                // buttons is polled even in retry mode. Its indexes are reused for retry actions
-                // because the retry buttons share the same positions.
-                int index = buttons.HandleInput(input);
+                // Retry mode polls its own buttons; login mode (and a fade) polls the login ones.
+                int index = (retryMode_alpha == 1f ? buttons_retry : buttons).HandleInput(input);
 
                 // Exact comparison works because Update clamps the alpha to 1. Mid-fade clicks are
                 // ignored.

@@ -100,7 +100,8 @@ namespace SharedClasses {
                     // narrowed here.
                     tbt = (LoadedFileVersion >= 1700) ? reader.ReadByte() : (byte)reader.ReadInt32();
                     se = new ScoreboardEntry();
-                    se.Read(reader);
+                    // Entries have a userid from version 1700 (written with base version 1050).
+                    se.Read(reader, LoadedFileVersion >= 1700);
                     // The entry is read even when its slot index is 3 or above, so the stream
                     // stays aligned. Such entries are then dropped.
                     if (scores.Length > tbt) {

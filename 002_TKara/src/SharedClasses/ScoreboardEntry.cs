@@ -54,11 +54,12 @@ namespace SharedClasses
             }
         }
 
-        public void Read (System.IO.BinaryReader reader) { 
+        public void Read (System.IO.BinaryReader reader, bool _hasUserId) { 
             username = reader.ReadString ();
             userid = 0;
-            // Files saved at base version 1000 or below have no userid field, and it is read as 0.
-            if (GameSettings.Global.SaveManager.loadedFileBaseVersion > 1000) {
+            // The file being read tells whether its entries have the userid field; without it,
+            // userid is 0.
+            if (_hasUserId) {
                 userid = reader.ReadInt32 ();
             }
 
@@ -74,7 +75,7 @@ namespace SharedClasses
 
 
         /// <summary>
-        /// Always writes userid, so the output matches Read only for file versions above 1000;
+        /// Always writes userid, so the output matches Read only when read with _hasUserId;
         /// fields keep the same order as in Read, and null strings are written as empty.
         /// </summary>
         public void Write(System.IO.BinaryWriter writer)

@@ -713,7 +713,7 @@ namespace SharedClasses
             AddTombstoneVariable(variableName, value, tombstone_SaveInTmpState);
         }
         /// <summary>
-        /// This only builds the prefixed name; nothing is stored in tombstoneValues here.
+        /// Stores the value under the name prefixed with the group name.
         /// </summary>
         private static void AddTombstoneVariable(string variableName, Object value, bool intmpstate)
         {
@@ -721,6 +721,7 @@ namespace SharedClasses
             {
                 variableName = TombstoneGroupName + variableName;
             }
+            tombstoneValues[variableName] = value;
         }
         public static void RemoveTombstoneVariable(string variableName)
         {

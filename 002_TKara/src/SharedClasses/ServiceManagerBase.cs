@@ -324,7 +324,9 @@ namespace SharedClasses
                 return;
             }
 
-            if ((GameSettings.Global.ServiceManager.TrySignIn(false, false, true)) && (GameSettings.Global.ServiceManager.OnlineUser != null) && (GameSettings.Global.ServiceManager.OnlineUser.IsAutoCreated == false)) // Already signed in (and online), open
+            // A user signed in with a user name and password has no Google Play player to sign in.
+            bool accountUser = string.IsNullOrEmpty(LastServiceID) && OnlineUser != null;
+            if ((accountUser || GameSettings.Global.ServiceManager.TrySignIn(false, false, true)) && (GameSettings.Global.ServiceManager.OnlineUser != null) && (GameSettings.Global.ServiceManager.OnlineUser.IsAutoCreated == false)) // Already signed in (and online), open
             {
                 wantToOpenUserScreen = false;
                 OpenUserScreen();
@@ -358,7 +360,9 @@ namespace SharedClasses
                     return;
                 }
 
-                // "Google play" fills the {0} placeholder of the connect-failed text.
+                // No Google Play player: the player can sign in with a user name and password
+                // instead. "Google play" fills the {0} placeholder of the connect-failed text.
+                OpenLoginScreen();
                 GameSettings.Global.DisplayMessage(string.Format(msg_service_connectfailed_string, "Google play"));
             }
         }
@@ -585,6 +589,9 @@ namespace SharedClasses
         /// </summary>
         public virtual void SubmitLeaderboardScore(ref Score _mscore, String _leaderboardname, int _leaderboardid, int[] _extra)
         {
+            // The games service's board takes the score of an online user too.
+            if (OnlineUser != null)
+                GameSettings.Global.GlobalServicesManager.GlobalServices.SaveScore(_leaderboardid, _mscore);
             try
             {
                 if (_extra != null && _extra.Length > 0)

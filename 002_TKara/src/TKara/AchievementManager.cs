@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -20,19 +19,6 @@ namespace TKara
 		private SpriteFont font;
 		private string headerText;
 
-		/// <summary>
-		/// Announcements waiting for the banner, oldest first. The base keeps its own queue
-		/// private, so the banner keeps this one with the same timing.
-		/// </summary>
-		private List<int> banners;
-		private float bannerAnimTime;
-		private float bannerWaitTime;
-		private bool bannerTransitioningOn;
-
-		/// <summary>
-		/// Same timings as the base queue: slide in 0.5 s, stay 3.5 s, slide out 0.5 s.
-		/// </summary>
-		private const float bannerWaitTimeMax = 3.5f;
 		private const float bannerWidth = 480f;
 		private const float bannerHeight = 72f;
 		private const int borderWidth = 3;
@@ -41,10 +27,6 @@ namespace TKara
 			: base(content, _font)
 		{
 			font = _font;
-			banners = new List<int>();
-			bannerAnimTime = 0f;
-			bannerWaitTime = bannerWaitTimeMax;
-			bannerTransitioningOn = true;
 			fontSize = 0.4f;
 
 			texture_neutral = content.Load<Texture2D>(textureFolder + "achievement_neutral");
@@ -68,75 +50,25 @@ namespace TKara
 		}
 
 		/// <summary>
-		/// Queues the banner for an achievement earned for the first time, as the base queues its
-		/// announcement.
-		/// </summary>
-		public override void Add(int achivementType, bool isOnline, bool skipAnnouncement)
-		{
-			bool announce = !skipAnnouncement && !HasAchievement(achivementType) && !AchievementInfo[achivementType].Hidden;
-
-			base.Add(achivementType, isOnline, skipAnnouncement);
-
-			if (announce)
-			{
-				banners.Add(achivementType);
-			}
-		}
-
-		/// <summary>
-		/// Runs the base queue and the banner's own.
-		/// </summary>
-		public new void Update(float elapsedTime)
-		{
-			base.Update(elapsedTime);
-
-			if (banners.Count > 0)
-			{
-				if (bannerTransitioningOn)
-				{
-					bannerAnimTime = Math.Min(1f, bannerAnimTime + elapsedTime * 2);
-					if (bannerAnimTime == 1)
-					{
-						bannerWaitTime -= elapsedTime;
-						if (bannerWaitTime <= 0)
-						{
-							bannerTransitioningOn = false;
-							bannerWaitTime = bannerWaitTimeMax;
-						}
-					}
-				}
-				else
-				{
-					bannerAnimTime = Math.Max(0f, bannerAnimTime - elapsedTime * 2);
-					if (bannerAnimTime == 0)
-					{
-						banners.RemoveAt(0);
-						bannerTransitioningOn = true;
-					}
-				}
-			}
-		}
-
-		/// <summary>
-		/// The banner slides down from the top edge: the achievement's image on the left, the
-		/// "unlocked" line and the achievement's name beside it.
+		/// The banner of the base's announcement queue slides down from the top edge: the
+		/// achievement's image on the left, the "unlocked" line and the achievement's name beside it.
 		/// </summary>
 		public override void Draw(SpriteBatch spriteBatch)
 		{
-			if (banners.Count == 0 || bannerAnimTime <= 0)
+			if (announcements.Count == 0 || animTime <= 0)
 				return;
 
-			AchievementInfo info = AchievementInfo[banners[0]];
+			AchievementInfo info = AchievementInfo[announcements[0]];
 
-			Color clr = boxColor * bannerAnimTime;
-			Color clrBorder = boxBorderColor * bannerAnimTime;
-			Color textColor = new Color(237, 233, 173) * bannerAnimTime;
+			Color clr = boxColor * animTime;
+			Color clrBorder = boxBorderColor * animTime;
+			Color textColor = new Color(237, 233, 173) * animTime;
 
 			float dpiScale = GameSettings.Global.DPIScale;
 			int width = Math.Min((int)(bannerWidth * dpiScale), Math.Min(GameSettings.Global.screenResolution.X, GameSettings.Global.screenResolution.Y));
 			int height = (int)(bannerHeight * dpiScale);
 
-			Rectangle box = new Rectangle((GameSettings.Global.screenResolution.X - width) / 2, (int)(-height + (height + borderWidth) * bannerAnimTime), width, height);
+			Rectangle box = new Rectangle((GameSettings.Global.screenResolution.X - width) / 2, (int)(-height + (height + borderWidth) * animTime), width, height);
 
 			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null);
 
@@ -147,7 +79,7 @@ namespace TKara
 			Texture2D image = info.Texture != null ? info.Texture : texture_neutral;
 			float imageSize = box.Height - 8f;
 			float imageScale = imageSize / Math.Max(image.Width, image.Height);
-			spriteBatch.Draw(image, new Vector2(box.X + 4, box.Y + box.Height * 0.5f), null, Color.White * bannerAnimTime, 0f, new Vector2(0f, image.Height * 0.5f), imageScale, SpriteEffects.None, 0f);
+			spriteBatch.Draw(image, new Vector2(box.X + 4, box.Y + box.Height * 0.5f), null, Color.White * animTime, 0f, new Vector2(0f, image.Height * 0.5f), imageScale, SpriteEffects.None, 0f);
 
 			float textLeft = box.X + 4 + imageSize + 8;
 			float textWidth = box.Right - 4 - textLeft;

@@ -115,9 +115,9 @@ namespace TKara
 				lastNrOfUnlockedBlocks = GameSettings.unlockedBlocks.Count;
 			}
 
-			// The upper bound is exclusive, so rndValue runs from 0 to the total inclusive; a
-			// value equal to the total matches no type and falls back to ID 0, which must exist.
-			int rndValue = RandomMath.Random.Next(0, totalChanceFactor + 1);
+			// The upper bound is exclusive, so rndValue runs from 0 to the total less one and
+			// always lands on an unlocked type.
+			int rndValue = RandomMath.Random.Next(0, totalChanceFactor);
 			currentChanceFactor = 0;
 
 			for(int i = 0; i < GameSettings.unlockedBlocks.Count; i++)

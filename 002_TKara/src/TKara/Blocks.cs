@@ -1625,12 +1625,12 @@ namespace TKara
 
                     int bf = _blocks[x, _blocksSize.Y - 1];
 
-                    if (bf < 0 && bf == bt)
+                    if (bf >= 0 && bf == bt)
                     {
                         int b2 = _blocks[x, _blocksSize.Y - 2];
                         int b2f = _blocks[x, 1];
 
-                        if (b2 < 0 && b2 == bt && b2f < 0 && b2f == bt)
+                        if (b2 >= 0 && b2 == bt && b2f >= 0 && b2f == bt)
                         {
                             return true;
                         }
@@ -1638,12 +1638,12 @@ namespace TKara
                         int b3 = _blocks[x, _blocksSize.Y - 3];
                         int b3f = _blocks[x, 2];
 
-                        if (b2 < 0 && b2 == bt && b3 < 0 && b3 == bt)
+                        if (b2 >= 0 && b2 == bt && b3 >= 0 && b3 == bt)
                         {
                             return true;
                         }
 
-                        if (b2f < 0 && b2f == bt && b3f < 0 && b3f == bt)
+                        if (b2f >= 0 && b2f == bt && b3f >= 0 && b3f == bt)
                         {
                             return true;
                         }
@@ -1707,12 +1707,12 @@ namespace TKara
 
                     int bf = _blocks[_blocksSize.X - 1, y];
 
-                    if (bf < 0 && bf == bt)
+                    if (bf >= 0 && bf == bt)
                     {
                         int b2 = _blocks[_blocksSize.X - 2, y];
                         int b2f = _blocks[1, y];
 
-                        if (b2 < 0 && b2 == bt && b2f < 0 && b2f == bt)
+                        if (b2 >= 0 && b2 == bt && b2f >= 0 && b2f == bt)
                         {
                             return true;
                         }
@@ -1720,12 +1720,12 @@ namespace TKara
                         int b3 = _blocks[_blocksSize.X - 3, y];
                         int b3f = _blocks[2, y];
 
-                        if (b2 < 0 && b2 == bt && b3 < 0 && b3 == bt)
+                        if (b2 >= 0 && b2 == bt && b3 >= 0 && b3 == bt)
                         {
                             return true;
                         }
 
-                        if (b2f < 0 && b2f == bt && b3f < 0 && b3f == bt)
+                        if (b2f >= 0 && b2f == bt && b3f >= 0 && b3f == bt)
                         {
                             return true;
                         }

@@ -23,12 +23,13 @@ namespace TKara
             if (AdHelperBase.Current != null)
                 AdHelperBase.Current.UpdateVisibleAds();
 
-            // Length stands for "all offers". Every type except ads gets its own column.
+            // Length stands for "all offers". The puzzle pack and every pack a planet is sold as
+            // get their own column.
             if (_inAppPurchase == InAppPurchaseType.length)
             {
                 for (int i = 0; i < (int)InAppPurchaseType.length; i++)
                 {
-                    if (i == (int)InAppPurchaseType.ads)
+                    if (i != (int)InAppPurchaseType.Puzzle1 && !System.Array.Exists(GameSettings.Global.CampaignPlanets, p => p.inAppPurchaseType == i))
                         continue;
 
                     categories.Add(new PivotMenuSystem.BuyPivot(this, (InAppPurchaseType)i));

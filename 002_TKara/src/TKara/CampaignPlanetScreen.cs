@@ -640,12 +640,11 @@ namespace TKara
             for (int i = 0; i < missionDots.Count; i++)
             {
                 MissionDot current = missionDots[i];
-                // The start dot is always unlocked but clears unlockNext, so the dot after it is
-                // unlocked here only if it has stars of its own.
+                // The start dot is always unlocked and opens the dot after it.
                 if (current.MapIndex == -2) // Start dot
                 {
                     current.Locked = false;
-                    unlockNext = false;
+                    unlockNext = true;
                     continue;
                 }
 

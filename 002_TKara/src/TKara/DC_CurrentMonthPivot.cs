@@ -55,8 +55,7 @@ namespace TKara
 		{
 			float scale = TKara.GameSettings.Global.MenuScale;
 			base.Draw(_spriteBatch, _position, _alpha, _selected);
-			// DayData is not null-checked here, although the constructor allows null.
-			if ((this.DayData.day <= System.DateTime.Now.Day))
+			if ((this.DayData != null) && (this.DayData.day <= System.DateTime.Now.Day))
 			{
 				bool isDone = (this.DayData.nrofcdone >= this.DayData.nrofctotal);
 				Microsoft.Xna.Framework.Rectangle iconSrcRec = (isDone ? this.ico_done_srcRec : this.ico_play_srcRec);
@@ -173,7 +172,8 @@ namespace TKara
 		private void pivotitem_Selected(object sender, System.EventArgs e)
 		{
 			DC_CurrentMonthPivotItem item = ((DC_CurrentMonthPivotItem)(sender));
-			if ((item.DayData.day > System.DateTime.Now.Day))
+			// A day missing from the reply has no data and, like a future day, is not opened.
+			if ((item.DayData == null) || (item.DayData.day > System.DateTime.Now.Day))
 			{
 				return;
 			}

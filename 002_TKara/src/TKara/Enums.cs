@@ -11,25 +11,27 @@ namespace TKara
         Time = TimeAttack,
         TimeMode = TimeAttack,
         TimeTrial = TimeAttack,
+        Normal = TimeAttack,
+        ScoreAttack = TimeAttack,
+        Survival = TimeAttack,
         DirectHit = 1,
         LimitedMoves = 2,
         Puzzle,
-        None,
-        Normal,
-        ScoreAttack,
-        Survival
+        None
     }
 
     /// <summary>
-    /// What finishes a level. None is the endless game; LevelMoves and WinOnPieceCount are the
-    /// names older code reads (see WinCondition).
+    /// What finishes a level. None is the endless game, also read as LevelMoves and Score (levels
+    /// won by points); WinOnPieceCount is a name older code reads (see WinCondition). The values
+    /// from CollectColor on are numbers in challenge data and tile names.
     /// </summary>
     public enum WinConditions
     {
         None = 0,
         Endless = None,
-        Score,
-        CollectColor,
+        LevelMoves = None,
+        Score = None,
+        CollectColor = 2,
         CollectStars,
         CollectScore,
         CollectCombos,
@@ -38,7 +40,6 @@ namespace TKara
         MarkedExplosion,
         Inplace,
         RemoveLocks,
-        LevelMoves,
         WinOnPieceCount
     }
 

@@ -4674,10 +4674,10 @@ namespace TKara
                                             if (share.OnNetwork[j])
                                             {
                                                 // For the other types, every set network flag on
-                                                // every entry adds list.Count times the amount. Two
-                                                // entries that are each shared on one network give 2
-                                                // * 2 * amount.
-                                                SocialPoints += (list.Count * SocialPointsAmount[i]);
+                                                // every entry adds the amount once. Two entries
+                                                // that are each shared on one network give 2 *
+                                                // amount.
+                                                SocialPoints += SocialPointsAmount[i];
                                             }
                                         }
                                     }

@@ -131,7 +131,7 @@ namespace TKara
         /// Maps each drag slot to an index in InputStateBase.TouchStates. HandleInput treats -1 as
         /// a free slot and releases a slot back to -1 when its touch lifts.
         /// </summary>
-        private int[] mouseTouchIndex = new int[GameSettings.MaxSimDrags];
+        private int[] mouseTouchIndex = Enumerable.Repeat(-1, GameSettings.MaxSimDrags).ToArray();
         private bool[] isMousePressed = new bool[GameSettings.MaxSimDrags];
         private Vector2[] mousePosition = new Vector2[GameSettings.MaxSimDrags];
         private Vector2[] mouseDownPosition = new Vector2[GameSettings.MaxSimDrags];
@@ -1178,10 +1178,10 @@ namespace TKara
                                     {
                                         nrOfPuzzlesComplete++;
                                         int moves = savedPuzzle.BestMoves;
-                                        // For the saved entries, the moves just made are used
-                                        // instead of the saved best when the new result is better,
-                                        // or when the current puzzle has never been completed.
-                                        if ((GameSettings.score == 100 && GameSettings.moves < moves) || GameSettings.CurrentSavedPuzzle.BestTimePlayed == 0)
+                                        // For the current puzzle's saved entry, the moves just made
+                                        // are used instead of the saved best when the new result is
+                                        // better, or when it has never been completed.
+                                        if (savedPuzzle.Name == GameSettings.CurrentPuzzle.Name && ((GameSettings.score == 100 && GameSettings.moves < moves) || GameSettings.CurrentSavedPuzzle.BestTimePlayed == 0))
                                             moves = GameSettings.moves;
                                         if (moves <= GameSettings.CurrentPuzzle.MedalMaxMoves[0])
                                             nrOfPuzzlesInGold++;

@@ -117,9 +117,13 @@ namespace TKara
 
                 nextArrowSourceRectangle = GameSettings.Global.MenuMaterial.GetTileByName("messageArrowNext").SourceRectangle;
 
-                lockTexture = GameSettings.ObjectMaterial.GetTileByName("lock").SourceRectangle;
-                // The lock page always shows a pattern with a single lock.
-                lockPattern = LevelHelper.GetLockPattern(1);
+                // The lock page is shown only in game, where the game's tile atlas is loaded.
+                if (inGame)
+                {
+                    lockTexture = GameSettings.ObjectMaterial.GetTileByName("lock").SourceRectangle;
+                    // The lock page always shows a pattern with a single lock.
+                    lockPattern = LevelHelper.GetLockPattern(1);
+                }
             }
 
 		    backTexture = _content.Load<Texture2D>(GameSettings.Global.texturesFolder+"/Menu/messageHelp");

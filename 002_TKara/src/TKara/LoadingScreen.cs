@@ -69,30 +69,30 @@ namespace TKara
                 loadStarted = true;
                 // Precedence: daily challenge, then puzzle by name, then a single challenge ID,
                 // then the campaign map.
+                GameplayScreen gameplayScreen;
                 if (dailyChallange != null)
                 {
                     // Adding below the top keeps the loading screen on top while it fades out.
-                    this.ScreenManager.AddScreenBelowTop(new GameplayScreen(dailyChallange));
+                    this.ScreenManager.AddScreenBelowTop(gameplayScreen = new GameplayScreen(dailyChallange));
                 }
                 else
                     if (gameMode == GameMode.Puzzle)
                     {
-                        this.ScreenManager.AddScreenBelowTop(new GameplayScreen(gameMode, puzzleName));
+                        this.ScreenManager.AddScreenBelowTop(gameplayScreen = new GameplayScreen(gameMode, puzzleName));
                     }
                     else
                         if (campaignMap == null)
                         {
-                            this.ScreenManager.AddScreenBelowTop(new GameplayScreen(gameMode, challengeID));
+                            this.ScreenManager.AddScreenBelowTop(gameplayScreen = new GameplayScreen(gameMode, challengeID));
                         }
                         else
                         {
-                            this.ScreenManager.AddScreenBelowTop(new GameplayScreen(gameMode, campaignMap));
+                            this.ScreenManager.AddScreenBelowTop(gameplayScreen = new GameplayScreen(gameMode, campaignMap));
                         }
                 if (fromtombstone == true)
                 {
-                    // Index 0 is expected to be the newly added gameplay screen; the state restore
-                    // depends on that order.
-                    this.ScreenManager.GetScreens()[0].applicationResumeTombstoning();
+                    // The newly added gameplay screen restores its state.
+                    gameplayScreen.applicationResumeTombstoning();
                 }
             }
         }

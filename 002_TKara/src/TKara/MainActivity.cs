@@ -29,6 +29,10 @@ namespace TKara
 			
 			base.OnCreate(bundle);
 			
+			// A launch from a notification carries the notification's argument as an extra.
+			GameBase.FromToast_args				= Intent.GetStringExtra("args");
+			GameBase.FromToast					= GameBase.FromToast_args != null;
+			
 			var g								= new TeakGame();
 			// The game provides its own Android view through its services, and it must be set as
 			// content before Run.

@@ -949,7 +949,9 @@ namespace TKara
 			Color btnTextAltColor = new Color(208, 200, 152) * contentAlphaTime;
             if (GameSettings.multiplayer_ID > 0)
             {
-                if (GameSettings.Global.GlobalServicesManager.Turn_CurrentData != null)
+                // The scores are drawn once Update has made their arrays: a panel opened during
+                // another screen's Update is drawn before its own first Update.
+                if (GameSettings.Global.GlobalServicesManager.Turn_CurrentData != null && turn_last_score != null)
                 {
                     float animValue = turn_newuser_anim;
 

@@ -542,7 +542,7 @@ namespace TKara
 			{
 				if (data_to.scores != null && data_to.scores.Length > difi) 
 					if (data_new.scores[difi] == null) data_new.scores[difi] = data_to.scores[difi];
-					else data_new.scores[difi].AddRange(data_to.scores[difi]);
+					else if (data_to.scores[difi] != null) data_new.scores[difi].AddRange(data_to.scores[difi]);
 			}
 
 			if (data_new.planethelp_s == null || data_new.planethelp_s.Length == 0)
@@ -719,8 +719,22 @@ namespace TKara
 			base.LoadUserDataComplete(_loadedData, _setasactive);
 		}
 		
+		/// <summary>
+		/// Reads the saved boards of the three score attack modes, so playing a mode again goes on
+		/// from its board.
+		/// </summary>
 		public void LoadGameModeProgress()
 		{
+			string userid = GameSettings.Global.ServiceManager.LastServiceID_nonnull;
+			for (int gm = 0; gm < 3; gm++)
+			{
+				string puzzlename = ((GameMode)gm).ToString();
+				if (!SavedPuzzles.ContainsKey(userid + "_" + puzzlename))
+				{
+					SavedPuzzleBinary savedPuzzle = new SavedPuzzleBinary(null, puzzlename, userid, SaveFileType.TroubleBlock);
+					if (savedPuzzle.Loaded) SavedPuzzles.Add(userid + "_" + puzzlename, savedPuzzle);
+				}
+			}
 		}
 
 

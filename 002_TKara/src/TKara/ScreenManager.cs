@@ -201,6 +201,8 @@ namespace TKara
 			{
 				AdHelperBase.Current.HandleInput(input);
 			}
+			// A tap on the notice is taken before the screens see it.
+			NotificationManager.HandleInput(input);
 
 			base.UpdateContent(elapsedTime);
 

@@ -202,7 +202,7 @@ namespace TKara
         /// <param name="challengeID">Challenge ID</param>
         public void SaveStats(ScreenManager screenManager, int score, int moves, int currentLevel, float elapsedTime, int challengeID)
         {
-            // This is reset on every call, and nothing in this method ever sets it to true.
+            // Reset on every call; set below when the score beats the best of the local list.
             IsNewHighscore = false;
             // Turn-based multiplayer games are not recorded here, either locally or on
             // leaderboards.
@@ -243,6 +243,7 @@ namespace TKara
                     scoreEntry.UserName = "Me";
                 }
                 ScoreboardEntry entry = new ScoreboardEntry(scoreEntry);
+                IsNewHighscore = score > (GameSettings.Global.LocalScores[(int)GameSettings.gameMode].Count > 0 ? GameSettings.Global.LocalScores[(int)GameSettings.gameMode][0].score_raw : 0);
                 GameSettings.Global.LocalScores[(int)GameSettings.gameMode].Add(entry);
                 // The list is sorted before trimming so that only the ten best entries survive,
                 // given the ordering of CompareScores.

@@ -90,10 +90,8 @@ namespace TKara.PivotMenuSystem
             int nrOfRequiredAchievements = GameSettings.Global.IsPhone ? 2 : 4;
 
             // Completed achievements are taken first, in random order, and not-completed ones only
-            // fill the rest; each pick is removed so none repeats. If both pools together hold
-            // fewer than the required count, Random.Next(0, 0) returns 0 and indexing the empty
-            // list throws.
-            while (achivements.Count < nrOfRequiredAchievements)
+            // fill the rest; each pick is removed so none repeats, until both pools are empty.
+            while (achivements.Count < nrOfRequiredAchievements && completedAchievements.Count + notCompletedAchievements.Count > 0)
             {
                 if (completedAchievements.Count > 0)
                 {
@@ -206,7 +204,7 @@ namespace TKara.PivotMenuSystem
             base.ResolutionChanged();
 
             // set position based on texture size and location
-            if (achievementInfo != null)
+            if (achievementInfo != null && achievementInfo.Texture != null)
             {
                 // Pivot and offset centre the achievement texture on the square tile, scaled by
                 // the menu scale.

@@ -140,7 +140,8 @@ namespace TKara.PivotMenuSystem
                                     new InAppPurchaseManagerBase.ProductListingEventHandler(this.OnProductListing);
             }
             
-            content.Unload();
+            if (content != null)
+                content.Unload();
             content = null;
 
             for (int i = 0; i < 3; i++)

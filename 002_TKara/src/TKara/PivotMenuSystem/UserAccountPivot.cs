@@ -69,8 +69,11 @@ namespace TKara.PivotMenuSystem
             if (Global.SaveManager.IsMergingUser)
                 return;
             // The service manager sees the signed-out player on its next check, saves and loads
-            // the offline user; the home screen closes now.
+            // the offline user; the home screen closes now. A user signed in with a password (no
+            // Google Play player) is signed out here.
             Global.ServiceManager.play_SignOut();
+            if (string.IsNullOrEmpty(Global.ServiceManager.LastServiceID))
+                Global.GlobalServicesManager.GlobalServices_SignOut(false, true);
             motherScreen.ExitScreen();
         }
 
