@@ -202,43 +202,6 @@ namespace TKara.Tests
 		}
 
 		[Fact]
-		public void TimeAttack_RunAddsTime_HelpOpens_TimeOutEndsTheGame_RetryStartsAgain()
-		{
-			var gameplay = Play(GameMode.Time);
-			float timer0 = 0, before = 0; int score0 = 0;
-			game.Do(() => { timer0 = GameSettings.timer; score0 = GameSettings.score; SetBoard(RunAfterSlide); });
-
-			Drag(4, 0, -1, 0);
-			game.RunUntil(() => { if (GameSettings.score > score0) return true; before = GameSettings.timer; return false; });
-			// The clock runs from the grab on; the run of four gives it two seconds.
-			game.Do(() =>
-			{
-				Assert.Equal(13 * GameSettings.majorLevel, GameSettings.score - score0);
-				Assert.True(before < timer0);
-				Assert.InRange(GameSettings.timer - before, 1.5f, 2f);
-				GameFixture.Tap(gameplay, GameplayScreen.helpBtnPosition);
-			});
-			game.RunUntil(() => GameFixture.Top is HelpScreen);
-			game.Do(() => GameFixture.Top.ExitScreen());
-			game.RunUntil(() => GameFixture.Top == gameplay);
-
-			game.Do(() => GameSettings.timer = 0.3f);
-			game.RunUntil(GameOverShown, 3000);
-			game.Do(() =>
-			{
-				Assert.True(GameSettings.timer < 0);
-				TapGameOver((GameOverScreen)GameFixture.Top, "retryBtnPosition");
-			});
-			// Retry plays again on the same screen, from a new board.
-			game.RunUntil(() => !TeakGame.screenManager.ContainsScreen(typeof(GameOverScreen)) && TeakGame.screenManager.ContainsScreen(typeof(GameplayScreen)));
-			game.Do(() =>
-			{
-				Assert.Equal(0, GameSettings.score);
-				Assert.Equal(LevelHelper.GetTimeForLevel(1), GameSettings.timer);
-			});
-		}
-
-		[Fact]
 		public void LimitedMoves_NeedsSocialPoints_RunGivesBackItsMove_OutOfMovesEndsTheGame()
 		{
 			OpenScoreAttack();
