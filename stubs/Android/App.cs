@@ -137,10 +137,10 @@ namespace Android.App
             else ThreadPool.QueueUserWorkItem(_ => d(state));
         }
 
-        /// <summary>Called by the game's Update.</summary>
+        /// <summary>Called by the game's Update: runs what was posted before it began; what those post waits for the next Update.</summary>
         internal void RunPending()
         {
-            while (queue.TryDequeue(out var item))
+            for (int count = queue.Count; count > 0 && queue.TryDequeue(out var item); count--)
                 item.Item1(item.Item2);
         }
     }

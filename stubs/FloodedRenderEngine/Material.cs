@@ -1,4 +1,4 @@
-// Stand-in for the FloodedRenderEngine renderer (not available here): a tile atlas material; tile names without a known rectangle get a cell covering the whole texture.
+// Stand-in for the FloodedRenderEngine renderer (not available here): a tile atlas material; tile names without a known rectangle get a cell of the size the name ends in (menutile_150x150), else one covering the whole texture.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -44,7 +44,7 @@ namespace FloodedRenderEngine
             return material;
         }
 
-        /// <summary>The tile of that name; never null: a name with no rectangle gets a cell covering the whole texture.</summary>
+        /// <summary>The tile of that name; never null: a name with no rectangle gets a cell of the size it ends in, else one covering the whole texture.</summary>
         public MaterialTile GetTileByName(string name)
         {
             lock (tilesByName)
@@ -52,7 +52,9 @@ namespace FloodedRenderEngine
                 MaterialTile tile;
                 if (!tilesByName.TryGetValue(name, out tile))
                 {
-                    tile = new MaterialTile { SourceRectangle = bounds, TileIndex = Tiles.Length };
+                    System.Text.RegularExpressions.Match size = System.Text.RegularExpressions.Regex.Match(name, @"_(\d+)x(\d+)$");
+                    Rectangle cell = size.Success ? new Rectangle(0, 0, int.Parse(size.Groups[1].Value), int.Parse(size.Groups[2].Value)) : bounds;
+                    tile = new MaterialTile { SourceRectangle = cell, TileIndex = Tiles.Length };
                     MaterialTile[] tiles = Tiles;
                     Array.Resize(ref tiles, tiles.Length + 1);
                     tiles[tiles.Length - 1] = tile;

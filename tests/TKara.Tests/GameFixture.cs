@@ -90,6 +90,30 @@ namespace TKara.Tests
 			Assert.True(met, "not reached after " + maxFrames + " frames; top screen: " + Top);
 		}
 
+		/// <summary>
+		/// The pivot screen scrolled (as a swipe would) to the start of the item's category, until
+		/// it is fully in and the whole item shows on the screen (or, for an item larger than the
+		/// screen, its start).
+		/// </summary>
+		internal void ScrollTo(SharedClasses.PivotMenuSystem.PivotMenuScreenBase screen, Func<SharedClasses.PivotMenuSystem.PivotMenuItem> item)
+		{
+			int scrolledFrames = 0;
+			RunUntil(() =>
+			{
+				var at = Field<Microsoft.Xna.Framework.Vector2>(item(), "lastDrawPosition");
+				var pivot = Field<SharedClasses.PivotMenuSystem.PivotCategory>(item(), "motherPivot");
+				var size = pivot.MenuItemSize * GameSettings.Global.MenuScale * new Microsoft.Xna.Framework.Vector2(item().Width, item().Height);
+				var screenSize = GameSettings.Global.screenResolution;
+				if (screen.TransitionPosition == 0 && at.X >= 0 && at.Y >= 0 && (at.X + size.X <= screenSize.X && at.Y + size.Y <= screenSize.Y || scrolledFrames++ > 30)) return true;
+				var categories = Field<System.Collections.Generic.List<SharedClasses.PivotMenuSystem.PivotCategory>>(screen, "categories");
+				float start = System.Linq.Enumerable.Sum(System.Linq.Enumerable.TakeWhile(categories, c => c != pivot), c => c.Width + Field<float>(screen, "spacing"));
+				var to = screen.scrollDirection == SharedClasses.PivotMenuSystem.PivotMenuScreenBase.ScrollDirection.Horizontal ? new Microsoft.Xna.Framework.Vector2(start, 0) : new Microsoft.Xna.Framework.Vector2(0, start);
+				foreach (var name in new[] { "scrollPosition", "wantedScrollPosition" })
+					typeof(SharedClasses.PivotMenuSystem.PivotMenuScreenBase).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(screen, to);
+				return false;
+			});
+		}
+
 		public static GameScreenBase Top
 		{
 			get { var screens = TeakGame.screenManager?.GetScreens(); return screens?.Length > 0 ? screens[screens.Length - 1] : null; }

@@ -31,7 +31,8 @@ namespace TKara.Tests
 		/// </summary>
 		void TapItem(Func<PivotMenuItem> item)
 		{
-			game.RunUntil(() => GameFixture.Top.TransitionPosition == 0 && item() != null && Drawn(item()).X >= 0);
+			game.RunUntil(() => GameFixture.Top.TransitionPosition == 0 && item() != null);
+			game.ScrollTo((PivotMenuScreenBase)GameFixture.Top, item);
 			game.Do(() =>
 			{
 				var size = GameFixture.Field<PivotCategory>(item(), "motherPivot").MenuItemSize * GameSettings.Global.MenuScale;
@@ -187,6 +188,7 @@ namespace TKara.Tests
 				manager.Add(type);
 			});
 			string expected = (earned + 1) + "/" + manager.NrOfVisibleAchievements;
+			game.ScrollTo((PivotMenuScreenBase)GameFixture.Top, () => tile);
 			game.RunUntil(() => GameFixture.Field<string>(tile, "achievementProgressString") == expected);
 			game.Do(() => Assert.Contains((int)type, GameFixture.Field<List<int>>(manager, "announcements")));
 		}

@@ -133,6 +133,32 @@ namespace TKara.Tests
 		}
 
 		[Fact]
+		public void GooglePlayPlayer_SignsIn_ProfileShowsHim_SignOutGoesOffline()
+		{
+			Offline();
+			string player = Unique("gp");
+			Environment.SetEnvironmentVariable("TKARA_PLAYER", player);
+			game.Do(() => Service.TryOpenUserScreen());
+			// A first sign-in on a device with offline progress asks whether to copy it: not now.
+			game.RunUntil(() => Service.OnlineUser != null || GameFixture.Top is CommonMsgScreenBase box && GameFixture.Field<string>(box, "title") == StringsBase.Get("user_merge_title"));
+			if (Service.OnlineUser == null) game.Do(() => Answer((CommonMsgScreenBase)GameFixture.Top, "no"));
+			game.RunUntil(() => Service.OnlineUser != null && Services.Turn_ListsCatched > DateTime.MinValue && GameFixture.Field<Dictionary<string, SavedData>>(Services, "cloud_saves") != null);
+
+			Assert.Equal(Service.play_UserId, Service.LastServiceID);
+			Assert.Contains(player, Service.LastServiceID);
+			Assert.Equal(player, Service.OnlineUser.DisplayName);
+			var home = OpenProfile<UserHomeScreen>();
+			Assert.Contains(GameFixture.Field<List<PivotCategory>>(home, "categories").OfType<UserAccountPivot>().SelectMany(c => GameFixture.Field<List<PivotMenuItem>>(c, "menuItems")),
+				i => GameFixture.Field<string>(i, "name") == player);
+
+			game.Do(() => Select(Item(home, StringsBase.Get("user_signout"))));
+			game.RunUntil(() => Messages().Contains(StringsBase.Get("user_signedout")) && GameSettings.Global.SaveManager.UserDataLoaded);
+			Assert.Null(Service.OnlineUser);
+			Assert.True(string.IsNullOrEmpty(Service.LastServiceID));
+			Offline();
+		}
+
+		[Fact]
 		public void CreatedUser_SignsInWithItsPassword()
 		{
 			Offline();

@@ -84,8 +84,8 @@ namespace TKara.Tests
 			return (GameSettings.PuzzlePosition + new Vector2(x + 0.5f, y + 0.5f) * new Vector2(GameSettings.tileSize.X, GameSettings.tileSize.Y)) * GameSettings.Global.Scale;
 		}
 
-		/// <summary>A finger put on the cell, moved by the given number of tiles and lifted.</summary>
-		void Drag(int x, int y, int dx, int dy)
+		/// <summary>A finger put on the cell, moved dx, dy tiles and lifted; eachFrame runs in every frame of it.</summary>
+		void Drag(int x, int y, int dx, int dy, Action eachFrame = null)
 		{
 			int id = touchId++;
 			Vector2 start = Vector2.Zero, end = Vector2.Zero;
@@ -94,14 +94,15 @@ namespace TKara.Tests
 				start = CellCenter(x, y);
 				end = CellCenter(x + dx, y + dy);
 				Touch(id, TouchLocationState.Pressed, start);
+				eachFrame?.Invoke();
 			});
 			int steps = 3 * Math.Max(Math.Abs(dx), Math.Abs(dy));
 			for (int i = 1; i <= steps; i++)
 			{
 				float part = i / (float)steps;
-				game.Do(() => Touch(id, TouchLocationState.Moved, Vector2.Lerp(start, end, part)));
+				game.Do(() => { Touch(id, TouchLocationState.Moved, Vector2.Lerp(start, end, part)); eachFrame?.Invoke(); });
 			}
-			game.Do(() => Touch(id, TouchLocationState.Released, end));
+			game.Do(() => { Touch(id, TouchLocationState.Released, end); eachFrame?.Invoke(); });
 		}
 
 		/// <summary>(x + 3y) mod 5: no two neighbours alike, so no run and no move anywhere.</summary>
@@ -199,6 +200,44 @@ namespace TKara.Tests
 			int score = 0;
 			game.Do(() => { score = GameSettings.score; Assert.True(GameSettings.movesLeft < 0); });
 			ContinueShowsScoreInLocalBoard(GameMode.DirectHit, score);
+		}
+
+		[Fact]
+		public void TimeAttack_RunAddsTime_HelpOpens_TimeOutEndsTheGame_RetryStartsAgain()
+		{
+			var gameplay = Play(GameMode.Time);
+			float timer0 = 0, before = 0; int score0 = 0;
+			game.Do(() => { timer0 = GameSettings.timer; score0 = GameSettings.score; SetBoard(RunAfterSlide); });
+
+			Func<bool> scored = () => { if (GameSettings.score > score0) return true; before = GameSettings.timer; return false; };
+			Drag(4, 0, -1, 0, () => scored());
+			game.RunUntil(scored);
+			// The clock runs from the grab on; the run of four gives it two seconds.
+			game.Do(() =>
+			{
+				Assert.Equal(13 * GameSettings.majorLevel, GameSettings.score - score0);
+				Assert.True(before < timer0);
+				Assert.InRange(GameSettings.timer - before, 1.5f, 2f);
+				GameFixture.Tap(gameplay, GameplayScreen.helpBtnPosition);
+			});
+			game.RunUntil(() => GameFixture.Top is HelpScreen);
+			game.Do(() => GameFixture.Top.ExitScreen());
+			game.RunUntil(() => GameFixture.Top == gameplay);
+
+			game.Do(() => GameSettings.timer = 0.3f);
+			game.RunUntil(GameOverShown, 3000);
+			game.Do(() =>
+			{
+				Assert.True(GameSettings.timer < 0);
+				TapGameOver((GameOverScreen)GameFixture.Top, "retryBtnPosition");
+			});
+			// Retry plays again on the same screen, from a new board.
+			game.RunUntil(() => !TeakGame.screenManager.ContainsScreen(typeof(GameOverScreen)) && TeakGame.screenManager.ContainsScreen(typeof(GameplayScreen)));
+			game.Do(() =>
+			{
+				Assert.Equal(0, GameSettings.score);
+				Assert.Equal(LevelHelper.GetTimeForLevel(1), GameSettings.timer);
+			});
 		}
 
 		[Fact]

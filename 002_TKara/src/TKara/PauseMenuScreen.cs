@@ -1352,9 +1352,9 @@ namespace TKara
 			
 
 
-			// Unlike the same check in HandleInput, this does not test CurrentSavedPuzzle for
-			// null.
-			if ((GameSettings.gameMode == GameMode.Puzzle && GameSettings.score < 100) || (GameSettings.winCondition != WinConditions.Final && !GameSettings.CurrentSavedPuzzle.MapObjectiveComplete))
+			// The same check as in HandleInput (a battle's board is not there until its turn data
+			// is).
+			if ((GameSettings.gameMode == GameMode.Puzzle && GameSettings.score < 100) || (GameSettings.winCondition != WinConditions.Final && GameSettings.CurrentSavedPuzzle != null && !GameSettings.CurrentSavedPuzzle.MapObjectiveComplete))
 			{
 				Vector2 resumePos = GameplayScreen.menuBtnPosition + new Vector2(GameplayScreen.transitionXOffset, GameplayScreen.transitionYOffset);
 				string resumeWord = (GameSettings.gameMode == GameMode.Puzzle  ? StringsBase.Get("com_resume") : StringsBase.Get("com_resume")).ToUpper();
