@@ -682,7 +682,7 @@ namespace SharedClasses
 
                 if(!challenges_updateNews)
                 {
-                    if (Challenges_MyTurn != null) { foreach (ChallengeData m in Challenges_MyTurn) { if (m != null && m.isNews) { Challenges_HasNews++; break; } } }
+                    if (Challenges_MyTurn != null) { foreach (ChallengeData m in Challenges_MyTurn) { if (m != null && m.isNews) { Challenges_HasNews++; } } }
                     if (Challenges_Waiting != null) { foreach (ChallengeData w in Challenges_Waiting) { if (w != null && w.isNews) { Challenges_HasNews++; } } }
                     if (Challenges_Completed != null) { foreach (ChallengeData c in Challenges_Completed) { if (c != null && c.isNews) { Challenges_HasNews++; } } }
                 }

@@ -164,7 +164,7 @@ namespace SharedClasses
 
 				int yOffset = 0;
 				if (AdHelperBase.Current != null && AdHelperBase.Current.Active && AdHelperBase.Current.DisplayAds) {
-					if (AdHelperBase.Current.activeAdPos == AdHelperBase.adPos.landscapeBottom || AdHelperBase.Current.activeAdPos == AdHelperBase.adPos.landscapeBottom) {
+					if (AdHelperBase.Current.activeAdPos == AdHelperBase.adPos.landscapeBottom || AdHelperBase.Current.activeAdPos == AdHelperBase.adPos.smallBottom) {
 						// Lifts the box above a bottom banner ad so it isn't covered.
 						yOffset = AdHelperBase.Current.AdHeight;
 					}
