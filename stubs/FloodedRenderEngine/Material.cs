@@ -1,4 +1,4 @@
-// Stand-in for the FloodedRenderEngine renderer (not available here): a tile atlas material; tile names without a known rectangle get a cell of the size the name ends in (menutile_150x150), else one covering the whole texture.
+// Stand-in for the FloodedRenderEngine renderer (not available here): a tile atlas material; tile names without a known rectangle get a cell of the size the name ends in (menutile_150x150); "blank", the solid tile callers stretch by pixels, is one pixel; any other covers the whole texture.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -44,7 +44,7 @@ namespace FloodedRenderEngine
             return material;
         }
 
-        /// <summary>The tile of that name; never null: a name with no rectangle gets a cell of the size it ends in, else one covering the whole texture.</summary>
+        /// <summary>The tile of that name; never null: a name with no rectangle gets a cell of the size it ends in, "blank" one pixel, else one covering the whole texture.</summary>
         public MaterialTile GetTileByName(string name)
         {
             lock (tilesByName)
@@ -53,7 +53,7 @@ namespace FloodedRenderEngine
                 if (!tilesByName.TryGetValue(name, out tile))
                 {
                     System.Text.RegularExpressions.Match size = System.Text.RegularExpressions.Regex.Match(name, @"_(\d+)x(\d+)$");
-                    Rectangle cell = size.Success ? new Rectangle(0, 0, int.Parse(size.Groups[1].Value), int.Parse(size.Groups[2].Value)) : bounds;
+                    Rectangle cell = size.Success ? new Rectangle(0, 0, int.Parse(size.Groups[1].Value), int.Parse(size.Groups[2].Value)) : name == "blank" ? new Rectangle(0, 0, 1, 1) : bounds;
                     tile = new MaterialTile { SourceRectangle = cell, TileIndex = Tiles.Length };
                     MaterialTile[] tiles = Tiles;
                     Array.Resize(ref tiles, tiles.Length + 1);
