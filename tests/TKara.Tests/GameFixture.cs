@@ -87,7 +87,7 @@ namespace TKara.Tests
 			bool met = false;
 			for (int i = 0; i < maxFrames && !met; i++)
 				Do(() => met = condition());
-			Assert.True(met, "not reached after " + maxFrames + " frames; top screen: " + Top);
+			Assert.True(met, "not reached after " + maxFrames + " frames; top screen: " + Top + (Top is CommonMsgScreenBase box ? " \"" + Field<string>(box, "title") + ": " + Field<string>(box, "message") + "\"" : ""));
 		}
 
 		/// <summary>
