@@ -26,11 +26,15 @@ namespace TKara.Tests
 		static PivotMenuItem Item(GameScreenBase screen, string name) => Categories(screen).SelectMany(Items).First(i => Name(i) == name);
 
 		/// <summary>A tap inside the tile where it was last drawn.</summary>
-		/// <summary>The screen scrolled to show the item, then a tap on it.</summary>
+		/// <summary>
+		/// The screen scrolled to show the item, then a tap near its lower right corner (the blank
+		/// placeholder back button covers the upper left of the screen).
+		/// </summary>
 		void TapItem(GameScreenBase screen, PivotMenuItem item)
 		{
 			game.ScrollTo((PivotMenuScreenBase)screen, () => item);
-			game.Do(() => GameFixture.Tap(screen, GameFixture.Field<Vector2>(item, "lastDrawPosition") + new Vector2(10, 10)));
+			var size = GameFixture.Field<PivotCategory>(item, "motherPivot").MenuItemSize * GameSettings.Global.MenuScale * new Vector2(item.Width, item.Height);
+			game.Do(() => GameFixture.Tap(screen, GameFixture.Field<Vector2>(item, "lastDrawPosition") + size - new Vector2(5, 5)));
 		}
 
 		static void TapButton(GameScreenBase msg, string id)
@@ -49,7 +53,7 @@ namespace TKara.Tests
 		DC_DayScreen OpenToday()
 		{
 			game.ToMainMenu();
-			Environment.SetEnvironmentVariable("TKARA_PLAYER", "dc_player");
+			Environment.SetEnvironmentVariable("TKARA_PLAYER", "dcplayer");
 			game.Do(() => GameSettings.Global.ServiceManager.TrySignIn(false, false, true));
 			game.RunUntil(() => GameSettings.Global.ServiceManager.OnlineUser != null && Idle && GameFixture.Top.TransitionPosition == 0, 1500);
 			TapItem(GameFixture.Top, Item(GameFixture.Top, StringsBase.Get("dc_dailychallenges")));
