@@ -96,11 +96,13 @@ TEXTURES = [
     ("Textures/Fonts/Score_UI", 13 * 17, 25),
     ("Textures/Fonts/Score", 13 * 52, 90),
     # Material atlases (Textures\Tiles\<name>), loaded by the renderer stand-in's Material.
-    ("Textures/Tiles/MenuTiles", 256, 256),
-    ("Textures/Tiles/MenuTiles_low", 256, 256),
+    # The menu atlases' icons and buttons whose names give no size get the whole texture: the
+    # size of a touch button.
+    ("Textures/Tiles/MenuTiles", 64, 64),
+    ("Textures/Tiles/MenuTiles_low", 64, 64),
     ("Textures/Tiles/GameTiles", 256, 256),
     ("Textures/Tiles/GameTiles_low", 256, 256),
-    ("Textures/Tiles/MenuBattle", 256, 256),
+    ("Textures/Tiles/MenuBattle", 64, 64),
     ("Textures/Tiles/menu_campaign_tiles", 256, 256),
     ("Textures/Tiles/MenuPuzzleTiles", 256, 256),
     ("Textures/Tiles/GreenField", 256, 256),

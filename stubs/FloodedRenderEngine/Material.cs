@@ -1,4 +1,4 @@
-// Stand-in for the FloodedRenderEngine renderer (not available here): a tile atlas material; tile names without a known rectangle get a cell of the size the name ends in (menutile_150x150); "blank", the solid tile callers stretch by pixels, is one pixel; any other covers the whole texture.
+// Stand-in for the FloodedRenderEngine renderer (not available here): a tile atlas material; tile names without a known rectangle get a cell of the size the name gives (menutile_310x150_dark; "full" is the 472 px height of menutile_310xfull; the battle lists' row menuitem_long is as wide as two cells and their gap and half a cell high); "blank", the solid tile callers stretch by pixels, is one pixel; any other covers the whole texture (the menu atlases' placeholders are the size of a touch button).
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -18,6 +18,9 @@ namespace FloodedRenderEngine
         public MaterialTile[] Tiles = new MaterialTile[0];
 
         private readonly Dictionary<string, MaterialTile> tilesByName = new Dictionary<string, MaterialTile>();
+
+        /// <summary>Cells whose names give no size, as their callers lay them out (FriendsPivot, BattlesPivotBase: rows of 150x75 cells).</summary>
+        static readonly Dictionary<string, Rectangle> knownCells = new Dictionary<string, Rectangle> { { "menuitem_long", new Rectangle(0, 0, 310, 75) } };
         private Rectangle bounds;
 
         /// <summary>
@@ -44,7 +47,7 @@ namespace FloodedRenderEngine
             return material;
         }
 
-        /// <summary>The tile of that name; never null: a name with no rectangle gets a cell of the size it ends in, "blank" one pixel, else one covering the whole texture.</summary>
+        /// <summary>The tile of that name; never null: a name with no rectangle gets a cell of the size it gives, "blank" one pixel, else one covering the whole texture.</summary>
         public MaterialTile GetTileByName(string name)
         {
             lock (tilesByName)
@@ -52,8 +55,8 @@ namespace FloodedRenderEngine
                 MaterialTile tile;
                 if (!tilesByName.TryGetValue(name, out tile))
                 {
-                    System.Text.RegularExpressions.Match size = System.Text.RegularExpressions.Regex.Match(name, @"_(\d+)x(\d+)$");
-                    Rectangle cell = size.Success ? new Rectangle(0, 0, int.Parse(size.Groups[1].Value), int.Parse(size.Groups[2].Value)) : name == "blank" ? new Rectangle(0, 0, 1, 1) : bounds;
+                    System.Text.RegularExpressions.Match size = System.Text.RegularExpressions.Regex.Match(name, @"_(\d+)x(\d+|full)");
+                    Rectangle cell = knownCells.ContainsKey(name) ? knownCells[name] : size.Success ? new Rectangle(0, 0, int.Parse(size.Groups[1].Value), size.Groups[2].Value == "full" ? 472 : int.Parse(size.Groups[2].Value)) : name == "blank" ? new Rectangle(0, 0, 1, 1) : bounds;
                     tile = new MaterialTile { SourceRectangle = cell, TileIndex = Tiles.Length };
                     MaterialTile[] tiles = Tiles;
                     Array.Resize(ref tiles, tiles.Length + 1);

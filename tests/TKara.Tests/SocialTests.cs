@@ -122,12 +122,21 @@ namespace TKara.Tests
 		static IList Queue() { return (IList)typeof(NotificationManagerBase).GetField("notifications", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
 
 		[Theory]
-		[InlineData(GameSettings.social_notification_itemtype, 0, typeof(SocialScreen))]
-		[InlineData("battle", 7, typeof(ChallengesScreen))]
-		public void Notice_SlidesIn_TapOpensItsScreen(string itemType, int itemId, Type opens)
+		[InlineData(GameSettings.social_notification_itemtype, 0, typeof(SocialScreen), false)]
+		[InlineData("battle", 7, typeof(ChallengesScreen), false)]
+		[InlineData(GameSettings.social_notification_itemtype, 0, typeof(SocialScreen), true)]
+		public void Notice_SlidesIn_TapOpensItsScreen(string itemType, int itemId, Type opens, bool onTitleScreen)
 		{
 			game.ToMainMenu();
 			SignIn();
+			if (onTitleScreen)
+				// The title screen as the game starts: no menu opened yet, so no menu's font loaded.
+				game.Do(() =>
+				{
+					foreach (var screen in TeakGame.screenManager.GetScreens()) TeakGame.screenManager.RemoveScreen(screen);
+					PivotCategory.font = null;
+					TeakGame.screenManager.AddScreen(new IntroScreen());
+				});
 			// A fresh manager, as the screen manager makes one when it loads: only this notice is queued.
 			NotificationManager notices = null;
 			game.Do(() =>
@@ -143,6 +152,8 @@ namespace TKara.Tests
 			game.Do(() => addTouchEvent.Invoke(null, new object[] { 1, TouchLocationState.Released, at }));
 			game.RunUntil(() => GameFixture.Top?.GetType() == opens);
 			game.RunUntil(() => Queue().Count == 0 && ServicesIdle(), 300);
+			// Back leads to the main menu beneath.
+			Assert.Single(TeakGame.screenManager.GetScreens(), s => s is MainMenuScreen && !s.IsExiting);
 		}
 
 		[Theory]

@@ -378,6 +378,11 @@ namespace TKara
                     if (!TeakGame.screenManager.ContainsScreen(typeof(GameplayScreen)) && !TeakGame.screenManager.ContainsScreen(typeof(SocialScreen)))
                     {
                         TeakGame.screenManager.ExitScreens(typeof(MainMenuScreen));
+                        // As a launch from a notification does: the main menu lies under the
+                        // screen (from the title screen there is none yet) and loads the menus' font.
+                        BackgroundScreen.LoadSpaceContent(TeakGame.screenManager.Content);
+                        if (!TeakGame.screenManager.ContainsScreen(typeof(MainMenuScreen)))
+                            TeakGame.screenManager.AddScreen(new MainMenuScreen());
                         TeakGame.screenManager.AddScreen(new SocialScreen());
                     }
                 }
