@@ -178,8 +178,14 @@ namespace TKara.Tests
 		public void DirectHit_SlideMakingARunClearsAndScores_StuckBoardsTakeTheLivesToGameOver()
 		{
 			var gameplay = Play(GameMode.DirectHit);
-			int score0 = 0;
-			game.Do(() => { score0 = GameSettings.score; GameSettings.ComboMultiplier = 1; SetBoard(RunAfterSlide); });
+			int score0 = 0, chance4 = 0;
+			// Type 4 is kept out of the refill, so a 4 left in the run's cells means it was not cleared.
+			game.Do(() =>
+			{
+				score0 = GameSettings.score; GameSettings.ComboMultiplier = 1; SetBoard(RunAfterSlide);
+				chance4 = GameSettings.CurrentPuzzle.BlockTypeData[4].ChanceFactor;
+				GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(4, 0);
+			});
 
 			Drag(4, 0, -1, 0);
 			game.RunUntil(() => GameSettings.score > score0);
@@ -187,6 +193,7 @@ namespace TKara.Tests
 			{
 				Assert.Equal(13 * GameSettings.majorLevel, GameSettings.score - score0);
 				Assert.NotEqual(4, Blocks.blocks[3][1].FullBlockType % 1000);
+				GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(4, chance4);
 			});
 
 			// Each check of a board with no move costs a life; past the last one the game is over.
