@@ -229,13 +229,15 @@ namespace SharedClasses {
         private void GetProductListingCompleted(ProductsData _productsData) {
             isGettingProducts = false;
 
-            if (this.OnProductListingEvent != null) {
+            // read once: a store screen closing on the game thread may unhook it meanwhile
+            ProductListingEventHandler onProductListingEvent = this.OnProductListingEvent;
+            if (onProductListingEvent != null) {
 
                 ProductListingEventArgs e = new ProductListingEventArgs();
                 e.productsData = _productsData;
 
                 // notify of retrieved product listing
-                OnProductListingEvent(this, e);
+                onProductListingEvent(this, e);
             }
         }
 
