@@ -338,6 +338,7 @@ public class GlobalServicesManager : GlobalServicesManagerBase
             Turn_CurrentData_decoded = new DecodedTurnData();
 
             Turn_CurrentData_decoded.dataindex = _dataindex;
+            Turn_CurrentData_decoded.turnid = _turnid;
             Turn_CurrentData_decoded.isLoading = true;
             Turn_CurrentData_decoded.Completed = false;
             Turn_CurrentData_decoded.FirstPlayerUserId = GameSettings.Global.ServiceManager.OnlineUserID;
