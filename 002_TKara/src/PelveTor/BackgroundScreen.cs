@@ -205,7 +205,7 @@ namespace TKara
 				Color pilarColor = Color.White;
 				// The left pillar sits 100 units left of the grid, or halfway to the screen edge
 				// when the grid is nearer the edge than 200 units.
-				float x1 = (float)Math.Min(
+				float x1 = (float)Math.Max(
 					GameSettings.PuzzleGridPosition.X - 100, 
 					GameSettings.PuzzleGridPosition.X * 0.5f) * GameSettings.Global.Zoom + 
 					GameplayScreen.transitionXOffset;
@@ -224,7 +224,7 @@ namespace TKara
 						if (m == 1)
 						{
 							// Mirrors the left pillar's distance from the right screen edge.
-							float x2 = GameSettings.Global.screenResolution.X - (float)Math.Min(
+							float x2 = GameSettings.Global.screenResolution.X - (float)Math.Max(
 								GameSettings.PuzzleGridPosition.X - 100, 
 								GameSettings.PuzzleGridPosition.X * 0.5f) * GameSettings.Global.Zoom + 
 								GameplayScreen.transitionXOffset;
