@@ -14,7 +14,7 @@ namespace TKara.PivotMenuSystem
     // Methods
 
         public BuyScreenPictureItem(PivotCategory _motherPivot, Texture2D _texture, Rectangle? _sourceRectangle, Rectangle _backSourceRectangle)
-            : base(null, _motherPivot, _texture, new Rectangle?(Rectangle.Empty), _backSourceRectangle)
+            : base(null, _motherPivot, _texture, _sourceRectangle, _backSourceRectangle)
         {
         }
 
