@@ -340,9 +340,9 @@ namespace SharedClasses
 
 					if (GameSettings.Global.LoadingTexture != null)
 					{
-						// The texture is drawn centred on the screen and faded with the screen's
-						// TransitionAlpha, not with loadAlpha.
-						screenManager.SpriteBatch.Draw(GameSettings.Global.LoadingTexture, new Vector2(GameSettings.Global.screenResolution.X * 0.5f, GameSettings.Global.screenResolution.Y * 0.5f), null, new Color(1f, 1f, 1f) * (1f - TransitionPosition), 0, new Vector2(GameSettings.Global.LoadingTexture.Width * 0.5f, GameSettings.Global.LoadingTexture.Height * 0.5f), GameSettings.Global.Scale, SpriteEffects.None, 0);
+						// The texture is drawn centred on the screen at full opacity, not with
+						// loadAlpha.
+						screenManager.SpriteBatch.Draw(GameSettings.Global.LoadingTexture, new Vector2(GameSettings.Global.screenResolution.X * 0.5f, GameSettings.Global.screenResolution.Y * 0.5f), null, new Color(1f, 1f, 1f), 0, new Vector2(GameSettings.Global.LoadingTexture.Width * 0.5f, GameSettings.Global.LoadingTexture.Height * 0.5f), GameSettings.Global.Scale, SpriteEffects.None, 0);
 					}
 					else
 					{
