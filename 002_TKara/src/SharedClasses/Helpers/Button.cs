@@ -27,7 +27,14 @@ namespace SharedClasses.Helpers
         private string title;
         public string Title
         {
-            set { title = value; }
+            set
+            {
+                title = value;
+                if (title != null)
+                {
+                    titleOrigin = font.MeasureString(title) * 0.5f;
+                }
+            }
         }
         private Vector2 titleOrigin;
         private SpriteFont font;
@@ -107,11 +114,13 @@ namespace SharedClasses.Helpers
             title = _title;
             if (title != null)
             {
-                // The title is centred with its measured half-size; changing Title later does not
-                // re-measure it.
+                // The title is centred with its measured half-size; changing Title later
+                // re-measures it.
                 titleOrigin = _font.MeasureString(title) * 0.5f;
             }
             scale = 1f;
+            fillColor = Color.White;
+            touchFillColor = Color.White;
             backTexture = _backTexture;
             backSourceRectangle = _backSourceRectangle;
             
@@ -141,6 +150,8 @@ namespace SharedClasses.Helpers
             // Scale starts at 1 so the Scale setter below sees a change and applies _scale to
             // size, font and touch area.
             scale = 1f;
+            fillColor = Color.White;
+            touchFillColor = Color.White;
             backTexture = _backTexture;
             backSourceRectangle = _backSourceRectangle;
 
