@@ -34,8 +34,8 @@ namespace SharedClasses
             switch (buttonType)
             {
                 case MessageBoxButton.OK:
-                    // OK and YesNo have no negative button. Here a cancel title only adds a button
-                    // with no result. Dismissing the dialog that way never calls the handler.
+                    // OK and YesNo have no negative button; only OKCancel and YesNoCancel add one,
+                    // which answers Cancel.
                     cancelTitle = "";
                     buttonTexts = new string[] { _okTitle };
                     break;
@@ -67,9 +67,12 @@ namespace SharedClasses
 
                 if (cancelTitle.Length > 0)
                 {
-                    alert.SetNegativeButton(cancelTitle, delegate
+                    alert.SetNegativeButton(cancelTitle, delegate(object sender, DialogClickEventArgs e)
                     {
-                        return;
+                        if (handler != null)
+                            handler(sender, new MessageBoxEventArgs() { Result = MessageBoxResult.Cancel });
+                        alert = null;
+                        handler = null;
                     }
                     );
                     buttonIndex++;
