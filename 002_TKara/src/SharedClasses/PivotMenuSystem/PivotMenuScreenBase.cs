@@ -365,19 +365,23 @@ namespace SharedClasses.PivotMenuSystem
                         {
                             picat.HandleInput(input, tmpPos);
                         }
-                        if (scrollDirection == ScrollDirection.Horizontal)
+                        // Categories with zero width take no space, matching the layout in Draw.
+                        if (picat.Width != 0f)
                         {
-                            tmpPos.X += picat.Width + spacing;
+                            if (scrollDirection == ScrollDirection.Horizontal)
+                            {
+                                tmpPos.X += picat.Width + spacing;
+                            }
+                            else
+                            {
+                                tmpPos.Y += picat.Width + spacing;
+                            }
+                            // totalWidth is the extent along the scroll axis in either direction; the
+                            // trailing spacing is removed after the loop.
+                            this.totalWidth += picat.Width + spacing;
                         }
-                        else
-                        {
-                            tmpPos.Y += picat.Width + spacing;
-                        }
-                        // totalWidth is the extent along the scroll axis in either direction; the
-                        // trailing spacing is removed after the loop.
-                        this.totalWidth += picat.Width + spacing;
                     }
-                    if (categories.Count > 0)
+                    if (this.totalWidth > 0)
                         this.totalWidth -= spacing;
                     if (refresh_TotalWidth)
                     {
