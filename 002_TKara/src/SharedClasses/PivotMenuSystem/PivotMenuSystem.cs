@@ -537,6 +537,9 @@ namespace SharedClasses.PivotMenuSystem
 
 			int trueDrawIndex = 0;
 
+			if (menuItems == null)
+				return;
+
 			int j = menuItems.Count;
             for (int i = 0; i < j; i++)
             {
@@ -595,6 +598,9 @@ namespace SharedClasses.PivotMenuSystem
                 return;
 
             if (alpha == 0)
+                return;
+
+            if (menuItems == null)
                 return;
 
             foreach( PivotMenuItem m in menuItems)
@@ -719,6 +725,7 @@ namespace SharedClasses.PivotMenuSystem
 
                     if (x + menuitem.Width > maxColumns)
                     {
+                        drawIndex += maxColumns - x;
                         y++;
                         x = 0;
                     }
