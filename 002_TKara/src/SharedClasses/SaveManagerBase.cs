@@ -835,6 +835,7 @@ namespace SharedClasses
                 }
                 catch (Exception e)
                 {
+                    loadSuccess = false;
                 }
                 if (loadstream != null)
                 {
