@@ -511,13 +511,17 @@ namespace SharedClasses
                     {
                         // A failed, canceled or empty download leaves no texture, and the next
                         // call tries again.
-                        if (!e.Cancelled && e.Error == null && e.Result != null && e.Result.Length > 0)
+                        try
                         {
-                            MemoryStream ms = new MemoryStream(e.Result);
-                            avatar_texture = Texture2D.FromStream(_graphicsdevice, ms);
-                            hasDownloadedAvatar = true;
-                            hasDownloadedAvatar_serviceid = GetServiceIDString();
+                            if (!e.Cancelled && e.Error == null && e.Result != null && e.Result.Length > 0)
+                            {
+                                MemoryStream ms = new MemoryStream(e.Result);
+                                avatar_texture = Texture2D.FromStream(_graphicsdevice, ms);
+                                hasDownloadedAvatar = true;
+                                hasDownloadedAvatar_serviceid = GetServiceIDString();
+                            }
                         }
+                        catch { }
                         isDownloadingAvatar = false;
                     };
                     web.DownloadDataAsync(uri);
