@@ -196,7 +196,10 @@ namespace SharedClasses.Social {
 			if (_imagepath != null) {
 				// Images come from the app assets under "Content/" and are sent as PNG.
 				using (Stream st = Game.Activity.Assets.Open("Content/" + _imagepath)) {
-					item.Images.Add(new ImageData(st, "image/png"));
+					MemoryStream ms = new MemoryStream();
+					st.CopyTo(ms);
+					ms.Position = 0;
+					item.Images.Add(new ImageData(ms, "image/png"));
 				}
 			}
 
