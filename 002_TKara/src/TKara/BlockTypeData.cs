@@ -63,6 +63,15 @@ namespace TKara
 			Add(blockType, new BlockType(blockType, score, startTile, nrofTiles, tilesPerRow, 0, canBeRemoved, -1, null, null, false, 0, 0, false, -1, 1));
 		}
 
+		private bool AnyUnlockedBlockCapped()
+		{
+			for(int i = 0; i < GameSettings.unlockedBlocks.Count; i++)
+			{
+				if(!this[GameSettings.unlockedBlocks[i]].AllowMoreBlocks) return true;
+			}
+			return false;
+		}
+
 		private void UpdateMaxKeyValue(int blockID)
 		{
 			if(blockID > MaxKeyValue)	MaxKeyValue = blockID;
@@ -97,9 +106,9 @@ namespace TKara
 
 			int currentChanceFactor = 0;
 
-			// The total is summed again when a weight or cap changes or when the unlocked list
-			// grows or shrinks.
-			if(updateChanceFactor || lastNrOfUnlockedBlocks != GameSettings.unlockedBlocks.Count)
+			// The total is summed again when a weight or cap changes, when the unlocked list
+			// grows or shrinks, or when any unlocked type is at its cap.
+			if(updateChanceFactor || lastNrOfUnlockedBlocks != GameSettings.unlockedBlocks.Count || AnyUnlockedBlockCapped())
 			{
 				updateChanceFactor = false;
 
