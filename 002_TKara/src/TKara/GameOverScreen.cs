@@ -134,14 +134,14 @@ namespace TKara
                     // puzzle. Each achievement is tested against the match count of that block's
                     // Type.
                     BlockType blockType = GameSettings.CurrentPuzzle.BlockTypeData[7];
-                    if (GameSettings.blockTypeMatches[blockType.Type] >= 10)
+                    if (GameSettings.blockTypeMatches.Count > blockType.Type && GameSettings.blockTypeMatches[blockType.Type] >= 10)
                         ScreenManager.AchievementManager.Add(AchievementType.Crosser);
                 }
 
                 if (!ScreenManager.AchievementManager.HasAchievement(AchievementType.Survivor))
                 {
                     BlockType blockType = GameSettings.CurrentPuzzle.BlockTypeData[16];
-                    if (GameSettings.blockTypeMatches[blockType.Type] >= 1)
+                    if (GameSettings.blockTypeMatches.Count > blockType.Type && GameSettings.blockTypeMatches[blockType.Type] >= 1)
                         ScreenManager.AchievementManager.Add(AchievementType.Survivor);
                 }
             }
@@ -150,7 +150,7 @@ namespace TKara
                 if (!ScreenManager.AchievementManager.HasAchievement(AchievementType.Squared))
                 {
                     BlockType blockType = GameSettings.CurrentPuzzle.BlockTypeData[8];
-                    if (GameSettings.blockTypeMatches[blockType.Type] >= 10)
+                    if (GameSettings.blockTypeMatches.Count > blockType.Type && GameSettings.blockTypeMatches[blockType.Type] >= 10)
                         ScreenManager.AchievementManager.Add(AchievementType.Squared);
                 }
             }
