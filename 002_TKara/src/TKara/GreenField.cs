@@ -173,7 +173,7 @@ namespace TKara
                 Rectangle currRect = skyTexture;
                 // The last tile is clipped to the remaining width in source pixels. The +1 absorbs
                 // rounding, so there is no one-pixel gap at the right edge.
-                currRect.Width = Math.Min(currRect.Width, (int)((GameSettings.Global.screenResolution.X + 1 - x) / screenScale));
+                currRect.Width = Math.Max(1, Math.Min(currRect.Width, (int)((GameSettings.Global.screenResolution.X + 1 - x) / screenScale)));
                 spriteBatch.Draw(backgroundMaterial.Texture, new Vector2(x, GameplayScreen.transitionYOffset * backLayerSpeedScale), currRect, whiteColor, 0.0f, new Vector2(), screenScale, SpriteEffects.None, 0);
                 // The step is truncated to whole pixels, so neighbouring tiles never leave a
                 // subpixel seam.
@@ -183,7 +183,7 @@ namespace TKara
             for (int x = 0; x < GameSettings.Global.screenResolution.X; )
             {
                 Rectangle currRect = backgroundTexture;
-                currRect.Width = Math.Min(currRect.Width, (int)((GameSettings.Global.screenResolution.X + 1 - x) / screenScale));
+                currRect.Width = Math.Max(1, Math.Min(currRect.Width, (int)((GameSettings.Global.screenResolution.X + 1 - x) / screenScale)));
                 // The ground is anchored by its bottom edge (origin at the texture height) to the
                 // screen bottom. It moves at half the transition speed for parallax.
                 spriteBatch.Draw(backgroundMaterial.Texture, new Vector2(x + GameplayScreen.transitionXOffset * 0.5f, GameSettings.Global.screenResolution.Y + GameplayScreen.transitionYOffset * 0.5f), currRect, whiteColor, 0.0f, new Vector2(0, (float)backgroundTexture.Height), screenScale, SpriteEffects.None, 0);
