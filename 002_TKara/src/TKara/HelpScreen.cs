@@ -404,10 +404,12 @@ namespace TKara
                         if(headerText != null)
                             ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, headerText, messagePosition, separatorColor, 0f, Vector2.Zero, headerScale, SpriteEffects.None, 0f);
 
-                        // Moves down by the header's scaled height plus a 20-unit gap. This runs
-                        // even when headerText is null.
-                        messagePosition.Y += ScreenManager.Font.MeasureString(headerText).Y * headerScale + 20 * scale;
-                        ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, infoText, messagePosition, colorWhite * TransitionAlpha, 0f, Vector2.Zero, infoTextScale, SpriteEffects.None, 0f);
+                        // Moves down by the header's scaled height plus a 20-unit gap. This is
+                        // skipped when headerText is null.
+                        if (headerText != null)
+                            messagePosition.Y += ScreenManager.Font.MeasureString(headerText).Y * headerScale + 20 * scale;
+                        if (infoText != null)
+                            ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, infoText, messagePosition, colorWhite * TransitionAlpha, 0f, Vector2.Zero, infoTextScale, SpriteEffects.None, 0f);
 
                         // Thin vertical separator, 3 by 320 scaled units, set right of centre
                         // between the text column and the help images.
