@@ -265,7 +265,7 @@ namespace TKara
 				return sparkPositions;
 			}
 
-			return new List<int[]>();
+			return sparkPositions;
 		}
 
 		/// <summary>
