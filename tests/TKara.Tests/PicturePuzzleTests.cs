@@ -114,8 +114,8 @@ namespace TKara.Tests
 			var turns = new List<(bool row, int line)>();
 			for (int i = 0; i < 200; i++)
 			{
-				int line = random.Next(0, GameSettings.nrOfBlocks.X);
-				turns.Add((random.Next(0, 2) == 1, line));
+				bool row = random.Next(0, 2) == 1;
+				turns.Add((row, random.Next(0, row ? GameSettings.nrOfBlocks.Y : GameSettings.nrOfBlocks.X)));
 			}
 			var slides = new List<(bool, int, int)>();
 			for (int end = turns.Count, start; end > 0; end = start)

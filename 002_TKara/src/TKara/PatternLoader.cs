@@ -139,8 +139,8 @@ namespace TKara
                 // exactly the same multiset of tiles.
                 for (int i = 0; i < 200; i++)
                 {
-                    int nr = RandomMath.Random.Next(0, blocks.Length);
                     int row = RandomMath.Random.Next(0, 2);
+                    int nr = RandomMath.Random.Next(0, row == 1 ? blocks[0].Length : blocks.Length);
                     int x = 0;
                     int y = 0;
                     // row == 1 fixes the inner index to nr and walks the outer index; row == 0
