@@ -41,7 +41,7 @@ namespace TKara.PivotMenuSystem
 		{
             this.gamemode_srcRec = Rectangle.Empty;
             this.gamemodestring = ToGameModeTitle(_battleInfo.mapName);
-            this.gamemodestring_pivot = new Vector2(0, TeakGame.screenManager.Font.MeasureString(this.gamemodestring).Y * 0.5f);
+            this.gamemodestring_pivot = (this.gamemodestring != null) ? new Vector2(0, TeakGame.screenManager.Font.MeasureString(this.gamemodestring).Y * 0.5f) : Vector2.Zero;
 
             // mapName holds the game mode as a numeric string. Convert throws on text that is not
             // a number, and leaves the source rectangle Empty for unknown modes.
