@@ -60,7 +60,8 @@ namespace TKara.PivotMenuSystem
 
             // Only the width is kept (Y is zeroed), so the percent text is right-aligned at
             // completedOffset.
-            completedPivot = TeakGame.screenManager.FontBold.MeasureString(puzzleListItem.Completed) * new Vector2(1, 0);
+            if (puzzleListItem.Completed != null)
+                completedPivot = TeakGame.screenManager.FontBold.MeasureString(puzzleListItem.Completed) * new Vector2(1, 0);
 
 
             //STARS
@@ -232,8 +233,8 @@ namespace TKara.PivotMenuSystem
             {
                 _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(_position.X + (motherPivot.MenuItemSize.X * 0.5f) * GameSettings.Global.MenuScale, _position.Y + (motherPivot.MenuItemSize.Y * 0.5f) * GameSettings.Global.MenuScale), PicturePuzzlePivot.lockedPuzzle, col, 0, new Vector2(PicturePuzzlePivot.lockedPuzzle.Width * 0.5f, PicturePuzzlePivot.lockedPuzzle.Height * 0.5f), GameSettings.Global.MenuScale, SpriteEffects.None, 0.45f);
             }
-            // An empty string skips drawing, but a null Completed would throw here.
-            if (percentCompleted.Length > 0)
+            // A null or empty string skips drawing.
+            if (!string.IsNullOrEmpty(percentCompleted))
             {
                 _spriteBatch.DrawString(TeakGame.screenManager.FontBold, percentCompleted, _position + completedOffset, new Color(229, 221, 209) * _alpha, 0, completedPivot, GameSettings.Global.MenuScale * 0.38f, SpriteEffects.None, 0.1f);
             }
