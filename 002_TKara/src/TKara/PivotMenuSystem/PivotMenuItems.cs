@@ -163,12 +163,12 @@ namespace TKara.PivotMenuSystem
             {
                 _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, _position, ico_newSrcRec, Color.White * _alpha, 0, Vector2.Zero, GameSettings.Global.MenuScale, SpriteEffects.None, 0);
             }
-            // Challenges take priority over Turn games when both are enabled; the count comes from
-            // whichever is in use.
+            // Challenges take priority over Turn games when both have games waiting; the count comes
+            // from whichever list has them.
             if ((GameSettings.Global.GlobalServicesManager.UseChallenges && GameSettings.Global.GlobalServicesManager.Challenges_MyTurn != null && GameSettings.Global.GlobalServicesManager.Challenges_MyTurn.Length > 0) ||
                 (GameSettings.Global.GlobalServicesManager.UseTurn && GameSettings.Global.GlobalServicesManager.Turn_MyTurn != null && GameSettings.Global.GlobalServicesManager.Turn_MyTurn.Length > 0))
             {
-                int myTurnsNr = GameSettings.Global.GlobalServicesManager.UseChallenges ? GameSettings.Global.GlobalServicesManager.Challenges_MyTurn.Length : GameSettings.Global.GlobalServicesManager.Turn_MyTurn.Length;
+                int myTurnsNr = (GameSettings.Global.GlobalServicesManager.UseChallenges && GameSettings.Global.GlobalServicesManager.Challenges_MyTurn != null && GameSettings.Global.GlobalServicesManager.Challenges_MyTurn.Length > 0) ? GameSettings.Global.GlobalServicesManager.Challenges_MyTurn.Length : GameSettings.Global.GlobalServicesManager.Turn_MyTurn.Length;
                 // The formatted text and its size are rebuilt only when the count changes,
                 // avoiding a MeasureString each frame.
                 if (myturns_string == null || myTurnsNr != last_nrofturns)
