@@ -80,7 +80,7 @@ namespace TKara
         {
             return new Puzzle() { AssetName = this.AssetName, PatternData = this.PatternData.Clone() as int [], PuzzleDimensions = this.PuzzleDimensions, MusicCueName = this.MusicCueName,
                                     AmbienceCueName = this.AmbienceCueName, Name = this.Name, MedalMaxMoves = this.MedalMaxMoves, TileSize = this.TileSize,
-                                    texture = this.Texture, TextureName = this.TextureName, Background = this.Background };
+                                    texture = this.Texture, TextureName = this.TextureName, Background = this.Background, TilesPerRow = this.TilesPerRow };
         }
 
         public Puzzle(){
