@@ -796,9 +796,9 @@ namespace TKara
 		{
 			
 			SavedPuzzleBinary result = null;
-			if (SavedPuzzles.ContainsKey(puzzleName))
+			if (SavedPuzzles.ContainsKey(GameSettings.Global.ServiceManager.LastServiceID_nonnull + "_" + puzzleName))
 			{
-				result = SavedPuzzles[puzzleName];
+				result = SavedPuzzles[GameSettings.Global.ServiceManager.LastServiceID_nonnull + "_" + puzzleName];
 			}
 			else
 			{
