@@ -460,8 +460,7 @@ namespace TKara
 
         /// <summary>
         /// Save writes the whole object as UTF-16 XML to "&lt;userName&gt;_&lt;name&gt;.data". Any
-        /// exception is swallowed, so the method always returns true, even when nothing was
-        /// written.
+        /// exception is swallowed, and the method returns false when the file was not written.
         /// </summary>
         public bool Save(StorageContainerUniversal sc)
         {
@@ -473,48 +472,52 @@ namespace TKara
                 shouldDisposeContainer = false;
             string extension = ".data";
             string fullPath = Path.Combine(sc.ContentPath, userName + "_" + name + extension);
+            bool saved = false;
             try
             {
+                // LockedBlocks and KillerBlocks are XmlIgnore, so their Point and Vector3
+                // forms have to be rebuilt before serializing, or stale values would be
+                // written.
+                LockedBlocksReal = new List<Point>();
+                for (int i = 0; i < this.LockedBlocks.Count; i++)
+                {
+                    LockedBlocksReal.Add(new Point(this.LockedBlocks[i].x, this.LockedBlocks[i].y));
+                }
+                KillerBlocksReal = new List<Vector3>();
+                for (int i = 0; i < this.KillerBlocks.Count; i++)
+                {
+                    // killInMoves is kept in Z, and Load reads Z back as the third
+                    // KillerBlock argument.
+                    KillerBlocksReal.Add(new Vector3(this.KillerBlocks[i].x, this.KillerBlocks[i].y, this.KillerBlocks[i].killInMoves));
+                }
+                var buffer = new MemoryStream();
+                var settings = new XmlWriterSettings();
+                // Both Load paths read the file with XmlReader, which picks up this encoding
+                // from the XML declaration.
+                settings.Encoding = Encoding.Unicode;
+                using (var writer = XmlWriter.Create(buffer, settings))
+                {
+                    var serializer = new XmlSerializer(typeof(SavedPuzzle));
+                    serializer.Serialize(writer, this);
+                    writer.Close();
+                }
+                byte[] bytes = buffer.ToArray();
                 // The existing file is deleted before CreateFile, so the new content replaces the
                 // old file rather than being written over the start of it.
                 if (sc.FileExists(fullPath, GameSettings.Global.SaveManager.SupportRoamingSettings))
                     sc.DeleteFile(fullPath, GameSettings.Global.SaveManager.SupportRoamingSettings);
                 using (var s = sc.CreateFile(fullPath, GameSettings.Global.SaveManager.SupportRoamingSettings))
                 {
-                    var settings = new XmlWriterSettings();
-                    // Both Load paths read the file with XmlReader, which picks up this encoding
-                    // from the XML declaration.
-                    settings.Encoding = Encoding.Unicode;
-                    using (var writer = XmlWriter.Create(s, settings))
-                    {
-                        // LockedBlocks and KillerBlocks are XmlIgnore, so their Point and Vector3
-                        // forms have to be rebuilt before serializing, or stale values would be
-                        // written.
-                        LockedBlocksReal = new List<Point>();
-                        for (int i = 0; i < this.LockedBlocks.Count; i++)
-                        {
-                            LockedBlocksReal.Add(new Point(this.LockedBlocks[i].x, this.LockedBlocks[i].y));
-                        }
-                        KillerBlocksReal = new List<Vector3>();
-                        for (int i = 0; i < this.KillerBlocks.Count; i++)
-                        {
-                            // killInMoves is kept in Z, and Load reads Z back as the third
-                            // KillerBlock argument.
-                            KillerBlocksReal.Add(new Vector3(this.KillerBlocks[i].x, this.KillerBlocks[i].y, this.KillerBlocks[i].killInMoves));
-                        }
-
-                        var serializer = new XmlSerializer(typeof(SavedPuzzle));
-                        serializer.Serialize(writer, this);
-                        writer.Close();
-                    }
+                    s.Write(bytes, 0, bytes.Length);
                     s.Close();
                 }
+                saved = true;
             }
             catch
             { }
             if (shouldDisposeContainer)
                 sc.Dispose();
-            return true;
+            return saved;
         }
     }
 }
