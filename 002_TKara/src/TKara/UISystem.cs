@@ -533,9 +533,9 @@ namespace TKara
 			if ((GameSettings.gameMode == GameMode.Puzzle && this.drawnTime != (int) GameSettings.elapsedPlayTime)
 					|| (looseConditionType == LooseConditions.Time)
 						&& (this.drawnTime != (int) GameSettings.timer)) {
-				// drawnTime still holds the previous second here, so the beep and warning lag the
-				// displayed value by one update.
-				if (drawnTime <= 10 && looseConditionType == LooseConditions.Time) {
+				// The beep and warning follow the whole timer second that is about to be
+				// displayed.
+				if ((int) GameSettings.timer <= 10 && looseConditionType == LooseConditions.Time) {
 					fontMiddle													= 1.2f;
 
 					AudioManagerBase.PlayCue(SoundType.SFX, SoundName.time_count_beep);
