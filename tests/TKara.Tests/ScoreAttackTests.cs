@@ -213,6 +213,8 @@ namespace TKara.Tests
 		public void TimeAttack_RunAddsTime_HelpOpens_TimeOutEndsTheGame_RetryStartsAgain()
 		{
 			var gameplay = Play(GameMode.Time);
+			// A full clock gives no hurry-up arrow at the start.
+			game.Do(() => Assert.DoesNotContain(GameFixture.Field<List<MessageEffect>>(TeakGame.messageEffects, "effects"), effect => effect.type == MessageEffectType.HurryUpArrowDown));
 			float timer0 = 0, before = 0; int score0 = 0;
 			game.Do(() => { timer0 = GameSettings.timer; score0 = GameSettings.score; SetBoard(RunAfterSlide); });
 
@@ -494,10 +496,16 @@ namespace TKara.Tests
 				var unlocked = GameSettings.unlockedBlocks;
 				GameSettings.unlockedBlocks = new List<int> { 1, 2 };
 				var picks = Enumerable.Range(0, 200).Select(i => data.GetRandomBlock().Type).ToList();
+				// A type that reaches its cap after the odds were summed drops out of them.
+				data.SetMaxAmount(2, 1);
+				data.GetRandomBlock();
+				data[2].NrOfBlocksInUse = 1;
+				var capped = Enumerable.Range(0, 200).Select(i => data.GetRandomBlock().Type).ToList();
 				GameSettings.unlockedBlocks = unlocked;
 				Assert.DoesNotContain(0, picks);
 				Assert.Contains(1, picks);
 				Assert.Contains(2, picks);
+				Assert.All(capped, type => Assert.Equal(1, type));
 			});
 		}
 
