@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Writes the blank placeholder assets of 002_TKara/Content as MonoGame XNB files.
+"""Writes the blank placeholder assets of TKara/Content as MonoGame XNB files.
 
 Usage (from anywhere):  python3 make_placeholders.py [--force] [--fonts]
   Writes every asset listed below that is missing (all of them with --force), next to this
