@@ -187,7 +187,7 @@ namespace TKara
 			if (GameSettings.gameMode == GameMode.Puzzle && blockInPlace == null)
 			{
 				blockInPlace = new PersonalParticleEmittor(6f,
-				SceneManager.ParticleEffectManager.GetParticleSystem(5),
+				SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.BlockIPOne),
 				new Vector2((GameSettings.PuzzlePosition.X + wantedPosition.X + GameSettings.tileSize.X * 0.5f) * GameSettings.Global.Scale,
 				            (GameSettings.PuzzlePosition.Y + wantedPosition.Y + GameSettings.tileSize.Y * 0.5f) * GameSettings.Global.Scale), Vector2.Zero, false);
 			}
@@ -982,15 +982,15 @@ namespace TKara
 					for (int i = 0; i < dustsToAdd; ++i)
 					{
 						float shiftVertically = selectionScale > 1f ? RandomMath.RandomBetween(-(GameSettings.tileSize.Y * selectionScale - GameSettings.tileSize.Y) * 0.5f, (GameSettings.tileSize.Y * selectionScale - GameSettings.tileSize.Y) * 0.5f) : 0f;
-						SceneManager.ParticleEffectManager.GetParticleSystem(13).AddParticle(
+						SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.DissolveLeft).AddParticle(
 							new Vector3(GameSettings.PuzzlePosition.X, pos.Y / GameSettings.Global.Scale + GameSettings.tileSize.Y * 0.5f * selectionScale + shiftVertically, 0f), Vector3.Zero);
-						SceneManager.ParticleEffectManager.GetParticleSystem(14).AddParticle(
+						SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.DissolveRight).AddParticle(
 							new Vector3(GameSettings.PuzzlePosition.X + GameSettings.tileSize.X * GameSettings.nrOfBlocks.X, pos.Y / GameSettings.Global.Scale + GameSettings.tileSize.Y * 0.5f * selectionScale + shiftVertically, 0f), Vector3.Zero);
 					}
 					disolveParticleTime = 0.08f;
 				}
 
-				var sparks = SceneManager.ParticleEffectManager.GetParticleSystem(15);
+				var sparks = SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.DissolveParticles);
 				for (int i = 0; i < 1; ++i)
 				{
 					sparks.AddParticle(
@@ -1012,15 +1012,15 @@ namespace TKara
 						for (int i = 0; i < dustsToAdd; ++i)
 						{
 							float shiftHorizontally = selectionScale > 1f ? RandomMath.RandomBetween(-(GameSettings.tileSize.X * selectionScale - GameSettings.tileSize.X) * 0.5f, (GameSettings.tileSize.X * selectionScale - GameSettings.tileSize.X) * 0.5f) : 0f;
-							SceneManager.ParticleEffectManager.GetParticleSystem(11).AddParticle(
+							SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.DissolveTop).AddParticle(
 								new Vector3(pos.X / GameSettings.Global.Scale + GameSettings.tileSize.X * 0.5f * selectionScale + shiftHorizontally, GameSettings.PuzzlePosition.Y, 0f), Vector3.Zero);
-							SceneManager.ParticleEffectManager.GetParticleSystem(12).AddParticle(
+							SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.DissolveBottom).AddParticle(
 								new Vector3(pos.X / GameSettings.Global.Scale + GameSettings.tileSize.X * 0.5f * selectionScale + shiftHorizontally, GameSettings.PuzzlePosition.Y + GameSettings.tileSize.Y * GameSettings.nrOfBlocks.Y, 0f), Vector3.Zero);
 						}
 						disolveParticleTime = 0.08f;
 					}
 
-					var sparks = SceneManager.ParticleEffectManager.GetParticleSystem(15);
+					var sparks = SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.DissolveParticles);
 					for (int i = 0; i < 1; ++i)
 					{
 						sparks.AddParticle(

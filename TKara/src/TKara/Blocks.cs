@@ -894,7 +894,7 @@ namespace TKara
                 {
                     if (nextFinalSmokeParticleTime < 0)
                     {
-                        fsys = SceneManager.ParticleEffectManager.GetParticleSystem(16);
+                        fsys = SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.FinalSmoke);
                         nextFinalSmokeParticleTime = 0.1f;
                     }
                     else

@@ -124,8 +124,8 @@ namespace TKara
 			// the blocks this level unlocks. It also updates the unlocked blocks in GameSettings.
 			LevelHelper.UnlockedBlocksForLevel(GameSettings.currentLevel, ref GameSettings.unlockedBlocks, ref headerMessage, ref infoMessage, ref newPattern, ref nrofLocks);
 
-			tankSmokeRightEmitter = new PersonalParticleEmittor(15f, SceneManager.ParticleEffectManager.GetParticleSystem(9), Vector2.Zero, Vector2.Zero, false);
-			tankSmokeLeftEmitter = new PersonalParticleEmittor(15f, SceneManager.ParticleEffectManager.GetParticleSystem(10), Vector2.Zero, Vector2.Zero, false);
+			tankSmokeRightEmitter = new PersonalParticleEmittor(15f, SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.SmokeRight), Vector2.Zero, Vector2.Zero, false);
+			tankSmokeLeftEmitter = new PersonalParticleEmittor(15f, SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.SmokeLeft), Vector2.Zero, Vector2.Zero, false);
 
 			
 			// The static flag lets other screens see that this popup is showing. ExitScreen clears

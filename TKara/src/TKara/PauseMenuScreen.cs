@@ -814,7 +814,7 @@ namespace TKara
 									{
 										lastBestStars = i;
 
-										FloodedRenderEngine.ParticleSystem fx = FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(3);
+										FloodedRenderEngine.ParticleSystem fx = FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.BlockExpTwo);
 
 										// Star 1 sits left of centre, star 2 right of centre, and
 										// star 3 at the centre. This matches the star layout in

@@ -159,7 +159,7 @@ namespace TKara
                     // Catches up on frames that ran long: a 0.35 s overshoot at a 0.1 s interval
                     // gives 3 particles, with at least 1.
                     int NrToCreate = (int)Math.Max(1, Math.Abs(timeTilNextParticle) / particlesFreq);
-                    ParticleSystem ps = SceneManager.ParticleEffectManager.GetParticleSystem(3);
+                    ParticleSystem ps = SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.BlockExpTwo);
 
                     for (int i = 0; i < NrToCreate; i++)
                     {

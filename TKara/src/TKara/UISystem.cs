@@ -80,8 +80,8 @@ namespace TKara
 			ResolutionChanged();
 			
 			// Both emitters spread particles across 90% of the scaled meter width.
-			levelMeterRise						= new PersonalParticleEmittor(500, SceneManager.ParticleEffectManager.GetParticleSystem(1), new Vector2(level1Position[0].X, level1Position[0].Y), new Vector2(((float)level_meterSourceRectangle.Width) * GameSettings.Global.Scale * 0.9f, 0), false);
-			levelMeterStill						= new PersonalParticleEmittor(3, SceneManager.ParticleEffectManager.GetParticleSystem(6), new Vector2(level1Position[0].X, level1Position[0].Y), new Vector2(((float)level_meterSourceRectangle.Width) * GameSettings.Global.Scale * 0.9f, 0), false);
+			levelMeterRise						= new PersonalParticleEmittor(500, SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.ExpTwo), new Vector2(level1Position[0].X, level1Position[0].Y), new Vector2(((float)level_meterSourceRectangle.Width) * GameSettings.Global.Scale * 0.9f, 0), false);
+			levelMeterStill						= new PersonalParticleEmittor(3, SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.FireWorkOne), new Vector2(level1Position[0].X, level1Position[0].Y), new Vector2(((float)level_meterSourceRectangle.Width) * GameSettings.Global.Scale * 0.9f, 0), false);
 			// Starting at -1000 makes the first Draw call see a changed transition offset, so
 			// positions and meter values are rebuilt with the real offsets.
 			lasttransitionYOffset				= -1000;
@@ -343,7 +343,7 @@ namespace TKara
 						#region Adding meter smoke particle
 						
 						// Create particle
-						SceneManager.ParticleEffectManager.GetParticleSystem(0).AddParticle(
+						SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.ExpOne).AddParticle(
 							new Vector3(level1Position[blockNumber].X / GameSettings.Global.Zoom - transitionXOffset,
 										level1Position[blockNumber].Y / GameSettings.Global.Zoom - transitionYOffset, 0),
 							new Vector3(0, -50, 0));
