@@ -718,19 +718,19 @@ namespace GamesServer
 			var score = new Score { UserId = a.I("score_userid"), UserName = a.S("score_username") ?? "", Points = a.I("score_points"), Data = a.S("score_data"), Dated = a.Date("score_dated") ?? Now };
 			if (!boards.TryGetValue(board, out var rows)) boards[board] = rows = new List<Score>();
 			rows.Add(score);
-			Func<int, List<Score>> ranked = scope => Ranked(board, (int)scope);
-			Func<int, int> rank = scope => ranked(scope).FindIndex(s => Player(s) == Player(score)) + 1;
-			Func<int, bool> high = scope => ranked(scope).Contains(score);
+			Func<LeaderboardScope, List<Score>> ranked = scope => Ranked(board, (int)scope);
+			Func<LeaderboardScope, int> rank = scope => ranked(scope).FindIndex(s => Player(s) == Player(score)) + 1;
+			Func<LeaderboardScope, bool> high = scope => ranked(scope).Contains(score);
 			return new SavedScore
 			{
-				LeaderboardId = board, Points = score.Points, Highs = new Highs { Daily = high(1), Weekly = high(2), Overall = high(3) },
-				Ranks = new Ranks { Daily = rank(1), Weekly = rank(2), Overall = rank(3), Yesterday = rank(4) }
+				LeaderboardId = board, Points = score.Points, Highs = new Highs { Daily = high(LeaderboardScope.Daily), Weekly = high(LeaderboardScope.Weekly), Overall = high(LeaderboardScope.Overall) },
+				Ranks = new Ranks { Daily = rank(LeaderboardScope.Daily), Weekly = rank(LeaderboardScope.Weekly), Overall = rank(LeaderboardScope.Overall), Yesterday = rank(LeaderboardScope.Yesterday) }
 			};
 		}
 
 		object GetLeaderboard(Args a)
 		{
-			int board = a.I("leaderboardid"), scope = a.I("scope", 3), page = Math.Max(0, a.I("page")), records = Math.Max(1, a.I("records", 10));
+			int board = a.I("leaderboardid"), scope = a.I("scope", (int)LeaderboardScope.Overall), page = Math.Max(0, a.I("page")), records = Math.Max(1, a.I("records", 10));
 			return new LeaderboardScores
 			{
 				LeaderboardId = board, LeaderboardScope = (LeaderboardScope)scope, Page = page,
@@ -741,7 +741,7 @@ namespace GamesServer
 		/// <summary>The player and his friends, with their places on the whole board.</summary>
 		object GetLeaderboardRivals(Args a)
 		{
-			int board = a.I("leaderboardid"), scope = a.I("scope", 3), records = Math.Max(1, a.I("records", 10)), me = a.I("userid");
+			int board = a.I("leaderboardid"), scope = a.I("scope", (int)LeaderboardScope.Overall), records = Math.Max(1, a.I("records", 10)), me = a.I("userid");
 			var friends = ById(me)?.Friends ?? new List<int>();
 			return new LeaderboardScores
 			{

@@ -148,7 +148,7 @@ namespace TKara
 				this.screenManager.SpriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, null);
 				// Items are 700 scaled units wide and centred horizontally; rows advance by
 				// ItemSize, which is taller than the 78-unit box, leaving a gap between entries.
-				Vector2 position = new Vector2(GameSettings.Global.screenResolution.X * 0.5f - (700 * scale) / 2, -scrollPosition.Y);
+				Vector2 position = new Vector2(GameSettings.Global.screenResolution.X * 0.5f - (boxWidth * scale) / 2, -scrollPosition.Y);
 				foreach (AchievementInfo info in TKara.ScreenManager.AchievementManager.AchievementInfo.Values)
 				{
 					if (!info.Hidden)
@@ -182,7 +182,7 @@ namespace TKara
 						}
 
 						DrawingManager.DrawFilledRectangle(0.5f, new Rectangle((int)(position.X - 3 * scale), (int)(position.Y + -3 * scale), (int)(706 * scale), (int)(84 * scale)), rectangleBack * this.TransitionAlpha, true, this.screenManager.SpriteBatch);
-						DrawingManager.DrawFilledRectangle(0.45f, new Rectangle((int)position.X, (int)position.Y, (int)(700 * scale), (int)(78 * scale)), rectangleHighlight * this.TransitionAlpha, true, this.screenManager.SpriteBatch);
+						DrawingManager.DrawFilledRectangle(0.45f, new Rectangle((int)position.X, (int)position.Y, (int)(boxWidth * scale), (int)(boxHeight * scale)), rectangleHighlight * this.TransitionAlpha, true, this.screenManager.SpriteBatch);
 						DrawingManager.DrawFilledRectangle(0.4f, new Rectangle((int)(position.X + 84 * scale), (int)position.Y, (int)(616 * scale), (int)(29 * scale)), rectangleBack * this.TransitionAlpha, true, this.screenManager.SpriteBatch);
 						screenManager.SpriteBatch.Draw(image, position + new Vector2(10, 39) * scale, null, imageBack, 0, new Vector2(0, image.Height * 0.5f), scale, SpriteEffects.None, 0.3f);
 						screenManager.SpriteBatch.DrawString(TeakGame.screenManager.FontBold, info.Name, position + new Vector2(90f, 12f) * scale, textHighlight, 0, TeakGame.screenManager.FontBold.MeasureString(info.Name) * new Vector2(0, 0.5f), 0.45f * scale, SpriteEffects.None, 0.1f);

@@ -87,14 +87,14 @@ namespace TKara
 
                 //get highest score of all friends
                 int highestFriendScore = 0;
-                // Index 2 of Social_pointscollected is used as the friends' score table, keyed by
-                // game mode. If it is missing or has no entry for this mode, the friend best stays
-                // 0.
-                if (GameSettings.Global.Social_pointscollected[2] != null)
+                // The shared-score table of Social_pointscollected, keyed by game mode, is used as
+                // the friends' score table. If it is missing or has no entry for this mode, the
+                // friend best stays 0.
+                if (GameSettings.Global.Social_pointscollected[(int)GameSettings.SharedItem.SocialPointsType.sharescoreonmywall] != null)
                 {
-                    if (GameSettings.Global.Social_pointscollected[2].ContainsKey(gamemode))
+                    if (GameSettings.Global.Social_pointscollected[(int)GameSettings.SharedItem.SocialPointsType.sharescoreonmywall].ContainsKey(gamemode))
                     {
-                        List<GameSettings.SharedItem> list = GameSettings.Global.Social_pointscollected[2][gamemode];
+                        List<GameSettings.SharedItem> list = GameSettings.Global.Social_pointscollected[(int)GameSettings.SharedItem.SocialPointsType.sharescoreonmywall][gamemode];
                         for (int o = 0; o < list.Count; o++)
                             if (list[o].Value_int > highestFriendScore) highestFriendScore = list[o].Value_int;
                     }

@@ -2416,7 +2416,7 @@ namespace TKara
             {
                 // The starburst fades in over the first second and out over the last second of the
                 // 3-second medal animation, growing by 25 percent per second.
-                float alp = medalwon_animtime < 1f ? Math.Min(1, medalwon_animtime) : Math.Min(1, 3f - medalwon_animtime);
+                float alp = medalwon_animtime < 1f ? Math.Min(1, medalwon_animtime) : Math.Min(1, medalwon_animtimeMax - medalwon_animtime);
                 float tScale = (1 + (Math.Min(medalwon_animtimeMax, medalwon_animtime) * 0.25f)) * GameSettings.Global.MenuScale;
                 spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, 
                     new Vector2((GameSettings.Global.screenResolution.X / 2f) + transitionXOffset, (GameSettings.Global.screenResolution.Y / 2f) + transitionYOffset), 

@@ -85,7 +85,7 @@ namespace TKara{
 			layerDepth -= set_layerDepth;
 
 			//icons..
-			float spIconPoints = 300;
+			float spIconPoints = limitedMoves_socialPoints;
 			// A marker is dimmed when the requirement lies beyond it.
 			Color spIconColor = Color.White * _alpha * (socialPointsRequired > spIconPoints ? 0.4f : 1f);
 			bool spIconColorBlocked = false;
@@ -96,7 +96,7 @@ namespace TKara{
 			_spriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(drawPosition.X + ((sp_meter_srcRec.Width * (startOffset + (((2f) - (startOffset*2)) * (spIconPoints / totalMeterPointsAdjusted)))) *s), drawPosition.Y + ((sp_meterfill_srcRec.Height * 0.5f) * s)), sp_scoreico_srcRec, spIconColor, 0f, new Vector2(sp_scoreico_srcRec.Width * 0.5f, sp_scoreico_srcRec.Height*1f), s, SpriteEffects.None, layerDepth);
 			
 			
-			spIconPoints = 600;
+			spIconPoints = scorePlanet_socialPoints;
 			spIconColor = Color.White * _alpha * ((socialPointsRequired > spIconPoints | spIconColorBlocked) ? 0.4f : 1f);
 			
 			_spriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(drawPosition.X + ((sp_meter_srcRec.Width * (startOffset + (((2f) - (startOffset*2)) * (spIconPoints / totalMeterPointsAdjusted)))) *s), drawPosition.Y + ((sp_meterfill_srcRec.Height * 0.5f) * s)), sp_planetico_srcRec, spIconColor, 0f, new Vector2(sp_planetico_srcRec.Width * 0.5f, sp_planetico_srcRec.Height*1f), s, SpriteEffects.None, layerDepth);

@@ -102,10 +102,10 @@ namespace TKara
         /// Each array is indexed by (int)GameMode and has three slots, so a game mode value outside
         /// 0..2 throws.
         /// </summary>
-        long[] localHighScore = new long[3];
-        string[] localHighScoreString = new string[3];
-        long[] worldWideHighScore = new long[3];
-        string[] worldWideHighScoreString = new string[3];
+        long[] localHighScore = new long[GameSettings.nrOfGameModes];
+        string[] localHighScoreString = new string[GameSettings.nrOfGameModes];
+        long[] worldWideHighScore = new long[GameSettings.nrOfGameModes];
+        string[] worldWideHighScoreString = new string[GameSettings.nrOfGameModes];
 
         /// <summary>
         /// Get local high score
@@ -171,7 +171,7 @@ namespace TKara
         {
             // The first entry of each LocalScores list is taken as the best score, which relies on
             // SaveStats keeping those lists sorted.
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < GameSettings.nrOfGameModes; i++)
             {
                 // This is set first so that SetLocalHighScore(…, 0) with a stored score of 0 keeps
                 // "0" rather than building "Local: 0".
