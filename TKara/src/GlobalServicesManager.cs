@@ -659,7 +659,7 @@ public class GlobalServicesManager : GlobalServicesManagerBase
                     }
 
                     //Write points collected list
-                    int pointsSocialTypesCount = (int)GameSettings.Global.Social_pointscollected.Length;
+                    int pointsSocialTypesCount = GameSettings.Global.Social_pointscollected.Length;
                     bin.Write(pointsSocialTypesCount);
                     for (int i = 0; i < pointsSocialTypesCount; i++)
                     {

@@ -142,7 +142,7 @@ namespace SharedClasses
         /// </summary>
         public void GetAchievements_OnResult(Java.Lang.Object _result)
         {
-            Android.Gms.Games.Achievement.IAchievementsLoadAchievementsResult result = _result != null ? (Android.Gms.Games.Achievement.IAchievementsLoadAchievementsResult)_result.JavaCast<Android.Gms.Games.Achievement.IAchievementsLoadAchievementsResult>() : null;
+            Android.Gms.Games.Achievement.IAchievementsLoadAchievementsResult result = _result != null ? _result.JavaCast<Android.Gms.Games.Achievement.IAchievementsLoadAchievementsResult>() : null;
             try
             {
                 if (result != null && result.Status.IsSuccess)

@@ -399,7 +399,7 @@ namespace SharedClasses
             // and the height fits exactly. Example: 1280x720, MenuScale 1.5 gives min(1.5,
             // 1280/556.5≈2.30, 720/380≈1.89) = 1.5.
             screenScale = Math.Min(GameSettings.Global.MenuScale,
-                Math.Min((float)(GameSettings.Global.screenResolution.X / (width * 1.05f)),
+                Math.Min(GameSettings.Global.screenResolution.X / (width * 1.05f),
                  (float)GameSettings.Global.screenResolution.Y / (float)height));
 
             // This is the vertical middle of the bottom border strip. Example: height 380,

@@ -298,7 +298,7 @@ namespace SharedClasses
         {
             // Example: AdMob + 1 is DefaultHouseAd, and DefaultHouseAd + 1 is None, which ends the
             // chain.
-            AdType newadtype = (AdType)(adType + 1); //skip to next
+            AdType newadtype = adType + 1; //skip to next
             UnloadAds();
             if (newadtype < AdType.None)
             {

@@ -283,7 +283,7 @@ namespace SharedClasses
 			if (time == 0)
 				transitionDelta = 1;
 			else
-				transitionDelta = (float) (elapsedTime / time);
+				transitionDelta = elapsedTime / time;
 
 			// Update the transition position.
 			transitionPosition += transitionDelta*direction;

@@ -162,7 +162,7 @@ namespace SharedClasses
                     MaxTextureSize_ = val;
 
 
-                    val = (int)((double)val) + 1;
+                    val = val + 1;
                     new Texture2D (this.Game.GraphicsDevice, val, 1);
                     MaxTextureSize_ = val;
 

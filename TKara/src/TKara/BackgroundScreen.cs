@@ -205,7 +205,7 @@ namespace TKara
 				Color pilarColor = Color.White;
 				// The left pillar sits 100 units left of the grid, or halfway to the screen edge
 				// when the grid is nearer the edge than 200 units.
-				float x1 = (float)Math.Max(
+				float x1 = Math.Max(
 					GameSettings.PuzzleGridPosition.X - 100, 
 					GameSettings.PuzzleGridPosition.X * 0.5f) * GameSettings.Global.Zoom + 
 					GameplayScreen.transitionXOffset;
@@ -224,7 +224,7 @@ namespace TKara
 						if (m == 1)
 						{
 							// Mirrors the left pillar's distance from the right screen edge.
-							float x2 = GameSettings.Global.screenResolution.X - (float)Math.Max(
+							float x2 = GameSettings.Global.screenResolution.X - Math.Max(
 								GameSettings.PuzzleGridPosition.X - 100, 
 								GameSettings.PuzzleGridPosition.X * 0.5f) * GameSettings.Global.Zoom + 
 								GameplayScreen.transitionXOffset;
@@ -270,7 +270,7 @@ namespace TKara
 							_spriteBatch.Draw (this.backgroundMaterial.Texture, 
 							                   grid_PilarPos, 
 											   this.stonegrid_extra_light_srcrec, 
-											   effectColor * (float)Math.Min(1, (1-strenght*0.25f*1)), 
+											   effectColor * Math.Min(1, (1-strenght*0.25f*1)), 
 											   0, new Vector2(stonegrid_extra_light_srcrec.Width*0.5f, stonegrid_extra_light_srcrec.Height*0.5f), 
 											   screenScale, 
 											   SpriteEffects.None, 

@@ -375,7 +375,7 @@ namespace TKara
 				// push the rise further back.
 				if (UISystem.nextMeterRiseTime <= 0f)
 				{
-					UISystem.nextMeterRiseTime = (float)explodeParticleEffect.Emitter.ParticleTypes[0].Life.Values[0].Y * 0.015f;
+					UISystem.nextMeterRiseTime = explodeParticleEffect.Emitter.ParticleTypes[0].Life.Values[0].Y * 0.015f;
 				}
 
 				explodeParticleEffect.Emitter.AttractorForce = 10;
@@ -1187,7 +1187,7 @@ namespace TKara
 							{
 								if (selectionScale > 1f)
 								{
-									additive_srcRec1.Width -= (int)((float)rec.Width * (float)(selectionScale - 1f));
+									additive_srcRec1.Width -= (int)((float)rec.Width * (selectionScale - 1f));
 								}
 							}
 						}
@@ -1206,7 +1206,7 @@ namespace TKara
 							{
 								if (selectionScale > 1f)
 								{
-									additive_srcRec1.Height -= (int)((float)rec.Height * (float)(selectionScale - 1f));
+									additive_srcRec1.Height -= (int)((float)rec.Height * (selectionScale - 1f));
 								}
 							}
 						}

@@ -154,7 +154,7 @@ namespace TKara
                 {
                     // Measured only when the planet has a title. lastnrOfStars is updated only
                     // then, so a missing title makes the next call try again.
-                    nrOfStarsStringSize = ((SpriteFont)TeakGame.screenManager.FontBold).MeasureString(nrOfStarsString);
+                    nrOfStarsStringSize = TeakGame.screenManager.FontBold.MeasureString(nrOfStarsString);
                     nrOfStarsStringPivot = nrOfStarsStringSize * new Vector2(0f, 0.5f);
 
                     lastnrOfStars = planet.nrOfStars;
@@ -1286,7 +1286,7 @@ namespace TKara
                         {
                             screenManager.SpriteBatch.Draw(campaignTilesMaterial.Texture, missionDots[i].Position * mapScale - scrollPosition,
                                                            effect_starburst1_srcRec, drawColor * alpha * TransitionAlpha * TransitionAlpha * transitionInMapAlpha, 
-                                                           (float)GameSettings.Global.TotalElapsedTime * 0.3f,
+                                                           GameSettings.Global.TotalElapsedTime * 0.3f,
                                                            new Vector2((float)effect_starburst1_srcRec.Width * 0.5f, (float)effect_starburst1_srcRec.Height * 0.5f),
                                                            scale,
                                                            SpriteEffects.None, 0f);
@@ -1380,10 +1380,10 @@ namespace TKara
             //Starburst effects.
             float starburstEffectAlpha = TransitionAlpha * TransitionAlpha * TransitionAlpha * TransitionAlpha * TransitionAlpha;
             screenManager.SpriteBatch.Draw(CampaignPlanetsScreen.CampaignTilesMaterial.Texture, pos2,
-                effect_starburst1_srcRec, Color.White * starburstEffectAlpha, (float)GameSettings.Global.TotalElapsedTime * 0.5f,
+                effect_starburst1_srcRec, Color.White * starburstEffectAlpha, GameSettings.Global.TotalElapsedTime * 0.5f,
                             new Vector2((float)effect_starburst1_srcRec.Width * 0.5f, (float)effect_starburst1_srcRec.Height * 0.5f), new Vector2(planetnrScale.X * 2f), SpriteEffects.None, 0.31f);
             screenManager.SpriteBatch.Draw(CampaignPlanetsScreen.CampaignTilesMaterial.Texture, pos2,
-                effect_starburst2_srcRec, Color.White * starburstEffectAlpha, -(float)GameSettings.Global.TotalElapsedTime * 0.5f,
+                effect_starburst2_srcRec, Color.White * starburstEffectAlpha, -GameSettings.Global.TotalElapsedTime * 0.5f,
                             new Vector2((float)effect_starburst2_srcRec.Width * 0.5f, (float)effect_starburst2_srcRec.Height * 0.5f), new Vector2(planetnrScale.X * 2f), SpriteEffects.None, 0.32f);
 
             // Draw planet image

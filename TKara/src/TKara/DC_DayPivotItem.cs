@@ -52,15 +52,15 @@ namespace TKara
             // The done icon sits slightly higher (0.4 of the tile height) than the play icon
             // (0.45).
             float iconY = _position.Y + motherPivot.MenuItemSize.Y * ((ChallangeData.isCompleted) ? 0.4f : 0.45f) * scale;
-            _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(_position.X + motherPivot.MenuItemSize.X * 0.5f * scale, iconY), new Rectangle?(iconRec), Color.White * _alpha, 0.0f, new Vector2((float)iconRec.Width * 0.5f, (float)iconRec.Height * 0.5f), scale, SpriteEffects.None, 0.37f);
+            _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(_position.X + motherPivot.MenuItemSize.X * 0.5f * scale, iconY), new Rectangle?(iconRec), Color.White * _alpha, 0.0f, new Vector2(iconRec.Width * 0.5f, iconRec.Height * 0.5f), scale, SpriteEffects.None, 0.37f);
 
             float view_icoScale = scale * (1.0f / 1.600f);
 
-            _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(_position.X + motherPivot.MenuItemSize.X * 1.3f * scale, _position.Y + motherPivot.MenuItemSize.Y * 0.45f * scale), new Rectangle?(dc_ico_srcRec), Color.White * _alpha, 0.0f, new Vector2((float)dc_ico_srcRec.Width * 0.5f, (float)dc_ico_srcRec.Height * 0.5f), view_icoScale, SpriteEffects.None, 0.37f);
+            _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(_position.X + motherPivot.MenuItemSize.X * 1.3f * scale, _position.Y + motherPivot.MenuItemSize.Y * 0.45f * scale), new Rectangle?(dc_ico_srcRec), Color.White * _alpha, 0.0f, new Vector2(dc_ico_srcRec.Width * 0.5f, dc_ico_srcRec.Height * 0.5f), view_icoScale, SpriteEffects.None, 0.37f);
             _spriteBatch.DrawString(TeakGame.screenManager.FontBold, pointsString, new Vector2(_position.X + motherPivot.MenuItemSize.X * 1.55f * scale, _position.Y + motherPivot.MenuItemSize.Y * 0.45f * scale), Color.Black * _alpha, 0.0f, new Vector2(0.0f, TeakGame.screenManager.FontBold.MeasureString(pointsString).Y * 0.5f), scale * 0.55f, SpriteEffects.None, 0.36f);
 
             // Draw difficulty
-            _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(_position.X + 17.0f * scale, _position.Y + 17.0f * scale), new Rectangle?(ico_difficulty_srcRec), ico_difficulty_tint * _alpha, 0.0f, new Vector2((float)ico_difficulty_srcRec.Width * 0.5f, (float)ico_difficulty_srcRec.Height * 0.5f), scale, SpriteEffects.None, 0.36f);
+            _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(_position.X + 17.0f * scale, _position.Y + 17.0f * scale), new Rectangle?(ico_difficulty_srcRec), ico_difficulty_tint * _alpha, 0.0f, new Vector2(ico_difficulty_srcRec.Width * 0.5f, ico_difficulty_srcRec.Height * 0.5f), scale, SpriteEffects.None, 0.36f);
         }
     }
 }

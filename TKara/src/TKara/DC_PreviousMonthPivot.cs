@@ -24,7 +24,7 @@ namespace TKara
 			{
 				// Two columns need ceil(count / 2) rows, so 5 entries give 3 rows; a null or empty
 				// list falls back to 6 rows.
-				maxRows = menuItems != null && menuItems.Count > 0 ? (int)Math.Ceiling((float)(menuItems.Count / 2f)) : 6;
+				maxRows = menuItems != null && menuItems.Count > 0 ? (int)Math.Ceiling(menuItems.Count / 2f) : 6;
 				maxColumns = 2;
 				sortDirection = PivotCategory.SortDirection.LeftToRight;
 			}

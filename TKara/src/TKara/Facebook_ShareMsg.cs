@@ -180,8 +180,8 @@ namespace TKara
             ScreenManagerBase.AddTombstoneVariable("facebook_sharemsg_socialpointstype", (int)socialpointstype);
             ScreenManagerBase.AddTombstoneVariable("facebook_sharemsg_title", title);
             ScreenManagerBase.AddTombstoneVariable("facebook_sharemsg_defaultComment", defaultComment == null ? "" : defaultComment);
-            ScreenManagerBase.AddTombstoneVariable("facebook_sharemsg_share_value", (int)share_value);
-            ScreenManagerBase.AddTombstoneVariable("facebook_sharemsg_share_key", (int)share_key);
+            ScreenManagerBase.AddTombstoneVariable("facebook_sharemsg_share_value", share_value);
+            ScreenManagerBase.AddTombstoneVariable("facebook_sharemsg_share_key", share_key);
             base.applicationIsTombstoning();
         }
 

@@ -420,12 +420,12 @@ namespace TKara
                 // grows downward, so the panel opens from the middle outward.
                 FloodedRenderEngine.Drawing.DrawingManager.DrawFilledRectangle(0, new Rectangle((int)(basex * GameSettings.Global.Zoom), (int)((basey + h/2.0f + h/2.0f*(1-borderBackAnim2)) * GameSettings.Global.Zoom), (int)((w) * GameSettings.Global.Zoom), (int)(0.5f * h * borderBackAnim2 * GameSettings.Global.Zoom)), (Color.Black * borderBackAnim2 * 0.85f), true, this.screenManager.SpriteBatch);
                 //draw border left right
-                Vector2 position = new Vector2((float)((basex + 0) * GameSettings.Global.Zoom), (float)((basey + border_topbotTexture.Height) * GameSettings.Global.Zoom));
+                Vector2 position = new Vector2((basex + 0) * GameSettings.Global.Zoom, (basey + border_topbotTexture.Height) * GameSettings.Global.Zoom);
                 Rectangle sourceRectangle = new Rectangle(0, 0, border_leftrightTexture.Width, (int)(border_leftrightTexture.Height * 0.5f * borderBackAnim2));
                 this.ScreenManager.SpriteBatch.Draw(border_leftrightTexture, position, sourceRectangle, Color.White, 0, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.None, 0);
                 position.X += (w - (float)border_leftrightTexture.Width) * GameSettings.Global.Zoom;
                 this.ScreenManager.SpriteBatch.Draw(border_leftrightTexture, position, sourceRectangle, Color.White, 0, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.FlipHorizontally, 0);
-                position = new Vector2((float)((basex + 0) * GameSettings.Global.Zoom), (float)((basey + border_topbotTexture.Height + border_leftrightTexture.Height * 0.5f + border_leftrightTexture.Height * 0.5f*(1-borderBackAnim2)) * GameSettings.Global.Zoom));
+                position = new Vector2((basex + 0) * GameSettings.Global.Zoom, (basey + border_topbotTexture.Height + border_leftrightTexture.Height * 0.5f + border_leftrightTexture.Height * 0.5f*(1-borderBackAnim2)) * GameSettings.Global.Zoom);
                 // The source rectangle for the lower half starts partway into the texture, so the
                 // visible slice stays pinned to the bottom as it grows.
                 sourceRectangle = new Rectangle(0, (int)(border_leftrightTexture.Height * 0.5f + border_leftrightTexture.Height * 0.5f * (1 - borderBackAnim2)), border_leftrightTexture.Width, (int)(border_leftrightTexture.Height * 0.5f * borderBackAnim2));
@@ -439,7 +439,7 @@ namespace TKara
                 FloodedRenderEngine.Drawing.DrawingManager.DrawFilledRectangle(0, new Rectangle((int)(basex * GameSettings.Global.Zoom), (int)((basey) * GameSettings.Global.Zoom), (int)((w) * GameSettings.Global.Zoom), (int)(1 * h  * GameSettings.Global.Zoom)), (Color.Black * 0.85f), true, this.screenManager.SpriteBatch);
 
                 //draw border left right
-                Vector2 position = new Vector2((float)((basex + 0) * GameSettings.Global.Zoom), (float)((basey + border_topbotTexture.Height) * GameSettings.Global.Zoom));
+                Vector2 position = new Vector2((basex + 0) * GameSettings.Global.Zoom, (basey + border_topbotTexture.Height) * GameSettings.Global.Zoom);
                 this.ScreenManager.SpriteBatch.Draw(border_leftrightTexture, position, null, Color.White, 0, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.None, 0);
                 position.X += (w - (float)border_leftrightTexture.Width) * GameSettings.Global.Zoom;
                 this.ScreenManager.SpriteBatch.Draw(border_leftrightTexture, position, null, Color.White, 0, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.FlipHorizontally, 0);
@@ -447,7 +447,7 @@ namespace TKara
             }
             //draw border up down
 
-            Vector2 position2 =  new Vector2((float)((basex + w * 0.5f*(1-borderBackAnim1)) * GameSettings.Global.Zoom), (float)((basey + 0) * GameSettings.Global.Zoom));
+            Vector2 position2 =  new Vector2((basex + w * 0.5f*(1-borderBackAnim1)) * GameSettings.Global.Zoom, (basey + 0) * GameSettings.Global.Zoom);
                 // The top and bottom borders reveal a centred slice of width Width*anim1. For
                 // example, at anim1 = 0.5 the slice starts at a quarter of the width.
                 Rectangle sourceRectangle2 = new Rectangle((int)(border_topbotTexture.Width * 0.5f * (1 - borderBackAnim1)), 0, (int)(border_topbotTexture.Width * borderBackAnim1), border_topbotTexture.Height);

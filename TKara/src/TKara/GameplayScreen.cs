@@ -2250,7 +2250,7 @@ namespace TKara
                 spriteBatch.Draw(ObjectTexture, new Vector2((((GameSettings.Global.screenResolution.X) * 0.5f))- ((dc_hud_srcRec.Width * 0.474f) * dc_ScaleX), 
                     ((dc_hud_srcRec.Height * 0.4f) * dc_ScaleX) + dc_PosY),
                     dc_hud_fill_srcRec, iconColor, 0f, new Vector2(0, dc_hud_fill_srcRec.Height * 0.5f), 
-                    new Vector2((float)(347) * Math.Min(1f, GameSettings.mapObjectiveCompletePercent[0]) * dc_ScaleX, dc_ScaleX), 
+                    new Vector2(347 * Math.Min(1f, GameSettings.mapObjectiveCompletePercent[0]) * dc_ScaleX, dc_ScaleX), 
                     SpriteEffects.None, 0f);                
                 // The info button's rectangle is recomputed each frame. After drawing, it is
                 // enlarged by 10 * scale on each side, so HandleInput tests a larger touch target

@@ -149,7 +149,7 @@ namespace TKara
             if (GameplayScreen.transitionOffset == 1 )
                 return;
 
-            screenScale = (float)GameSettings.Global.Scale;
+            screenScale = GameSettings.Global.Scale;
             // The low-memory material is drawn at twice the scale, so it covers the same screen
             // area as the full-size one.
             screenScale = (GameSettings.Global.IsLowMemoryDevice) ? screenScale * 2 : screenScale;
@@ -223,7 +223,7 @@ namespace TKara
                 x += (int)(cloudTexture.Width * screenScale);
             }            
 
-            spriteBatch.Draw(backgroundMaterial.Texture, new Vector2(GameplayScreen.transitionXOffset * 0.5f, GameSettings.Global.screenResolution.Y - 276 * screenScale + GameplayScreen.transitionYOffset * 0.5f), stoneTexture, whiteColor, 0.0f, new Vector2(0, (float)stoneTexture.Height), (float)screenScale, SpriteEffects.None, 0); 
+            spriteBatch.Draw(backgroundMaterial.Texture, new Vector2(GameplayScreen.transitionXOffset * 0.5f, GameSettings.Global.screenResolution.Y - 276 * screenScale + GameplayScreen.transitionYOffset * 0.5f), stoneTexture, whiteColor, 0.0f, new Vector2(0, (float)stoneTexture.Height), screenScale, SpriteEffects.None, 0); 
             DrawPilar(spriteBatch, this.screenScale);
 
             // Leaves are drawn here only when DrawOverGrid will not draw them. This keeps them
@@ -250,7 +250,7 @@ namespace TKara
             if (GameplayScreen.transitionOffset == 1)
                 return;
 
-            float scale = (float)GameSettings.Global.Scale;
+            float scale = GameSettings.Global.Scale;
             if (GameSettings.Global.IsLowMemoryDevice)
                 scale *= 1.88f; // make the front bigger, so that the lower part is not visible ...
 

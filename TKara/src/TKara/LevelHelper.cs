@@ -941,14 +941,14 @@ namespace TKara
 				if (GameSettings.winCondition == WinCondition.LevelMoves)
 				{
 					// levelPoints is treated as a 0 to 1 fraction and clamped to that range.
-					return Math.Min(1f, Math.Max(0f, (float)GameSettings.levelPoints));
+					return Math.Min(1f, Math.Max(0f, GameSettings.levelPoints));
 				}
 				// Without objective data, progress reads 0 rather than failing.
 				if (GameSettings.mapObjectiveCompletePercent == null)
 				{
 					return 0f;
 				}
-				return Math.Min(1f, Math.Max(0f, (float)GameSettings.mapObjectiveCompletePercent[0]));
+				return Math.Min(1f, Math.Max(0f, GameSettings.mapObjectiveCompletePercent[0]));
 			}
 		}
 	}

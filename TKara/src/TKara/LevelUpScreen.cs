@@ -638,14 +638,14 @@ namespace TKara
 				DrawingManager.DrawFilledRectangle(0, new Rectangle((int)((blackX) * GameSettings.Global.Zoom), (int)((blackY) * GameSettings.Global.Zoom), (int)((blackWidth) * GameSettings.Global.Zoom), (int)((blackHeight * 0.5f * borderBackAnim2) * GameSettings.Global.Zoom)), Color.Black * borderBackAnim2 * 0.85f, true, spriteBatch);
 				DrawingManager.DrawFilledRectangle(0,new Rectangle((int)((blackX) * GameSettings.Global.Zoom), (int)((blackY + blackHeight * 0.5f + blackHeight * 0.5f * (1f - borderBackAnim2)) * GameSettings.Global.Zoom), (int)((blackWidth) * GameSettings.Global.Zoom), (int)((blackHeight * 0.5f * borderBackAnim2) * GameSettings.Global.Zoom)), Color.Black * borderBackAnim2 * 0.85f, true, spriteBatch);
 				
-				Vector2 pos = new Vector2((float)((blackX + (0)) * GameSettings.Global.Zoom), (float)((blackY + border_topbotTexture.Height) * GameSettings.Global.Zoom));
+				Vector2 pos = new Vector2((blackX + (0)) * GameSettings.Global.Zoom, (blackY + border_topbotTexture.Height) * GameSettings.Global.Zoom);
 				Rectangle sourceRect = new Rectangle(0, 0, border_leftrightTexture.Width, (int)(border_leftrightTexture.Height * 0.5f * borderBackAnim2));
 				spriteBatch.Draw(border_leftrightTexture, pos, sourceRect, Color.White, 0f, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.None, 0);
 				
 				pos.X += (blackWidth - border_leftrightTexture.Width) * GameSettings.Global.Zoom;
 				spriteBatch.Draw(border_leftrightTexture, pos, sourceRect, Color.White, 0f, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.FlipHorizontally, 0);
 
-				pos = new Vector2((float)((blackX + (0)) * GameSettings.Global.Zoom), (float)((blackY + border_topbotTexture.Height + border_leftrightTexture.Height * 0.5f + border_leftrightTexture.Height * 0.5f * (1f - borderBackAnim2)) * GameSettings.Global.Zoom));
+				pos = new Vector2((blackX + (0)) * GameSettings.Global.Zoom, (blackY + border_topbotTexture.Height + border_leftrightTexture.Height * 0.5f + border_leftrightTexture.Height * 0.5f * (1f - borderBackAnim2)) * GameSettings.Global.Zoom);
 				sourceRect = new Rectangle(0, (int)(border_leftrightTexture.Height * 0.5f + border_leftrightTexture.Height * 0.5f * (1f - borderBackAnim2)), border_leftrightTexture.Width, (int)(border_leftrightTexture.Height * 0.5f * borderBackAnim2));
 				spriteBatch.Draw(border_leftrightTexture, pos, sourceRect, Color.White, 0f, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.None, 0);
 				pos.X += (blackWidth - border_leftrightTexture.Width) * GameSettings.Global.Zoom;
@@ -655,7 +655,7 @@ namespace TKara
 			{
 				DrawingManager.DrawFilledRectangle(0, new Rectangle((int)((blackX) * GameSettings.Global.Zoom), (int)((blackY) * GameSettings.Global.Zoom), (int)((blackWidth) * GameSettings.Global.Zoom), (int)((blackHeight) * GameSettings.Global.Zoom)), Color.Black * 0.85f, true, spriteBatch);
 				
-				Vector2 pos = new Vector2((float)((blackX + (0)) * GameSettings.Global.Zoom), (float)((blackY + border_topbotTexture.Height) * GameSettings.Global.Zoom));
+				Vector2 pos = new Vector2((blackX + (0)) * GameSettings.Global.Zoom, (blackY + border_topbotTexture.Height) * GameSettings.Global.Zoom);
 				spriteBatch.Draw(border_leftrightTexture, pos, null, Color.White, 0f, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.None, 0);
 				
 				pos.X += (blackWidth - border_leftrightTexture.Width) * GameSettings.Global.Zoom;
@@ -664,7 +664,7 @@ namespace TKara
 			
 			// The top and bottom borders widen from the centre. The source rectangle starts at the
 			// left offset that matches, so the texture is not stretched.
-			Vector2 pos2 = new Vector2((float)((blackX + blackWidth * 0.5f * (1f - borderBackAnim1)) * GameSettings.Global.Zoom), (float)((blackY + 0) * GameSettings.Global.Zoom));
+			Vector2 pos2 = new Vector2((blackX + blackWidth * 0.5f * (1f - borderBackAnim1)) * GameSettings.Global.Zoom, (blackY + 0) * GameSettings.Global.Zoom);
 			Rectangle sourceRect2 = new Rectangle((int)(border_topbotTexture.Width * 0.5f * (1f - borderBackAnim1)), 0, (int)(border_topbotTexture.Width * borderBackAnim1), border_topbotTexture.Height);
 			spriteBatch.Draw(border_topbotTexture, pos2, sourceRect2, Color.White, 0f, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.None, 0);
 			pos2.Y += (blackHeight - border_topbotTexture.Height) * GameSettings.Global.Zoom;
@@ -709,7 +709,7 @@ namespace TKara
 			if (GameSettings.IsMajorLevelUp(GameSettings.currentLevel))
 			{
 				messagePosition.X = halfWidth * GameSettings.Global.Scale;
-				messagePosition.Y = (float)((blackY + 80) * GameSettings.Global.Zoom);
+				messagePosition.Y = (blackY + 80) * GameSettings.Global.Zoom;
 
 				string header = StringsBase.Get("menu_levelup1");
 				spriteBatch.DrawString(ScreenManager.FontBold, header, messagePosition, headerColor, 0, new Vector2(ScreenManager.FontBold.MeasureString(header) .X * 0.5f, 0), GameSettings.Global.Scale * 1.1f, SpriteEffects.None, 0);
@@ -721,14 +721,14 @@ namespace TKara
 				String header = StringsBase.Get("menu_energytransfer");
 				
 				messagePosition.X = halfWidth * GameSettings.Global.Scale;
-				messagePosition.Y = (float)((blackY + 80) * GameSettings.Global.Zoom);
+				messagePosition.Y = (blackY + 80) * GameSettings.Global.Zoom;
 				
 				spriteBatch.DrawString(ScreenManager.FontBold, header, messagePosition, headerColor, 0, new Vector2(ScreenManager.FontBold.MeasureString(header).X * 0.5f, 0), GameSettings.Global.Scale * 1f, SpriteEffects.None, 0);
 			}
 
 			if (contentAlphaTime > 0f)
 			{
-				Vector2 tankPosition = new Vector2((float)((blackX + (blackWidth - tank_l1Texture.Width) * 0.5f) * GameSettings.Global.Zoom), (float)((blackY + 420) * GameSettings.Global.Zoom));
+				Vector2 tankPosition = new Vector2((blackX + (blackWidth - tank_l1Texture.Width) * 0.5f) * GameSettings.Global.Zoom, (blackY + 420) * GameSettings.Global.Zoom);
 				spriteBatch.Draw(tank_l3Texture, tankPosition, null, Color.White * contentAlphaTime, 0, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.None, 0);
 				
 				// Fuel is written back into GameSettings on every draw, so the gameplay screen

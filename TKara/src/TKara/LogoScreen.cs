@@ -271,7 +271,7 @@ namespace TKara
             this.ScreenManager.SpriteBatch.Begin();
             // Scale that stretches the black band to the full screen width and half the screen
             // height.
-            Vector2 Offbackgr = new Vector2((float)GameSettings.Global.screenResolution.X / (float)blackFadeTexture.Width, (float)GameSettings.Global.screenResolution.Y * .5f / (float)blackFadeTexture.Height);
+            Vector2 Offbackgr = new Vector2((float)GameSettings.Global.screenResolution.X / blackFadeTexture.Width, GameSettings.Global.screenResolution.Y * .5f / blackFadeTexture.Height);
             // Shifts both logos down by 18 rows of the band texture at its vertical scale.
             float Size_Diff = Offbackgr.Y * 18;
             // The mirror image starts 800 scaled px below centre and rises as the main logo falls;
@@ -287,9 +287,9 @@ namespace TKara
                 new Vector2(minetixLogoMirrorTexture.Width * 0.5f, 0),
                 GameSettings.Global.Scale, SpriteEffects.None, 0);
 
-            screenManager.SpriteBatch.Draw(blackFadeTexture, new Vector2((float)GameSettings.Global.screenResolution.X, (float)GameSettings.Global.screenResolution.Y) * 0.5f + new Vector2(0f, shakeOffset), null,
+            screenManager.SpriteBatch.Draw(blackFadeTexture, new Vector2(GameSettings.Global.screenResolution.X, GameSettings.Global.screenResolution.Y) * 0.5f + new Vector2(0f, shakeOffset), null,
                 new Color(255, 255, 255) * Math.Max(Math.Min(minetixAlphaTime, 1f), 0f), 0.0f,
-                new Vector2((float)blackFadeTexture.Width * 0.5f, 0f), Offbackgr, SpriteEffects.None, 0);
+                new Vector2(blackFadeTexture.Width * 0.5f, 0f), Offbackgr, SpriteEffects.None, 0);
 
             pos = new Vector2(GameSettings.Global.screenResolution.X * 0.5f,
                         Size_Diff + (int)shakeOffset + GameSettings.Global.screenResolution.Y * 0.5f -

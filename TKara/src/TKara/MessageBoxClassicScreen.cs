@@ -239,10 +239,10 @@ namespace TKara
             float textScale = 1f * GameSettings.Global.Scale;
             this.ScreenManager.SpriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, null);
             screenManager.SpriteBatch.Draw(messageBoxTexture,
-                new Vector2((float)GameSettings.Global.screenResolution.X, (float)GameSettings.Global.screenResolution.Y) * 0.5f +
+                new Vector2(GameSettings.Global.screenResolution.X, GameSettings.Global.screenResolution.Y) * 0.5f +
                 new Vector2(0f, 0), null,
                  Microsoft.Xna.Framework.Color.White * TransitionAlpha, 0.0f,
-                new Vector2((float)messageBoxTexture.Width, (float)messageBoxTexture.Height) * 0.5f, GameSettings.Global.Scale, SpriteEffects.None, 0);
+                new Vector2(messageBoxTexture.Width, messageBoxTexture.Height) * 0.5f, GameSettings.Global.Scale, SpriteEffects.None, 0);
 
 
             spriteBatch.DrawString(font, message, textPosition,

@@ -777,7 +777,7 @@ namespace TKara
                         GameSettings.ResetDrawnScore();
                         // LevelPoints is stored as an integer scaled by 10000. For example, 1234
                         // restores to 0.1234, matching the multiply in SavePuzzle.
-                        GameSettings.levelPoints = (float)savedPuzzle.LevelPoints * 0.0001f;
+                        GameSettings.levelPoints = savedPuzzle.LevelPoints * 0.0001f;
                         GameSettings.multiplayer_ID = savedPuzzle.ChallengeID;
                         // Patterns already present on the restored board are checked again once
                         // play starts.

@@ -220,7 +220,7 @@ namespace TKara
             
             // Bottom layer
             // City background
-            spriteBatch.Draw(backgroundMaterial.Texture, new Vector2(GameplayScreen.transitionXOffset * 0.6f, GameSettings.Global.screenResolution.Y - ((backgroundTexture.Height - ((float)22 + (backgroundTexture.Height * 0.17f))) * screenScale) + GameplayScreen.transitionYOffset * 0.5f), cityTexture, whiteColor,
+            spriteBatch.Draw(backgroundMaterial.Texture, new Vector2(GameplayScreen.transitionXOffset * 0.6f, GameSettings.Global.screenResolution.Y - ((backgroundTexture.Height - (22 + (backgroundTexture.Height * 0.17f))) * screenScale) + GameplayScreen.transitionYOffset * 0.5f), cityTexture, whiteColor,
                 0, new Vector2(0, cityTexture.Height), screenScale, SpriteEffects.None, 0);
             
             x = 0;

@@ -205,7 +205,7 @@ namespace TKara
                 // The origin sits at the tile's bottom edge, so the scenery hangs from the bottom
                 // of the screen. It moves at half the transition speed.
                 spriteBatch.Draw(backgroundMaterial.Texture, new Vector2(i + GameplayScreen.transitionXOffset * 0.5f, GameSettings.Global.screenResolution.Y + GameplayScreen.transitionYOffset * 0.5f), source,
-                                        whiteColor, 0, new Vector2(0, (float)backgroundTexture.Height),
+                                        whiteColor, 0, new Vector2(0, backgroundTexture.Height),
                                         screenScale,
                                         SpriteEffects.None, 0);
 
@@ -309,7 +309,7 @@ namespace TKara
             if ((GameSettings.PuzzleGridPosition.Y + gridTextureSize.Y) * GameSettings.Global.Scale < GameSettings.Global.screenResolution.Y)
                 spriteBatch.Draw(backgroundMaterial.Texture, position, frontTexture,
                     whiteColor * Math.Min(1, transitionAlpha * 2), 0,
-                        new Vector2(frontTexture.Width * 0.5f, (float)frontTexture.Height),
+                        new Vector2(frontTexture.Width * 0.5f, frontTexture.Height),
                         screenScale,
                         SpriteEffects.None, 0);
        }

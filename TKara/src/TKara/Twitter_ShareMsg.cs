@@ -233,8 +233,8 @@ namespace TKara
             ScreenManagerBase.AddTombstoneVariable("twitter_sharemsg_title", title);
             // A null default comment is stored as "".
             ScreenManagerBase.AddTombstoneVariable("twitter_sharemsg_defaultComment", defaultComment == null ? "" : defaultComment);
-            ScreenManagerBase.AddTombstoneVariable("twitter_sharemsg_share_value", (int)share_value);
-            ScreenManagerBase.AddTombstoneVariable("twitter_sharemsg_share_key", (int)share_key);
+            ScreenManagerBase.AddTombstoneVariable("twitter_sharemsg_share_value", share_value);
+            ScreenManagerBase.AddTombstoneVariable("twitter_sharemsg_share_key", share_key);
             base.applicationIsTombstoning();
         }
 

@@ -80,8 +80,8 @@ namespace TKara
 			ResolutionChanged();
 			
 			// Both emitters spread particles across 90% of the scaled meter width.
-			levelMeterRise						= new PersonalParticleEmittor(500, SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.ExpTwo), new Vector2(level1Position[0].X, level1Position[0].Y), new Vector2(((float)level_meterSourceRectangle.Width) * GameSettings.Global.Scale * 0.9f, 0), false);
-			levelMeterStill						= new PersonalParticleEmittor(3, SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.FireWorkOne), new Vector2(level1Position[0].X, level1Position[0].Y), new Vector2(((float)level_meterSourceRectangle.Width) * GameSettings.Global.Scale * 0.9f, 0), false);
+			levelMeterRise						= new PersonalParticleEmittor(500, SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.ExpTwo), new Vector2(level1Position[0].X, level1Position[0].Y), new Vector2(level_meterSourceRectangle.Width * GameSettings.Global.Scale * 0.9f, 0), false);
+			levelMeterStill						= new PersonalParticleEmittor(3, SceneManager.ParticleEffectManager.GetParticleSystem((int)Particles.FireWorkOne), new Vector2(level1Position[0].X, level1Position[0].Y), new Vector2(level_meterSourceRectangle.Width * GameSettings.Global.Scale * 0.9f, 0), false);
 			// Starting at -1000 makes the first Draw call see a changed transition offset, so
 			// positions and meter values are rebuilt with the real offsets.
 			lasttransitionYOffset				= -1000;
@@ -283,7 +283,7 @@ namespace TKara
 				
 				if (GameSettings.Global.CampaignMode && GameSettings.mapObjectiveCompletePercent.Length > 1) {
 					levelMeter					= (float) Math.Round(
-						 (GameSettings.mapObjectiveCompletePercent[blockNumber] / (float) GameSettings.mapObjectiveCompletePercent.Length), 2);
+						 (GameSettings.mapObjectiveCompletePercent[blockNumber] / GameSettings.mapObjectiveCompletePercent.Length), 2);
 				}
 				
 				// The drawn value trails the real progress. It climbs faster the larger the gap:

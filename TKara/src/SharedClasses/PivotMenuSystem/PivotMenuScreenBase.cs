@@ -628,7 +628,7 @@ namespace SharedClasses.PivotMenuSystem
             {
                 // Transition offset grows with the square of TransitionPosition, up to 1.5 screen
                 // heights, negative while transitioning off.
-                float helpVal = (float)Math.Pow((double)TransitionPosition, 2);
+                float helpVal = (float)Math.Pow(TransitionPosition, 2);
                 if (ScreenState == SharedClasses.ScreenState.TransitionOff)
                     helpVal = -helpVal;
                 helpYPos = helpVal * GameSettings.Global.screenResolution.Y * 1.5f;

@@ -77,7 +77,7 @@ namespace TKara.PivotMenuSystem
         if (menuItem.Object != null)
         {
           ServiceManagerBase.OnlineFriend externalAccountID = (ServiceManagerBase.OnlineFriend)menuItem.Object;
-          ((FriendsScreen)this.motherScreen).SelectedFriend(new FriendsScreen.SelectFriendEventArgs((ServiceManagerBase.OnlineFriend)externalAccountID));
+          ((FriendsScreen)this.motherScreen).SelectedFriend(new FriendsScreen.SelectFriendEventArgs(externalAccountID));
         }
       }
 

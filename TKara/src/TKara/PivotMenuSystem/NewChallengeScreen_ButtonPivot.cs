@@ -131,7 +131,7 @@ namespace TKara.PivotMenuSystem
       {
         // The dimming layer is at most 30% black and is also scaled by the pivot's own alpha, so
         // it fades together with the category.
-        DrawingManager.DrawFilledRectangle(1f, new Rectangle(0, 0, (int)GameSettings.Global.screenResolution.X, (int)GameSettings.Global.screenResolution.Y),
+        DrawingManager.DrawFilledRectangle(1f, new Rectangle(0, 0, GameSettings.Global.screenResolution.X, GameSettings.Global.screenResolution.Y),
           Color.Black * 0.3f * gettingauth_alpha * alpha, true, _spriteBatch);
 
         _spriteBatch.Draw(GameSettings.Global.LoadingTexture,

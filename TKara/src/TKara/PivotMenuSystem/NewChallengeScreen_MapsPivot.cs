@@ -52,7 +52,7 @@ namespace TKara.PivotMenuSystem
         // The hit area is a fixed 310x472 and is not scaled by MenuScale, unlike the tile that is
         // drawn.
         if (SharedClasses.InputHelper.ClickedOnObject(_input.GetMousePosition(),
-          new Rectangle((int)this.lastDrawPosition.X, (int)(this.lastDrawPosition.Y + PivotCategory.titleHeight * GameSettings.Global.MenuScale), (int)(310), (int)(472))))
+          new Rectangle((int)this.lastDrawPosition.X, (int)(this.lastDrawPosition.Y + PivotCategory.titleHeight * GameSettings.Global.MenuScale), 310, 472)))
         {
           if (_input.NewFlick)
             this.scrollSpeed = _input.FlickAmount;

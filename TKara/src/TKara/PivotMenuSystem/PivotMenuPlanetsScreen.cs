@@ -223,7 +223,7 @@ namespace TKara.PivotMenuSystem
             float planetTileHeight = (float)planettile_srcRec.Height * scale;
             // The progress strip sits at the bottom of the item: item height times scale minus the
             // strip height.
-            backPosition.Y += (float)motherPivot.MenuItemSize.Y * scale - planetTileHeight;
+            backPosition.Y += motherPivot.MenuItemSize.Y * scale - planetTileHeight;
 
             // progress
             _spriteBatch.Draw(CampaignPlanetsScreen.CampaignTilesMaterial.Texture, 

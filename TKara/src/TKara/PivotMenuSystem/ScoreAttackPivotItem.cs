@@ -56,7 +56,7 @@ namespace TKara.PivotMenuSystem
                 textOffset = new Vector2(PivotCategory.tileTextOffset.X, backSourceRectangle.Height - PivotCategory.tileTextOffset.Y) * GameSettings.Global.MenuScale;
                 // The title shrinks to fit the tile width inside the side margins, but is never
                 // scaled above tileFontScale.
-                nameScale = Math.Min(PivotCategory.tileFontScale, (float)(backSourceRectangle.Width - (PivotCategory.tileTextOffset.X * 2)) / textSize.X) * GameSettings.Global.MenuScale;
+                nameScale = Math.Min(PivotCategory.tileFontScale, (backSourceRectangle.Width - (PivotCategory.tileTextOffset.X * 2)) / textSize.X) * GameSettings.Global.MenuScale;
             }
 
             base.ResolutionChanged();
