@@ -1429,9 +1429,8 @@ namespace SolneRix
 			}
 			catch
 			{
-				object obj = null;
 				if (this.SaveScoreCompletedEvent != null)
-					SaveScoreCompletedEvent(obj, null);
+					SaveScoreCompletedEvent(null, null);
 			}
 		}
 

@@ -229,10 +229,9 @@ namespace SharedClasses
             {
                 try
                 {
-                    string friendid = friend_serviceID;
                     // Any exception while starting the lookup is swallowed. The name from the data
                     // then stays.
-                    Android.Gms.Common.Apis.PendingResult pr = Android.Gms.Games.GamesClass.Players.LoadPlayer(GameSettings.Global.ServiceManager.mGoogleApiClient, friendid);
+                    Android.Gms.Common.Apis.PendingResult pr = Android.Gms.Games.GamesClass.Players.LoadPlayer(GameSettings.Global.ServiceManager.mGoogleApiClient, friend_serviceID);
                     ResultCallBackHelper rcbh = new ResultCallBackHelper(LoadPlayer_OnResult);
                     pr.SetResultCallback(rcbh);
                 }

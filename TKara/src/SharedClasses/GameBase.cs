@@ -188,10 +188,7 @@ namespace SharedClasses
                 displaySize.Y = Activity.WindowManager.DefaultDisplay.Height;
             }
 
-            int width_ = displaySize.X;
-            int height_ = displaySize.Y;
-
-            GameSettings.Global.SetResolution(width_, height_);
+            GameSettings.Global.SetResolution(displaySize.X, displaySize.Y);
 
 			_window_SizeChanged(null, EventArgs.Empty);
         }

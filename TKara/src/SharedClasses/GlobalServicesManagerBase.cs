@@ -1061,8 +1061,7 @@ namespace SharedClasses
         }
         protected virtual void Turn_GetGameFailed(object sender)
         {
-            string loginFailed = msg_getdatafailedmexond_string;
-            GameSettings.Global.DisplayMessage(loginFailed);
+            GameSettings.Global.DisplayMessage(msg_getdatafailedmexond_string);
         }
         
 
@@ -1170,9 +1169,7 @@ namespace SharedClasses
 
             if (e == null || e.turnInvite == null || e.turnInvite.turnid <= 0)
             {
-                string SendingFailed = msg_battlesendfailed_string;
-
-                GameSettings.Global.DisplayMessage("Error", SendingFailed);
+                GameSettings.Global.DisplayMessage("Error", msg_battlesendfailed_string);
             }
             else
             { // sending successful

@@ -66,8 +66,7 @@ namespace SharedClasses
             data = reader.ReadString ();
             score_raw = reader.ReadInt32 ();
             score_string = score_raw.ToString (); 
-            long datastr = reader.ReadInt64 ();
-            date = new DateTime (datastr);
+            date = new DateTime (reader.ReadInt64 ());
 
 
             isOnline = reader.ReadBoolean ();
@@ -85,9 +84,7 @@ namespace SharedClasses
             writer.Write (userid);
             writer.Write (data != null ? data : Convert.ToString (""));
             writer.Write (score_raw);
-            long date_long = 0;
-            date_long = date.Ticks;
-            writer.Write (date_long);
+            writer.Write (date.Ticks);
             writer.Write (isOnline);
         }
     }

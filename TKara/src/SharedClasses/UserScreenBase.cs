@@ -99,7 +99,6 @@ namespace SharedClasses
 
         protected virtual void SetBtnRectangles()
         {
-            float scale = GameSettings.Global.MenuScale;
             
 
             if (DisplayBackBtn)

@@ -143,8 +143,7 @@ namespace TKara
                         Blocks.blocks[i] = new Block[GameSettings.nrOfBlocks.Y];
                     }
 
-                    int num = GameSettings.nrOfBlocks.Y;
-                    for (int j = 0; j < num; j++)
+                    for (int j = 0; j < GameSettings.nrOfBlocks.Y; j++)
                     {
                         if (Blocks.blocks[i][j] != null)
                         {
@@ -2339,9 +2338,7 @@ namespace TKara
                             LevelHelper.AddTime(2 + (blocksToRemove.Count - 4));
                         }
 
-                        int nrMatches = blocksToRemove.Count;
-
-                        GameSettings.levelPoints += LevelHelper.PointsPerSecond(GameSettings.currentLevel, false) * nrMatches;
+                        GameSettings.levelPoints += LevelHelper.PointsPerSecond(GameSettings.currentLevel, false) * blocksToRemove.Count;
                     }
 
                     if (!wasBlockMultiplier)

@@ -88,8 +88,7 @@ namespace TKara
             // already on the stack, which avoids duplicates.
             if (!screenManager.ContainsScreen(typeof(MainMenuScreen), true))
             {
-                MainMenuScreen scr = new MainMenuScreen();
-                this.ScreenManager.AddScreen(scr);
+                this.ScreenManager.AddScreen(new MainMenuScreen());
             }
         }
 

@@ -252,12 +252,8 @@ namespace TKara
             // to false, later taps are ignored while the close animation plays.
             if (transitioningOn)
             {
-                bool result = false;
-                bool back = false;
-              
-                // result and back are always false here, so only a new click gets past this check.
                 // The Back button is tested separately in the continue branch.
-                if (input.NewClick || result || back)
+                if (input.NewClick)
                 {
                     if (SharedClasses.InputHelper.ClickedOnObject(input.ClickPosition, retryBtnPosition, (int)(btnTexture.Width * GameSettings.Global.Scale), (int)(btnTexture.Height * GameSettings.Global.Scale)))
                     {
@@ -333,8 +329,7 @@ namespace TKara
                
                 share_addShareScreen = false;
 
-                ScoreAttack_ShareScoreMsg snd = new ScoreAttack_ShareScoreMsg(share_score, share_gamemode);
-                ScreenManager.AddScreen(snd);
+                ScreenManager.AddScreen(new ScoreAttack_ShareScoreMsg(share_score, share_gamemode));
             }
 
 

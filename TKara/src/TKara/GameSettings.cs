@@ -4728,11 +4728,7 @@ namespace TKara
                 }
                 float quad = EventEffect_time / EventEffect_time_max;
 
-                Color last;
-                Color now;
-                last = EventEffect_last_color;
-                now = EventEffect_current_color;
-                EventEffect_color = Color.Lerp(now, last, quad);//Start/Dissappear
+                EventEffect_color = Color.Lerp(EventEffect_current_color, EventEffect_last_color, quad);//Start/Dissappear
 
                 if (EventEffect_time <= 0 && ((EventEffect_current_eventtype != EventEffectType.none) || (EventEffect_next_eventtype != EventEffectType.none)))
                 {
@@ -4810,9 +4806,7 @@ namespace TKara
                 return;
             }
 
-            float et = (float)gameTime.ElapsedGameTime.TotalSeconds;
-
-            TotalElapsedTime += et;
+            TotalElapsedTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
             #endregion
         }
         #endregion

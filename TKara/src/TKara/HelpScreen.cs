@@ -483,8 +483,7 @@ namespace TKara
 
                                     if (blockPattern.pattern[x][y] > -1)
                                     {
-                                        BlockType btype = blockType;
-                                        ScreenManager.SpriteBatch.Draw(blockTexture, messagePosition, btype.SourceRectangle, colorWhite * TransitionAlpha, 0f, Vector2.Zero, scale * 0.7f, SpriteEffects.None, 0);
+                                        ScreenManager.SpriteBatch.Draw(blockTexture, messagePosition, blockType.SourceRectangle, colorWhite * TransitionAlpha, 0f, Vector2.Zero, scale * 0.7f, SpriteEffects.None, 0);
 
                                         if (isLockBlock)
                                         {

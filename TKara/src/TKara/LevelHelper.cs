@@ -375,7 +375,6 @@ namespace TKara
 
 		public static float GetPointsForLevel(int level)
 		{
-			GameMode gameMode = GameSettings.gameMode;
 			return 0f;
 		}
 
@@ -567,14 +566,12 @@ namespace TKara
 				int num = LevelHelper.MajorLevelFromMinor(_level);
 				if (GameSettings.multiplayer_ID < 0 && num >= 3 && num == 3)
 				{
-					int num2 = 31;
-					list.Add(num2);
+					list.Add(31);
 				}
 				// Reads the global majorLevel rather than the _level argument.
 				if (GameSettings.majorLevel >= 4)
 				{
-					int num2 = 5;
-					list.Add(num2);
+					list.Add(5);
 				}
 			}
 			else

@@ -249,8 +249,7 @@ namespace TKara
                     GlobalServicesManager.DecodedTurnData dt = GameSettings.Global.GlobalServicesManager.Turn_CurrentData_decoded;
                     if (dt != null && !dt.isLoading)
                     {
-                        var ct = GameSettings.Global.GlobalServicesManager.Turn_CurrentData;
-                        savedPuzzle = new SavedPuzzleBinary(dt, ct);
+                        savedPuzzle = new SavedPuzzleBinary(dt, GameSettings.Global.GlobalServicesManager.Turn_CurrentData);
                     }
                 }
             }

@@ -100,7 +100,6 @@ namespace TKara
         /// </summary>
         public Puzzle(ContentManager content, string puzzleName)
         {
-            string folder = content.RootDirectory;
             string extension = ".xml";
 
             Puzzle tempPuzzle = null;

@@ -46,8 +46,7 @@ namespace TKara
                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(saveFileStream))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(List<PuzzleListItem>));
-                    List<PuzzleListItem> temp = (List<PuzzleListItem>)serializer.Deserialize(reader);
-                    puzzleItems = temp;
+                    puzzleItems = (List<PuzzleListItem>)serializer.Deserialize(reader);
                     foreach (PuzzleListItem item in puzzleItems)
                         item.Load(contentManager, sc, serviceid);
                     reader.Close();

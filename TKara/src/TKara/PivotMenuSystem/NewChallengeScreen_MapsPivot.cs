@@ -176,15 +176,14 @@ namespace TKara.PivotMenuSystem
         {
           if (!GameSettings.Global.GlobalServicesManager.UseTurn || d == 1)
           {
-            if (d != 2 || GameSettings.Global.SocialPoints >= 300)
+            if (d != 2 || GameSettings.Global.SocialPoints >= GameSettings.limitedMoves_socialPoints)
             {
-              int index = d;
               string text = null;
-              if (index == 0)
+              if (d == 0)
                 text = StringsBase.Get("menu_timeattack");
-              if (index == 2)
+              if (d == 2)
                 text = StringsBase.Get("menu_limitedmoves");
-              if (index == 1)
+              if (d == 1)
                 text = StringsBase.Get("menu_directhit");
 
               Color textColor = PivotCategory.tileFontColor;
