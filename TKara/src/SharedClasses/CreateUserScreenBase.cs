@@ -144,24 +144,23 @@ namespace SharedClasses
                                     break;
                                 }
 
-                                // Despite its name, emailCorrect is true when the e-mail is
-                                // rejected. This happens either when the address is shorter than 4
+                                // emailIncorrect is true when the address is shorter than 4
                                 // characters or lacks "." or "@", or when it contains an illegal
                                 // character.
-                                bool emailCorrect = false;
+                                bool emailIncorrect = false;
                                 if (inputValues[1].Length >= 4 && inputValues[1].Contains(".") && inputValues[1].Contains("@"))
                                 {
                                     if (GameSettingsBase.ContainsIlligalEmailCharacter(inputValues[1]))
                                     {
-                                        emailCorrect = true;
+                                        emailIncorrect = true;
                                     }
                                 }
                                 else
                                 {
-                                    emailCorrect = true;
+                                    emailIncorrect = true;
                                 }
 
-                                if (emailCorrect)
+                                if (emailIncorrect)
                                 {
                                     GameSettings.Global.DisplayMessage(String.Format(incorrectString, emailString));
                                     break;

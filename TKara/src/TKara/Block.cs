@@ -215,13 +215,13 @@ namespace TKara
 				// the puzzle has at least one tile that is not special.
 				if (GameSettings.nextBlock == -5)
 				{
-					bool TryAgain = false;
-					while(!TryAgain)
+					bool foundPlainBlock = false;
+					while(!foundPlainBlock)
 					{
 						blockType = GameSettings.CurrentPuzzle.BlockTypeData.GetRandomBlock();
 						if (!blockType.IsSpecial)
 						{
-							TryAgain = true;
+							foundPlainBlock = true;
 						}
 					}
 
@@ -768,17 +768,17 @@ namespace TKara
 				// The idle wave sweeps row by row. Each row gets a window of 1/(rows+1) of the
 				// time, rising and then falling back into a tent shape. For example, with 7 rows a
 				// window is 0.125 and the peak scale is 1.125.
-				float perColumn = 1f / ((float)GameSettings.nrOfBlocks.Y + 1);
-				float columnWiseProgranAppended = MathHelper.Clamp(Blocks.InactiveAnimTime - perColumn * gridPosition.Y, 0, perColumn * 2f);
+				float perRow = 1f / ((float)GameSettings.nrOfBlocks.Y + 1);
+				float rowWaveProgress = MathHelper.Clamp(Blocks.InactiveAnimTime - perRow * gridPosition.Y, 0, perRow * 2f);
 
-				if (columnWiseProgranAppended > perColumn)
+				if (rowWaveProgress > perRow)
 				{
-					columnWiseProgranAppended = perColumn - (columnWiseProgranAppended - perColumn);
+					rowWaveProgress = perRow - (rowWaveProgress - perRow);
 				}
 
-				if (columnWiseProgranAppended > 0)
+				if (rowWaveProgress > 0)
 				{
-					selectionScale = 1f + columnWiseProgranAppended * 1f;
+					selectionScale = 1f + rowWaveProgress * 1f;
 					pos.X += GameSettings.tileSize.X - GameSettings.tileSize.X * (1f + (selectionScale - 1f) * 0.5f);
 					pos.Y += GameSettings.tileSize.Y - GameSettings.tileSize.Y * (1f + (selectionScale - 1f) * 0.5f);
 				}
@@ -1042,11 +1042,11 @@ namespace TKara
 
 			if (GameSettings.winCondition == WinConditions.CollectStars && isObjective)
 			{
-				float widthRatio, heightRatio;
+				float widthRatio, inverseWidthRatio;
 				widthRatio = (float)star_sourceRectangle.Width / (float)base_selectionRectangle.Width;
 				// This is the inverse of widthRatio. It scales the star's source size back to one
 				// tile, so the star lines up with the tile, including on the wrapped copy.
-				heightRatio = (float)base_selectionRectangle.Width / (float)star_sourceRectangle.Width;
+				inverseWidthRatio = (float)base_selectionRectangle.Width / (float)star_sourceRectangle.Width;
 				Vector2 currentDraw = additive_pos2;
 				Rectangle currentSourceRectangle = sourceRectangle;
 				if (additive_srcRec2.Width != base_selectionRectangle.Width || additive_srcRec2.Height != base_selectionRectangle.Height)
@@ -1060,7 +1060,7 @@ namespace TKara
 						GameSettings.ObjectMaterial.Texture,
 						currentDraw,
 						currentSourceRectangle,
-						color, 0, Vector2.Zero, GameSettings.Global.Scale * selectionScale * heightRatio, SpriteEffects.None, 0);
+						color, 0, Vector2.Zero, GameSettings.Global.Scale * selectionScale * inverseWidthRatio, SpriteEffects.None, 0);
 				}
 				currentDraw = pos;
 				currentSourceRectangle.Width = (int)(sourceRectangle.Width * widthRatio);
@@ -1072,7 +1072,7 @@ namespace TKara
 					GameSettings.ObjectMaterial.Texture,
 					currentDraw,
 					currentSourceRectangle,
-					color, 0, Vector2.Zero, GameSettings.Global.Scale * selectionScale * heightRatio, SpriteEffects.None, 0);
+					color, 0, Vector2.Zero, GameSettings.Global.Scale * selectionScale * inverseWidthRatio, SpriteEffects.None, 0);
 			}
 
 			if (SuperChargedBlockType != SuperChargedBlockTypeEnum.none)
@@ -1227,13 +1227,13 @@ namespace TKara
 				// The arrow shows during the first 7 units of each 30-unit cycle. It fades in
 				// during the first unit and fades out during the last unit, through lerper.
 				float remainder = Math.Abs(Blocks.ShowNextMoveTime % 30f);
-				float butthurt = 7f;
-				if (Blocks.ShowNextMoveTime < 0f && Blocks.PossibleNextMove.X == gridPosition.X && Blocks.PossibleNextMove.Y == gridPosition.Y && remainder < butthurt)
+				float arrowShowTime = 7f;
+				if (Blocks.ShowNextMoveTime < 0f && Blocks.PossibleNextMove.X == gridPosition.X && Blocks.PossibleNextMove.Y == gridPosition.Y && remainder < arrowShowTime)
 				{
 					float mult = (float)Math.Sin(Blocks.NextMoveAnimTime * 3f) * 10f * GameSettings.Global.Scale;
 					pos.X += GameSettings.tileSize.X * 0.5f * GameSettings.Global.Scale;
 					pos.Y += GameSettings.tileSize.Y * 0.5f * GameSettings.Global.Scale - 10f * GameSettings.Global.Scale + mult;
-					float lerper = remainder < butthurt - 1 ? Math.Min(1f, remainder) : butthurt - remainder;
+					float lerper = remainder < arrowShowTime - 1 ? Math.Min(1f, remainder) : arrowShowTime - remainder;
 					spriteBatch.Draw(
 						GameSettings.Global.MenuMaterial.Texture,
 						pos,

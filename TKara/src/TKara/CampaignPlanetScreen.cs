@@ -1074,34 +1074,33 @@ namespace TKara
 
             // Draw background
             
-            float yValue = -((float)background_square_SrcRec.Height*mapScale);
-            // Tiles are laid in columns across the screen width. yValue is the column's x despite
-            // its name.
-            while( yValue < GameSettings.Global.screenResolution.X)
+            float xValue = -((float)background_square_SrcRec.Height*mapScale);
+            // Tiles are laid in columns across the screen width; xValue is the column's x.
+            while( xValue < GameSettings.Global.screenResolution.X)
             {
-                if( yValue + background_square_SrcRec.Height*mapScale > 0f )
+                if( xValue + background_square_SrcRec.Height*mapScale > 0f )
                 {
-                    float y2Value = -(scrollPosition.Y + background_square_SrcRec.Height * mapScale);
-                    if (y2Value > 0f)
+                    float yValue = -(scrollPosition.Y + background_square_SrcRec.Height * mapScale);
+                    if (yValue > 0f)
                     {
                         // When the first tile would start below the top, it is moved up by whole
                         // tiles to stay aligned with the scroll.
-                        y2Value -= background_square_SrcRec.Height * mapScale * (float)Math.Ceiling((float)Math.Abs(scrollPosition.Y) / (float)(background_square_SrcRec.Height*mapScale));
+                        yValue -= background_square_SrcRec.Height * mapScale * (float)Math.Ceiling((float)Math.Abs(scrollPosition.Y) / (float)(background_square_SrcRec.Height*mapScale));
                     }
-                    while (y2Value < GameSettings.Global.screenResolution.Y)
+                    while (yValue < GameSettings.Global.screenResolution.Y)
                     {
-                        if (y2Value + background_square_SrcRec.Height * mapScale > 0f)
+                        if (yValue + background_square_SrcRec.Height * mapScale > 0f)
                         {
                             screenManager.SpriteBatch.Draw(CampaignPlanetsScreen.CampaignTilesMaterial.Texture,
-                                                           new Vector2(yValue, y2Value),
+                                                           new Vector2(xValue, yValue),
                                                            background_square_SrcRec, Color.White * TransitionAlpha, 0f,
                                                            Vector2.Zero, mapScale, SpriteEffects.None, 0f);
 
                         }
-                        y2Value += background_square_SrcRec.Height*mapScale;
+                        yValue += background_square_SrcRec.Height*mapScale;
                     }
                 }
-                yValue += background_square_SrcRec.Width * mapScale;
+                xValue += background_square_SrcRec.Width * mapScale;
             }
             
 

@@ -1353,30 +1353,30 @@ namespace TKara
                             lastMovement[i] = Vector2.Zero;
                         }
                     }
-                    // allAreUp is true when at least one slot still has isMouseDown set.
-                    bool allAreUp = false;
+                    // anyIsDown is true when at least one slot still has isMouseDown set.
+                    bool anyIsDown = false;
                     for (int i = 0; i < GameSettings.MaxSimDrags; i++)
                     {
                         if (GameSettings.isMouseDown[i])
                         {
-                            allAreUp = true;
+                            anyIsDown = true;
                             break;
                         }
                     }
-                    // allIsDown is true when any slot is pressed this frame. Otherwise the
+                    // anyIsPressed is true when any slot is pressed this frame. Otherwise the
                     // controller path below handles movement.
-                    if (allAreUp)
+                    if (anyIsDown)
                     {
-                        bool allIsDown = false;
+                        bool anyIsPressed = false;
                         for (int i = 0; i < GameSettings.MaxSimDrags; i++)
                         {
                             if (isMousePressed[i])
                             {
-                                allIsDown= true;
+                                anyIsPressed= true;
                                 break;
                             }
                         }
-                        if (allIsDown)
+                        if (anyIsPressed)
                         {
                             for (int i = 0; i < GameSettings.MaxSimDrags; i++)
                             {
@@ -1416,14 +1416,14 @@ namespace TKara
                                         // An axis is locked once the finger moves 15 * Scale
                                         // pixels from the grab point. X is checked first, so a
                                         // diagonal move becomes a row slide.
-                                        float prevX = Math.Abs(mouseDownPosition[i].X - InputStateBase.TouchStates[mouseTouchIndex[i]].Position.X);
-                                        float prevY = Math.Abs(mouseDownPosition[i].Y - InputStateBase.TouchStates[mouseTouchIndex[i]].Position.Y);
-                                        float tileSize = 15 * GameSettings.Global.Scale;
-                                        if (prevX > (tileSize))
+                                        float dragDistX = Math.Abs(mouseDownPosition[i].X - InputStateBase.TouchStates[mouseTouchIndex[i]].Position.X);
+                                        float dragDistY = Math.Abs(mouseDownPosition[i].Y - InputStateBase.TouchStates[mouseTouchIndex[i]].Position.Y);
+                                        float axisLockDistance = 15 * GameSettings.Global.Scale;
+                                        if (dragDistX > (axisLockDistance))
                                         {
                                             GameSettings.selectedColumn[i] = -1;
                                         }
-                                        else if (prevY > (tileSize))
+                                        else if (dragDistY > (axisLockDistance))
                                         {
                                             GameSettings.selectedRow[i] = -1;
                                         }
@@ -1431,7 +1431,7 @@ namespace TKara
 
                                     if (mouseTouchIndex[i] >= 0)
                                     {
-                                        float newY = 0;
+                                        float slideAmount = 0;
                                         // Before an axis is locked, whichever of this frame's X or
                                         // Y movement is larger decides the slide. A tie moves
                                         // both. Movement is negated before it is passed on to
@@ -1439,17 +1439,17 @@ namespace TKara
                                         if ((GameSettings.selectedRow[i] > -1) ||
                                             (GameSettings.selectedColumn[i] == -1 && (Math.Abs(InputStateBase.TouchStates[mouseTouchIndex[i]].Movement.X) >= Math.Abs(InputStateBase.TouchStates[mouseTouchIndex[i]].Movement.Y))))
                                         {
-                                            newY = -InputStateBase.TouchStates[mouseTouchIndex[i]].Movement.X;
-                                            blocks.SlideRow(newY, i);
-                                            lastMovement[i].X += newY;
+                                            slideAmount = -InputStateBase.TouchStates[mouseTouchIndex[i]].Movement.X;
+                                            blocks.SlideRow(slideAmount, i);
+                                            lastMovement[i].X += slideAmount;
                                             GameSettings.isSlidingRow = true;
                                         }
                                         if ((GameSettings.selectedColumn[i] > -1) ||
                                             (GameSettings.selectedRow[i] == -1 && (Math.Abs(InputStateBase.TouchStates[mouseTouchIndex[i]].Movement.X) <= Math.Abs(InputStateBase.TouchStates[mouseTouchIndex[i]].Movement.Y))))
                                         {
-                                            newY = -InputStateBase.TouchStates[mouseTouchIndex[i]].Movement.Y;
-                                            blocks.SlideColumn(newY, i);
-                                            lastMovement[i].Y += newY;
+                                            slideAmount = -InputStateBase.TouchStates[mouseTouchIndex[i]].Movement.Y;
+                                            blocks.SlideColumn(slideAmount, i);
+                                            lastMovement[i].Y += slideAmount;
                                             GameSettings.isSlidingColumn = true;
                                         }
                                     }
@@ -2053,19 +2053,19 @@ namespace TKara
             Texture2D ObjectTexture = GameSettings.ObjectMaterial.Texture;
             Vector2 innerPos = new Vector2(GameSettings.PuzzleGridPosition.X * GameSettings.Global.Scale + transitionXOffset,
                 GameSettings.PuzzleGridPosition.Y * GameSettings.Global.Scale + transitionYOffset);
-            Vector2 origo;
+            Vector2 boardSize;
             Vector2 boardOrigo;
             if (GameSettings.UsePortraitGrid)
             {
-                // In portrait, the back tile is stretched to fill the inner area. origo is the
+                // In portrait, the back tile is stretched to fill the inner area. boardSize is the
                 // board size in screen pixels, and the lines and artifact are scaled and placed
                 // from it.
-                origo = new Vector2(
+                boardSize = new Vector2(
                     (stoneGridPortraitBottomTexture.Width - stoneGridPortraitLeftTexture.Width - stoneGridPortraitRightTexture.Width) * GameSettings.Global.Scale,
                     stoneGridPortraitLeftTexture.Height * GameSettings.Global.Scale);
                 boardOrigo = innerPos + new Vector2(stoneGridPortraitLeftTexture.Width, stoneGridPortraitTopTexture.Height) * GameSettings.Global.Scale;
                 spriteBatch.Draw(ObjectTexture, boardOrigo,
-                    stoneGrid_BackTexture, Color.White, 0f, Vector2.Zero, origo, SpriteEffects.None, 0f);
+                    stoneGrid_BackTexture, Color.White, 0f, Vector2.Zero, boardSize, SpriteEffects.None, 0f);
                 spriteBatch.Draw(ObjectTexture, innerPos, 
                     stoneGridPortraitTopTexture, Color.White, 0f, Vector2.Zero, GameSettings.Global.Scale, SpriteEffects.None, 0f);
                 spriteBatch.Draw(ObjectTexture, 
@@ -2088,14 +2088,14 @@ namespace TKara
             else
             {
                 // Landscape uses a fixed 708x778 reference board.
-                origo = new Vector2(708 * GameSettings.Global.Scale, 778 * GameSettings.Global.Scale);
+                boardSize = new Vector2(708 * GameSettings.Global.Scale, 778 * GameSettings.Global.Scale);
                 float heightWidthMulti = 1f;
                 // Low-memory atlas pieces are half resolution, so they are drawn at double scale.
                 if (GameSettings.Global.IsLowMemoryDevice)
                     heightWidthMulti *= 2f;
                 boardOrigo = innerPos + new Vector2(53f + stoneGridLandscapeLeftTexture.Width * heightWidthMulti, stoneGridLandscapeTopTexture.Height * heightWidthMulti) * GameSettings.Global.Scale;
                 spriteBatch.Draw(ObjectTexture, boardOrigo,
-                    stoneGrid_BackTexture, Color.White, 0f, Vector2.Zero, origo, SpriteEffects.None, 0f);
+                    stoneGrid_BackTexture, Color.White, 0f, Vector2.Zero, boardSize, SpriteEffects.None, 0f);
                 spriteBatch.Draw(ObjectTexture, innerPos + new Vector2(152 * GameSettings.Global.Scale, 0),
                     stoneGridLandscapeTopTexture, Color.White, 0f, Vector2.Zero, GameSettings.Global.Scale * heightWidthMulti, SpriteEffects.None, 0f);
                 spriteBatch.Draw(ObjectTexture, innerPos + new Vector2(53 * GameSettings.Global.Scale, 79 * GameSettings.Global.Scale),
@@ -2154,7 +2154,7 @@ namespace TKara
             
             spriteBatch.Draw(ObjectTexture, boardOrigo + new Vector2(0, (yOffset + 44) * GameSettings.Global.Scale),
                 horSrc, penColor, 0f, Vector2.Zero, 
-                new Vector2(origo.X, GameSettings.Global.Scale), SpriteEffects.None, 0f);
+                new Vector2(boardSize.X, GameSettings.Global.Scale), SpriteEffects.None, 0f);
 
             if (GameSettings.CurrentSavedPuzzle != null)
             {
@@ -2162,14 +2162,14 @@ namespace TKara
                 {
                     spriteBatch.Draw(ObjectTexture, boardOrigo + new Vector2((xOffset + 43) * GameSettings.Global.Scale, 0),
                         verSrc, penColor2, 0f, Vector2.Zero,
-                        new Vector2(GameSettings.Global.Scale, origo.Y), SpriteEffects.None, 0f);
+                        new Vector2(GameSettings.Global.Scale, boardSize.Y), SpriteEffects.None, 0f);
                 }
             }
             // The artifact shows after the grid has retracted, unless the pause menu is drawing
             // it.
             if (GameSettings.winCondition == WinConditions.Final && GameSettings.CurrentSavedPuzzle.MapObjectiveComplete && GameSettings.mapObjectiveFinalPartEndAnim >= 0.5f && !PauseMenuScreen.IsDrawingArtifact)
             {
-                Vector2 artifactPos = boardOrigo + new Vector2(origo.X * 0.5f, origo.Y * 0.5f);
+                Vector2 artifactPos = boardOrigo + new Vector2(boardSize.X * 0.5f, boardSize.Y * 0.5f);
                 Color artColor = GameSettings.Global.CampaignPlanets[campaignMap[0]].medaltint * tval;
                 spriteBatch.Draw(CampaignPlanetsScreen.CampaignTilesMaterial.Texture, artifactPos, artifactSourceRectangle, artColor, 0f,
                     new Vector2(artifactSourceRectangle.Width * 0.5f, artifactSourceRectangle.Height * 0.5f), GameSettings.Global.Scale, SpriteEffects.None, 0f);

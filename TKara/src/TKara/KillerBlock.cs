@@ -30,7 +30,7 @@ namespace TKara
 		public int y;
 		private Vector2 position;
 
-		private int numMovesAtStart;
+		private int killAtMoves;
 		public bool active;
 		private Color color;
 		private Color textColor;
@@ -56,7 +56,7 @@ namespace TKara
 			killInMovesString = killInMoves.ToString();
 			// The round ends once GameSettings.moves reaches the starting moves plus the
 			// countdown.
-			numMovesAtStart = moves + killInMoves;
+			killAtMoves = moves + killInMoves;
 		}
 		
 		public void Reset(int xIn, int yIn)
@@ -70,7 +70,7 @@ namespace TKara
 	
 			killInMoves = 10;
 			killInMovesString = "10";
-			numMovesAtStart = GameSettings.moves + killInMoves;
+			killAtMoves = GameSettings.moves + killInMoves;
 	
 			active = true;
 			
@@ -101,7 +101,7 @@ namespace TKara
 		{
 			// The count is worked out from the global move counter each frame, never decremented,
 			// so missed frames cannot drift it; it never drops below zero.
-			killInMoves = Math.Max(0, numMovesAtStart - GameSettings.moves);
+			killInMoves = Math.Max(0, killAtMoves - GameSettings.moves);
 
 			if(killInMoves != drawnKillInMoves)
 			{

@@ -15,19 +15,19 @@ using Analytics;
 namespace TKara
 {
 	/// <summary>
-	/// Pool of Killer tiles; inactive entries are kept and reused, and nrofLocks counts the active
+	/// Pool of Killer tiles; inactive entries are kept and reused, and nrofKillers counts the active
 	/// ones.
 	/// </summary>
 	public class KillerBlocks
 	{
 		private List<KillerBlock> values;
-		private int nrofLocks;
+		private int nrofKillers;
 
 		
 		public KillerBlocks()
 		{
 			values = new List<KillerBlock>();
-			nrofLocks = 0;
+			nrofKillers = 0;
 		}
 
 		public void AddRange(List<KillerBlock> items)
@@ -35,7 +35,7 @@ namespace TKara
 			// Takes the given list itself as the pool, without copying it, and treats every item
 			// as active.
 			values = items;
-			nrofLocks = items.Count;
+			nrofKillers = items.Count;
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace TKara
 		public void Clear()
 		{
 			values.Clear();
-			nrofLocks = 0;
+			nrofKillers = 0;
 		}
 		
 		public void AddKiller(int x, int y)
@@ -66,13 +66,13 @@ namespace TKara
 				if(!killerBlock.active)
 				{
 					killerBlock.Reset(x, y);
-					nrofLocks++;
+					nrofKillers++;
 					return;
 				}
 			}
 			
 			//Else, create new KillerBlock
-			nrofLocks++;
+			nrofKillers++;
 			values.Add(new KillerBlock(x, y));
 		}
 
@@ -88,7 +88,7 @@ namespace TKara
 				if(killerBlock.x == x && killerBlock.y == y)
 				{
 					killerBlock.Unlock();
-					nrofLocks--;
+					nrofKillers--;
 				}
 			}
 		}

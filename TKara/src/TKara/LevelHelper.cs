@@ -7,7 +7,7 @@ namespace TKara
 	{
 		public static void SetBlockChanceFactors()
 		{
-			int num = GameSettings.currentLevel;
+			int level = GameSettings.currentLevel;
 			if (GameSettings.Global.CampaignMode)
 			{
 				// Campaign mode gives types 0 to 7 an equal weight and skips every level-based
@@ -83,14 +83,14 @@ namespace TKara
 
 			if (GameSettings.gameMode == GameMode.Survival)
 			{
-				if (num >= 2)
+				if (level >= 2)
 				{
 					for (int i = 0; i < 4; i++)
 					{
 						GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(i, 150);
 					}
 				}
-				if (num >= 5)
+				if (level >= 5)
 				{
 					for (int i = 0; i < 5; i++)
 					{
@@ -99,7 +99,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 128);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(7, 25);
 				}
-				if (num >= 7)
+				if (level >= 7)
 				{
 					for (int i = 0; i < 6; i++)
 					{
@@ -108,7 +108,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 115);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(17, 12);
 				}
-				if (num >= 9)
+				if (level >= 9)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -117,7 +117,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 96);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(8, 9);
 				}
-				if (num >= 10)
+				if (level >= 10)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -126,7 +126,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(2, 100);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 90);
 				}
-				if (num >= 11)
+				if (level >= 11)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -135,7 +135,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(2, 90);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 90);
 				}
-				if (num >= 12)
+				if (level >= 12)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -146,7 +146,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 80);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(12, 8);
 				}
-				if (num >= 13)
+				if (level >= 13)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -157,32 +157,32 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 70);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(4, 100);
 				}
-				if (num >= 15)
+				if (level >= 15)
 				{
 					// Every threshold block above applies cumulatively, so a higher level
 					// overwrites what a lower one set and the blocks must stay in ascending order.
-					// Here k = (int)((num - 12) * 0.5) rises by one every two levels: num 15 gives
-					// k 1 and factor 50, num 20 gives k 4 and 65, and the cap of 80 is reached at
-					// num 26.
-					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(7, Math.Min(45 + 5 * (int)((float)(num - 12) * 0.5f), 80));
-					// Same step k: num 15 gives 25, and the cap of 60 is reached at k 8, num 28.
-					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(8, Math.Min(20 + 5 * (int)((float)(num - 12) * 0.5f), 60));
-					// Same step k: num 15 gives 12, and the cap of 40 is reached only at k 15, num
+					// Here k = (int)((level - 12) * 0.5) rises by one every two levels: level 15 gives
+					// k 1 and factor 50, level 20 gives k 4 and 65, and the cap of 80 is reached at
+					// level 26.
+					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(7, Math.Min(45 + 5 * (int)((float)(level - 12) * 0.5f), 80));
+					// Same step k: level 15 gives 25, and the cap of 60 is reached at k 8, level 28.
+					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(8, Math.Min(20 + 5 * (int)((float)(level - 12) * 0.5f), 60));
+					// Same step k: level 15 gives 12, and the cap of 40 is reached only at k 15, level
 					// 42.
-					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(16, Math.Min(10 + 2 * (int)((float)(num - 12) * 0.5f), 40));
+					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(16, Math.Min(10 + 2 * (int)((float)(level - 12) * 0.5f), 40));
 					return;
 				}
 			}
 			else if (GameSettings.gameMode == GameMode.LimitedMoves)
 			{
-				if (num >= 2)
+				if (level >= 2)
 				{
 					for (int i = 0; i < 4; i++)
 					{
 						GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(i, 150);
 					}
 				}
-				if (num >= 5)
+				if (level >= 5)
 				{
 					for (int i = 0; i < 5; i++)
 					{
@@ -191,7 +191,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 128);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(7, 20);
 				}
-				if (num >= 7)
+				if (level >= 7)
 				{
 					for (int i = 0; i < 6; i++)
 					{
@@ -200,7 +200,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 115);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(17, 12);
 				}
-				if (num >= 9)
+				if (level >= 9)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -209,7 +209,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 96);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(8, 10);
 				}
-				if (num >= 10)
+				if (level >= 10)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -218,7 +218,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(2, 100);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 90);
 				}
-				if (num >= 11)
+				if (level >= 11)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -227,7 +227,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(2, 90);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 90);
 				}
-				if (num >= 12)
+				if (level >= 12)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -238,7 +238,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 80);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(12, 10);
 				}
-				if (num >= 13)
+				if (level >= 13)
 				{
 					for (int i = 0; i < 7; i++)
 					{
@@ -249,17 +249,17 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 70);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(4, 100);
 				}
-				if (num >= 15)
+				if (level >= 15)
 				{
-					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(7, Math.Min(45 + 5 * (int)((float)(num - 12) * 0.5f), 80));
-					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(8, Math.Min(20 + 5 * (int)((float)(num - 12) * 0.5f), 60));
-					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(16, Math.Min(10 + 2 * (int)((float)(num - 12) * 0.5f), 40));
+					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(7, Math.Min(45 + 5 * (int)((float)(level - 12) * 0.5f), 80));
+					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(8, Math.Min(20 + 5 * (int)((float)(level - 12) * 0.5f), 60));
+					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(16, Math.Min(10 + 2 * (int)((float)(level - 12) * 0.5f), 40));
 					return;
 				}
 			}
 			else if (GameSettings.gameMode == GameMode.DirectHit)
 			{
-				if (num >= 5)
+				if (level >= 5)
 				{
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 275);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(1, 275);
@@ -267,7 +267,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(3, 275);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(4, 100);
 				}
-				if (num >= 9)
+				if (level >= 9)
 				{
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 240);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(1, 240);
@@ -275,7 +275,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(3, 240);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(4, 240);
 				}
-				if (num >= 13)
+				if (level >= 13)
 				{
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 220);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(1, 220);
@@ -283,7 +283,7 @@ namespace TKara
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(3, 220);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(4, 220);
 				}
-				if (num >= 17)
+				if (level >= 17)
 				{
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(0, 200);
 					GameSettings.CurrentPuzzle.BlockTypeData.SetBlockChanceFactor(1, 200);
@@ -442,78 +442,78 @@ namespace TKara
 
 		public static void UnlockedBlocksForNumCombos(int numCombos)
 		{
-			int num;
+			int blockType;
 			if (GameSettings.gameMode != GameMode.DirectHit)
 			{
-				num = 7;
+				blockType = 7;
 				// Each block is queued once: it is skipped if it is already unlocked or queued, or
 				// if it is the pending nextBlock while block help is still needed.
-				if (GameSettings.currentLevel >= 4 && !GameSettings.unlockedBlocks.Contains(num) && !GameSettings.newBlocks.Contains(num))
+				if (GameSettings.currentLevel >= 4 && !GameSettings.unlockedBlocks.Contains(blockType) && !GameSettings.newBlocks.Contains(blockType))
 				{
-					if (GameSettings.nextBlock != num || !GameSettings.blockHelpNeeded)
+					if (GameSettings.nextBlock != blockType || !GameSettings.blockHelpNeeded)
 					{
-						GameSettings.newBlocks.Add(num);
+						GameSettings.newBlocks.Add(blockType);
 					}
 				}
-				num = 17;
-				if (GameSettings.currentLevel >= 6 && !GameSettings.unlockedBlocks.Contains(num) && !GameSettings.newBlocks.Contains(num))
+				blockType = 17;
+				if (GameSettings.currentLevel >= 6 && !GameSettings.unlockedBlocks.Contains(blockType) && !GameSettings.newBlocks.Contains(blockType))
 				{
-					if (GameSettings.nextBlock != num || !GameSettings.blockHelpNeeded)
+					if (GameSettings.nextBlock != blockType || !GameSettings.blockHelpNeeded)
 					{
-						GameSettings.newBlocks.Add(num);
+						GameSettings.newBlocks.Add(blockType);
 					}
 				}
-				num = 8;
-				if (GameSettings.currentLevel >= 8 && !GameSettings.unlockedBlocks.Contains(num) && !GameSettings.newBlocks.Contains(num))
+				blockType = 8;
+				if (GameSettings.currentLevel >= 8 && !GameSettings.unlockedBlocks.Contains(blockType) && !GameSettings.newBlocks.Contains(blockType))
 				{
-					if (GameSettings.nextBlock != num || !GameSettings.blockHelpNeeded)
+					if (GameSettings.nextBlock != blockType || !GameSettings.blockHelpNeeded)
 					{
-						GameSettings.newBlocks.Add(num);
+						GameSettings.newBlocks.Add(blockType);
 					}
 				}
-				num = 12;
-				if (GameSettings.currentLevel >= 10 && !GameSettings.unlockedBlocks.Contains(num) && !GameSettings.newBlocks.Contains(num))
+				blockType = 12;
+				if (GameSettings.currentLevel >= 10 && !GameSettings.unlockedBlocks.Contains(blockType) && !GameSettings.newBlocks.Contains(blockType))
 				{
-					if (GameSettings.nextBlock != num || !GameSettings.blockHelpNeeded)
+					if (GameSettings.nextBlock != blockType || !GameSettings.blockHelpNeeded)
 					{
-						GameSettings.newBlocks.Add(num);
+						GameSettings.newBlocks.Add(blockType);
 					}
 				}
-				num = 9;
-				if (GameSettings.currentLevel >= 11 && !GameSettings.unlockedBlocks.Contains(num) && !GameSettings.newBlocks.Contains(num))
+				blockType = 9;
+				if (GameSettings.currentLevel >= 11 && !GameSettings.unlockedBlocks.Contains(blockType) && !GameSettings.newBlocks.Contains(blockType))
 				{
-					if (GameSettings.nextBlock != num || !GameSettings.blockHelpNeeded)
+					if (GameSettings.nextBlock != blockType || !GameSettings.blockHelpNeeded)
 					{
-						GameSettings.newBlocks.Add(num);
+						GameSettings.newBlocks.Add(blockType);
 					}
 				}
-				num = 10;
-				if (GameSettings.currentLevel >= 12 && !GameSettings.unlockedBlocks.Contains(num) && !GameSettings.newBlocks.Contains(num))
+				blockType = 10;
+				if (GameSettings.currentLevel >= 12 && !GameSettings.unlockedBlocks.Contains(blockType) && !GameSettings.newBlocks.Contains(blockType))
 				{
-					if (GameSettings.nextBlock != num || !GameSettings.blockHelpNeeded)
+					if (GameSettings.nextBlock != blockType || !GameSettings.blockHelpNeeded)
 					{
-						GameSettings.newBlocks.Add(num);
+						GameSettings.newBlocks.Add(blockType);
 					}
 				}
-				num = 16;
-				if (GameSettings.currentLevel >= 13 && !GameSettings.unlockedBlocks.Contains(num) && !GameSettings.newBlocks.Contains(num))
+				blockType = 16;
+				if (GameSettings.currentLevel >= 13 && !GameSettings.unlockedBlocks.Contains(blockType) && !GameSettings.newBlocks.Contains(blockType))
 				{
-					if (GameSettings.nextBlock != num || !GameSettings.blockHelpNeeded)
+					if (GameSettings.nextBlock != blockType || !GameSettings.blockHelpNeeded)
 					{
-						GameSettings.newBlocks.Add(num);
+						GameSettings.newBlocks.Add(blockType);
 					}
 				}
 			}
 			if (!GameSettings.Global.CampaignMode)
 			{
-				num = -5;
+				blockType = -5;
 				// Queued once from level 3 while lockMaxAmount is still 0. It is checked against
 				// newBlocks only, not unlockedBlocks.
-				if (GameSettings.currentLevel >= 3 && GameSettings.lockMaxAmount == 0 && !GameSettings.newBlocks.Contains(num))
+				if (GameSettings.currentLevel >= 3 && GameSettings.lockMaxAmount == 0 && !GameSettings.newBlocks.Contains(blockType))
 				{
-					if (GameSettings.nextBlock != num || !GameSettings.blockHelpNeeded)
+					if (GameSettings.nextBlock != blockType || !GameSettings.blockHelpNeeded)
 					{
-						GameSettings.newBlocks.Add(num);
+						GameSettings.newBlocks.Add(blockType);
 					}
 				}
 			}
@@ -563,8 +563,8 @@ namespace TKara
 			
 			if (GameSettings.gameMode == GameMode.DirectHit)
 			{
-				int num = LevelHelper.MajorLevelFromMinor(_level);
-				if (GameSettings.multiplayer_ID < 0 && num >= 3 && num == 3)
+				int levelMajor = LevelHelper.MajorLevelFromMinor(_level);
+				if (GameSettings.multiplayer_ID < 0 && levelMajor >= 3 && levelMajor == 3)
 				{
 					list.Add(31);
 				}
@@ -632,38 +632,38 @@ namespace TKara
 
 		public static int MaxLocksForLevel(int _level)
 		{
-			int num = 0;
+			int maxLocks = 0;
 			if (GameSettings.gameMode == GameMode.DirectHit)
 			{
 				if (_level > 0)
 				{
 					// In DirectHit the cap is the major level plus one, and level 0 keeps 0.
-					num = LevelHelper.MajorLevelFromMinor(_level) + 1;
+					maxLocks = LevelHelper.MajorLevelFromMinor(_level) + 1;
 				}
 			}
 			else if (_level >= 14)
 			{
 				// Same step as the lock messages: level 14 gives 5, 15 gives 5, and 16 gives 6.
 				// Math.Max never fires here since _level is at least 14.
-				num = Math.Max(0, (int)(((float)_level - 12f) * 0.5f)) + 4;
+				maxLocks = Math.Max(0, (int)(((float)_level - 12f) * 0.5f)) + 4;
 			}
 			else if (_level >= 9)
 			{
-				num = 4;
+				maxLocks = 4;
 			}
 			else if (_level >= 7)
 			{
-				num = 3;
+				maxLocks = 3;
 			}
 			else if (_level >= 5)
 			{
-				num = 2;
+				maxLocks = 2;
 			}
 			else if (_level >= 3)
 			{
-				num = 1;
+				maxLocks = 1;
 			}
-			return num;
+			return maxLocks;
 		}
 
 		public static int MajorLevelUp = 4;
@@ -690,14 +690,14 @@ namespace TKara
 					// own texts.
 					if (GameSettings.majorLevel == 3)
 					{
-						int num = 31;
-						unlockedBlocks.Add(num);
-						GameSettings.newBlocks.Add(num);
-						GameSettings.nextBlock = num;
+						int blockType = 31;
+						unlockedBlocks.Add(blockType);
+						GameSettings.newBlocks.Add(blockType);
+						GameSettings.nextBlock = blockType;
 						GameSettings.addBlockNext = true;
-						newPattern = LevelHelper.GetBlockPattern(num);
-						headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].HeaderText;
-						infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].InfoText;
+						newPattern = LevelHelper.GetBlockPattern(blockType);
+						headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].HeaderText;
+						infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].InfoText;
 					}
 					else if ((GameSettings.majorLevel - 3) % 2 == 0)
 					{
@@ -707,9 +707,9 @@ namespace TKara
 				}
 				if (GameSettings.majorLevel == 4 && GameSettings.IsMajorLevelUp(currentLevel))
 				{
-					int num = 5;
-					unlockedBlocks.Add(num);
-					newPattern = LevelHelper.GetBlockPattern(num);
+					int blockType = 5;
+					unlockedBlocks.Add(blockType);
+					newPattern = LevelHelper.GetBlockPattern(blockType);
 					headerMessage = SharedClasses.StringsBase.Get("levelup_newpiece_head");
 					infoMessage = SharedClasses.StringsBase.Get("levelup_newpiece");
 				}
@@ -749,9 +749,9 @@ namespace TKara
 				{
 				case 2:
 				{
-					int num = 3;
-					unlockedBlocks.Add(num);
-					newPattern = LevelHelper.GetBlockPattern(num);
+					int blockType = 3;
+					unlockedBlocks.Add(blockType);
+					newPattern = LevelHelper.GetBlockPattern(blockType);
 					headerMessage = SharedClasses.StringsBase.Get("levelup_newpiece_head");
 					infoMessage = SharedClasses.StringsBase.Get("levelup_newpiece");
 					break;
@@ -764,90 +764,90 @@ namespace TKara
 					break;
 				case 4:
 				{
-					int num = 7;
+					int blockType = 7;
 					// Cases 4, 6, 8 and 10 to 13 only preview the piece through its PatternIndex
 					// and texts; none of them adds it to unlockedBlocks here.
-					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[num].PatternIndex];
-					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].HeaderText;
-					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].InfoText;
+					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[blockType].PatternIndex];
+					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].HeaderText;
+					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].InfoText;
 					break;
 				}
 				case 5:
 				{
 					GameSettings.lockMaxAmount = 2;
-					int num = 4;
-					unlockedBlocks.Add(num);
-					newPattern = LevelHelper.GetBlockPattern(num);
+					int blockType = 4;
+					unlockedBlocks.Add(blockType);
+					newPattern = LevelHelper.GetBlockPattern(blockType);
 					headerMessage = SharedClasses.StringsBase.Get("levelup_newpiece_head");
 					infoMessage = SharedClasses.StringsBase.Get("levelup_newpiece");
 					break;
 				}
 				case 6:
 				{
-					int num = 17;
-					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[num].PatternIndex];
-					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].HeaderText;
-					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].InfoText;
+					int blockType = 17;
+					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[blockType].PatternIndex];
+					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].HeaderText;
+					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].InfoText;
 					break;
 				}
 				case 7:
 				{
 					GameSettings.lockMaxAmount = 3;
-					int num = 5;
-					unlockedBlocks.Add(num);
-					newPattern = LevelHelper.GetBlockPattern(num);
+					int blockType = 5;
+					unlockedBlocks.Add(blockType);
+					newPattern = LevelHelper.GetBlockPattern(blockType);
 					headerMessage = SharedClasses.StringsBase.Get("levelup_newpiece_head");
 					infoMessage = SharedClasses.StringsBase.Get("levelup_newpiece");
 					break;
 				}
 				case 8:
 				{
-					int num = 8;
-					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[num].PatternIndex];
-					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].HeaderText;
-					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].InfoText;
+					int blockType = 8;
+					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[blockType].PatternIndex];
+					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].HeaderText;
+					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].InfoText;
 					break;
 				}
 				case 9:
 				{
 					GameSettings.lockMaxAmount = 4;
-					int num = 6;
-					unlockedBlocks.Add(num);
-					newPattern = LevelHelper.GetBlockPattern(num);
+					int blockType = 6;
+					unlockedBlocks.Add(blockType);
+					newPattern = LevelHelper.GetBlockPattern(blockType);
 					headerMessage = SharedClasses.StringsBase.Get("levelup_newpiece_head");
 					infoMessage = SharedClasses.StringsBase.Get("levelup_newpiece");
 					break;
 				}
 				case 10:
 				{
-					int num = 12;
-					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[num].PatternIndex];
-					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].HeaderText;
-					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].InfoText;
+					int blockType = 12;
+					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[blockType].PatternIndex];
+					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].HeaderText;
+					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].InfoText;
 					break;
 				}
 				case 11:
 				{
-					int num = 9;
-					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[num].PatternIndex];
-					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].HeaderText;
-					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].InfoText;
+					int blockType = 9;
+					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[blockType].PatternIndex];
+					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].HeaderText;
+					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].InfoText;
 					break;
 				}
 				case 12:
 				{
-					int num = 10;
-					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[num].PatternIndex];
-					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].HeaderText;
-					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].InfoText;
+					int blockType = 10;
+					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[blockType].PatternIndex];
+					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].HeaderText;
+					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].InfoText;
 					break;
 				}
 				case 13:
 				{
-					int num = 16;
-					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[num].PatternIndex];
-					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].HeaderText;
-					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[num].InfoText;
+					int blockType = 16;
+					newPattern = Blocks.patterns[GameSettings.CurrentPuzzle.BlockTypeData[blockType].PatternIndex];
+					headerMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].HeaderText;
+					infoMessage = GameSettings.CurrentPuzzle.BlockTypeData[blockType].InfoText;
 					break;
 				}
 				}
@@ -874,7 +874,7 @@ namespace TKara
 
 		public static Pattern GetLockPattern(int nrofLocks)
 		{
-			int num = 0;
+			int locksPlaced = 0;
 			Pattern pattern = new Pattern();
 			pattern.pattern = new int[3][];
 			for (int i = 0; i < pattern.pattern.Length; i++)
@@ -886,11 +886,11 @@ namespace TKara
 					// skipped unless there are at least 4 locks, and row 0 is skipped for a single
 					// lock. So 1 lock lands in the centre [1][1], 2 locks in [0][1] and [0][2],
 					// and 3 locks add [1][1].
-					if (num < nrofLocks && (j != 0 || nrofLocks >= 4) && (i != 0 || nrofLocks != 1))
+					if (locksPlaced < nrofLocks && (j != 0 || nrofLocks >= 4) && (i != 0 || nrofLocks != 1))
 					{
 						// Next's upper bound is exclusive, so each lock cell gets 0, 1 or 2.
 						pattern.pattern[i][j] = RandomMath.Random.Next(0, 3);
-						num++;
+						locksPlaced++;
 					}
 					else
 					{
@@ -904,16 +904,16 @@ namespace TKara
 
 		public static int NrOfSpecialBlocks()
 		{
-			int num = 0;
+			int specialBlocks = 0;
 			for (int i = 0; i < GameSettings.unlockedBlocks.Count; i++)
 			{
 				// unlockedBlocks holds ids that index BlockTypeData directly.
 				if (GameSettings.CurrentPuzzle.BlockTypeData[GameSettings.unlockedBlocks[i]].IsSpecial)
 				{
-					num++;
+					specialBlocks++;
 				}
 			}
-			return num;
+			return specialBlocks;
 		}
 
 		public static float LevelPercentage()

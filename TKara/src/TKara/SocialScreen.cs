@@ -504,19 +504,18 @@ namespace TKara
             float height = 94 * Global.MenuScale;
 
             // The band follows the back button as the screen moves in. At TransitionPosition 0 its
-            // centre lines up with the back button's centre, and booty and tooty are its bottom
-            // and top edges.
-            float booty = ((1f - TransitionPosition) * BackBtn_Rectangle.Bottom) - BackBtn_Rectangle.Height * 0.5f + height * 0.5f;
-            float tooty = booty - height;
+            // centre lines up with the back button's centre.
+            float bandBottom = ((1f - TransitionPosition) * BackBtn_Rectangle.Bottom) - BackBtn_Rectangle.Height * 0.5f + height * 0.5f;
+            float bandTop = bandBottom - height;
 
-            screenManager.SpriteBatch.Draw(Global.MenuMaterial.Texture, new Rectangle(0, (int)tooty, Global.screenResolution.X, (int)height),
+            screenManager.SpriteBatch.Draw(Global.MenuMaterial.Texture, new Rectangle(0, (int)bandTop, Global.screenResolution.X, (int)height),
               ScreenManager.Blank_srcRec, Color.Black * 0.65f * TransitionAlpha, 0f, Vector2.Zero, SpriteEffects.None, 0.029f);
 
-            screenManager.SpriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(Global.screenResolution.X * 0.5f, tooty), menuline_srcRec, Color.White * TransitionAlpha,
+            screenManager.SpriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(Global.screenResolution.X * 0.5f, bandTop), menuline_srcRec, Color.White * TransitionAlpha,
                0.0f, menuline_srcRec.Center(), new Vector2((float)Global.screenResolution.X / (float)menuline_srcRec.Width, Global.MenuScale),
                SpriteEffects.FlipHorizontally, 0.028f);
 
-            screenManager.SpriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(Global.screenResolution.X * 0.5f, booty), menuline_srcRec, Color.White * TransitionAlpha,
+            screenManager.SpriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(Global.screenResolution.X * 0.5f, bandBottom), menuline_srcRec, Color.White * TransitionAlpha,
                0.0f, menuline_srcRec.Center(), new Vector2((float)Global.screenResolution.X / (float)menuline_srcRec.Width, Global.MenuScale),
                SpriteEffects.None, 0.028f);
 
@@ -525,7 +524,7 @@ namespace TKara
             float width = Global.screenResolution.X - x;
             // On screens under 900 pixels wide the meter is centred on the band's lower line; on
             // wider ones, on the upper line.
-            socialMeter.Draw(screenManager.SpriteBatch, new Vector2(x + width * 0.5f, Global.screenResolution.X < 900 ? booty + height * 0.5f : tooty + height * 0.5f),
+            socialMeter.Draw(screenManager.SpriteBatch, new Vector2(x + width * 0.5f, Global.screenResolution.X < 900 ? bandBottom + height * 0.5f : bandTop + height * 0.5f),
                 Global.MenuScale, width, TransitionAlpha, 0.027f);
             
             base.DrawBetweenBackAndPivots(elapsedTime);
