@@ -843,13 +843,13 @@ namespace SharedClasses
                 }
             }
 
-            int csum_sls_int = (int)current_saveload_state;
+            int stateIndex = (int)current_saveload_state;
             current_saveload_state = saveload_state.length;
 
-            if (loadSuccess || loadType == LoadTypeEnum.BackUpFile || saveload_retryattempts[csum_sls_int] > settings_SaveLoadAttempts_Max)
+            if (loadSuccess || loadType == LoadTypeEnum.BackUpFile || saveload_retryattempts[stateIndex] > settings_SaveLoadAttempts_Max)
             {
-                saveload_retryattempts[csum_sls_int] = 0;
-                saveload_retrytime[csum_sls_int] = 0;
+                saveload_retryattempts[stateIndex] = 0;
+                saveload_retrytime[stateIndex] = 0;
 
                 if (loadSuccess || loadType != LoadTypeEnum.NormalFile_allowBackup)
                 {
@@ -923,9 +923,9 @@ namespace SharedClasses
                 {
                     sc.Dispose();
                 }
-                saveload_retrytime[csum_sls_int] = settings_SaveLoadRetryTime_Max;
-                saveload_retryattempts[csum_sls_int]++;
-                saveload_soon[csum_sls_int] = true;
+                saveload_retrytime[stateIndex] = settings_SaveLoadRetryTime_Max;
+                saveload_retryattempts[stateIndex]++;
+                saveload_soon[stateIndex] = true;
             }
 
             return true;
@@ -1222,13 +1222,13 @@ namespace SharedClasses
                 sc.Dispose();
             }
 
-            int csum_sls_int = (int)current_saveload_state;
+            int stateIndex = (int)current_saveload_state;
             current_saveload_state = saveload_state.length;
 
-            if (saveSuccess || saveload_retryattempts[csum_sls_int] >= settings_SaveLoadAttempts_Max)
+            if (saveSuccess || saveload_retryattempts[stateIndex] >= settings_SaveLoadAttempts_Max)
             {
-                saveload_retryattempts[csum_sls_int] = 0;
-                saveload_retrytime[csum_sls_int] = 0;
+                saveload_retryattempts[stateIndex] = 0;
+                saveload_retrytime[stateIndex] = 0;
 
                 if (_whatToSave == saveload_state.userdata_save && _toSave != null)
                 {
@@ -1253,9 +1253,9 @@ namespace SharedClasses
             }
             else
             {
-                saveload_retrytime[csum_sls_int] = settings_SaveLoadRetryTime_Max;
-                saveload_retryattempts[csum_sls_int]++;
-                saveload_soon[csum_sls_int] = true;
+                saveload_retrytime[stateIndex] = settings_SaveLoadRetryTime_Max;
+                saveload_retryattempts[stateIndex]++;
+                saveload_soon[stateIndex] = true;
             }
             return saveSuccess;
         }

@@ -93,20 +93,20 @@ namespace SharedClasses {
                     // entry is present.
                     if (scores == null) scores = new List<ScoreboardEntry>[3];
                 }
-                byte tbt;
+                byte scoreSlot;
                 ScoreboardEntry se;
                 for (scr_i = 0; scr_i < scr_a; scr_i++) {
                     // Version 1700 stores the slot as a byte; earlier files store an Int32 that is
                     // narrowed here.
-                    tbt = (LoadedFileVersion >= 1700) ? reader.ReadByte() : (byte)reader.ReadInt32();
+                    scoreSlot = (LoadedFileVersion >= 1700) ? reader.ReadByte() : (byte)reader.ReadInt32();
                     se = new ScoreboardEntry();
                     // Entries have a userid from version 1700 (written with base version 1050).
                     se.Read(reader, LoadedFileVersion >= 1700);
                     // The entry is read even when its slot index is 3 or above, so the stream
                     // stays aligned. Such entries are then dropped.
-                    if (scores.Length > tbt) {
-                        if (scores[tbt] == null) scores[tbt] = new List<ScoreboardEntry>();
-                        scores[tbt].Add(se);
+                    if (scores.Length > scoreSlot) {
+                        if (scores[scoreSlot] == null) scores[scoreSlot] = new List<ScoreboardEntry>();
+                        scores[scoreSlot].Add(se);
                     }
                 }
                 // Each later section has its own catch. An exception is swallowed and reading
@@ -135,11 +135,11 @@ namespace SharedClasses {
                         }
                     }
                 } catch { }
-                ushort achCount;
+                ushort planetCount;
                 try {
-                    achCount = (LoadedFileVersion >= 1700) ? reader.ReadUInt16() : (ushort)reader.ReadInt32();
-                    this.planet_s = (achCount > 0) ? new Planet[achCount] : null;
-                    for (int i = 0; i < achCount; i++) {
+                    planetCount = (LoadedFileVersion >= 1700) ? reader.ReadUInt16() : (ushort)reader.ReadInt32();
+                    this.planet_s = (planetCount > 0) ? new Planet[planetCount] : null;
+                    for (int i = 0; i < planetCount; i++) {
                         this.planet_s[i].name = reader.ReadString();
                         this.planet_s[i].bestStars = (LoadedFileVersion >= 1700) ? reader.ReadByte() : (byte)reader.ReadInt16();
                         this.planet_s[i].bestMoves = reader.ReadInt32();
@@ -147,7 +147,7 @@ namespace SharedClasses {
                         this.planet_s[i].bestScore = reader.ReadInt64();
                     }
                     // hasData is set only when at least one planet record was read.
-                    if (achCount > 0) hasData = true;
+                    if (planetCount > 0) hasData = true;
                 } catch { }
                
                 // Awaiting client data to send
@@ -359,8 +359,8 @@ namespace SharedClasses {
                         writer.Write(this.planethelp_s[i].hasdisplayed);
                     }
 
-                    ushort tmpAch = (this.planet_s == null) ? (ushort)0 : (ushort)this.planet_s.Length;
-                    writer.Write(tmpAch);
+                    ushort planetCount = (this.planet_s == null) ? (ushort)0 : (ushort)this.planet_s.Length;
+                    writer.Write(planetCount);
                     if (this.planet_s != null) {
                         foreach (Planet wa in this.planet_s) {
                             writer.Write(wa.name);

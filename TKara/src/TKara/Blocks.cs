@@ -2422,7 +2422,7 @@ namespace TKara
                         // when the removed set covers this block's entire row or entire column.
                         if (x >= 7)
                         {
-                            bool isTB = true;
+                            bool isRowRemoved = true;
 
                             for (int i = 0; i < GameSettings.nrOfBlocks.X; i++)
                             {
@@ -2440,12 +2440,12 @@ namespace TKara
 
                                 if (!f)
                                 {
-                                    isTB = false;
+                                    isRowRemoved = false;
                                     break;
                                 }
                             }
 
-                            bool isLR = true;
+                            bool isColumnRemoved = true;
 
                             for (int i = 0; i < GameSettings.nrOfBlocks.Y; i++)
                             {
@@ -2463,12 +2463,12 @@ namespace TKara
 
                                 if (!f)
                                 {
-                                    isLR = false;
+                                    isColumnRemoved = false;
                                     break;
                                 }
                             }
 
-                            if (isTB || isLR)
+                            if (isRowRemoved || isColumnRemoved)
                             {
                                 switch (blocks[a[0]][a[1]].ExplodeAsBlockType)
                                 {

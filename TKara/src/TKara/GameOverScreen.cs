@@ -386,9 +386,9 @@ namespace TKara
             float statscale = 0.9f * GameSettings.Global.Scale;
             float textscale = 0.5f * GameSettings.Global.Scale;
 
-            Color color49 = new Color(142, 127, 92) * contentAlphaTime;
-            Color color59 = new Color(232, 210, 86) * contentAlphaTime;
-            Color color79 = new Color(208, 200, 152) * contentAlphaTime;
+            Color btnWriteColor = new Color(142, 127, 92) * contentAlphaTime;
+            Color headerColor = new Color(232, 210, 86) * contentAlphaTime;
+            Color valueColor = new Color(208, 200, 152) * contentAlphaTime;
 
 
 
@@ -464,7 +464,7 @@ namespace TKara
                 s = StringsBase.Get("gameover_timeup").ToUpper();
             }
             textOrigin = ScreenManager.FontBold.MeasureString(s) * 0.5f;
-            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, color59, 0, textOrigin, GameSettings.Global.Scale * 1.0f , SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, headerColor, 0, textOrigin, GameSettings.Global.Scale * 1.0f , SpriteEffects.None, 0);
 
             if (GameSettings.stats.IsNewHighscore)
             {
@@ -472,7 +472,7 @@ namespace TKara
                 textPosition.Y += 30 * GameSettings.Global.Zoom;
                 s = StringsBase.Get("gameover_newhighscore");
                 textOrigin = ScreenManager.Font.MeasureString(s) * 0.5f;
-                this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, color79, 0, textOrigin, statscale, SpriteEffects.None, 0);
+                this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, valueColor, 0, textOrigin, statscale, SpriteEffects.None, 0);
             }
             else
             {
@@ -487,17 +487,17 @@ namespace TKara
             textPosition.Y += 60 * GameSettings.Global.Zoom;
             s = StringsBase.Get("stat_score");
             textOrigin = ScreenManager.FontBold.MeasureString(s) * 0.5f;
-            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, color59, 0, textOrigin, textscale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, headerColor, 0, textOrigin, textscale, SpriteEffects.None, 0);
             textPosition.Y += 30 * GameSettings.Global.Zoom;
             s = GameSettings.score.ToString();
             textOrigin = ScreenManager.Font.MeasureString(s) * 0.5f;
-            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, color79, 0, textOrigin, statscale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, valueColor, 0, textOrigin, statscale, SpriteEffects.None, 0);
 
             textPosition.X += w /4 * GameSettings.Global.ZoomFullHD;
             textPosition.Y -= 30 * GameSettings.Global.Zoom;
             s = StringsBase.Get("stat_time");
             textOrigin = ScreenManager.FontBold.MeasureString(s) * 0.5f;
-            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, color59, 0, textOrigin, textscale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, headerColor, 0, textOrigin, textscale, SpriteEffects.None, 0);
             textPosition.Y += 30 * GameSettings.Global.Zoom;
             TimeSpan t = TimeSpan.FromSeconds(GameSettings.elapsedPlayTime);
             // TimeSpan.ToString starts with "hh:mm:ss", so the first 8 characters drop any
@@ -505,13 +505,13 @@ namespace TKara
             // would lose digits.
             s = t.ToString().Substring(0,8);
             textOrigin = ScreenManager.Font.MeasureString(s) * 0.5f;
-            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, color79, 0, textOrigin, statscale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, valueColor, 0, textOrigin, statscale, SpriteEffects.None, 0);
 
             textPosition.X += w / 4 * GameSettings.Global.ZoomFullHD;
             textPosition.Y -= 30 * GameSettings.Global.Zoom;
             s = StringsBase.Get("stat_level");
             textOrigin = ScreenManager.FontBold.MeasureString(s) * 0.5f;
-            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, color59, 0, textOrigin, textscale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, headerColor, 0, textOrigin, textscale, SpriteEffects.None, 0);
             textPosition.Y += 30 * GameSettings.Global.Zoom;
             string majorLevel = GameSettings.majorLevelString;
             string minorLevel = ".";
@@ -520,13 +520,13 @@ namespace TKara
             int minor = 1 + ((GameSettings.currentLevel - 1) % LevelHelper.MajorLevelUp);
             s = majorLevel + minorLevel + minor;
             textOrigin = ScreenManager.Font.MeasureString(s) * 0.5f;
-            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, color79, 0, textOrigin, statscale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, valueColor, 0, textOrigin, statscale, SpriteEffects.None, 0);
 
             textPosition.X += w /4 * GameSettings.Global.ZoomFullHD;
             textPosition.Y -= 30 * GameSettings.Global.Zoom;
             s = StringsBase.Get("stat_moves");
             textOrigin = ScreenManager.FontBold.MeasureString(s) * 0.5f;
-            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, color59, 0, textOrigin, textscale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s, textPosition, headerColor, 0, textOrigin, textscale, SpriteEffects.None, 0);
             textPosition.Y += 30 * GameSettings.Global.Zoom;
             // A move count of zero is shown as "--".
             if (GameSettings.moves == 0)
@@ -534,7 +534,7 @@ namespace TKara
             else
                 s = GameSettings.moves.ToString();
             textOrigin = ScreenManager.Font.MeasureString(s) * 0.5f;
-            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, color79, 0, textOrigin, statscale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, s, textPosition, valueColor, 0, textOrigin, statscale, SpriteEffects.None, 0);
 
             //Draw matches
 
@@ -577,7 +577,7 @@ namespace TKara
                 if (retryEvent != null)
                 {
                     string s2 = StringsBase.Get("com_retry");
-                    this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s2, basePosition_text, color49, 0, ScreenManager.FontBold.MeasureString(s2) * 0.5f, 0.55f * GameSettings.Global.Scale, SpriteEffects.None, 0);
+                    this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s2, basePosition_text, btnWriteColor, 0, ScreenManager.FontBold.MeasureString(s2) * 0.5f, 0.55f * GameSettings.Global.Scale, SpriteEffects.None, 0);
                     basePosition_text.X = basePosition_text.X + (float)-btnTexture.Width * 0.5f * GameSettings.Global.Scale + 14;
                     this.ScreenManager.SpriteBatch.Draw(ico_ResetTexture, basePosition_text, null, Color.White * contentAlphaTime, 0, new Vector2(0, (float)ico_ResetTexture.Height * 0.5f), GameSettings.Global.Scale, SpriteEffects.None, 0);
                 }else{
@@ -603,7 +603,7 @@ namespace TKara
                     {
                         //Draw text
                         string s2 = StringsBase.Get("battle_favoropponent");
-                        this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s2, basePosition_text, color49, 0, ScreenManager.FontBold.MeasureString(s2) * 0.5f, 0.55f * GameSettings.Global.Scale, SpriteEffects.None, 0);
+                        this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s2, basePosition_text, btnWriteColor, 0, ScreenManager.FontBold.MeasureString(s2) * 0.5f, 0.55f * GameSettings.Global.Scale, SpriteEffects.None, 0);
                         
 
                         basePosition_text.X = basePosition_text.X + (float)-btnTexture.Width * 0.5f * GameSettings.Global.Scale + 14;
@@ -622,7 +622,7 @@ namespace TKara
                 position_text.X = position_text.X + (float)btnTexture.Width * 0.5f * GameSettings.Global.Scale;
                 position_text.Y = position_text.Y + (float)btnTexture.Height * 0.5f * GameSettings.Global.Scale;
                 string s2 = StringsBase.Get("com_continue").ToUpper();
-                this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s2, position_text, color49, 0, ScreenManager.FontBold.MeasureString(s2) * 0.5f, 0.55f * GameSettings.Global.Scale, SpriteEffects.None, 0);
+                this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, s2, position_text, btnWriteColor, 0, ScreenManager.FontBold.MeasureString(s2) * 0.5f, 0.55f * GameSettings.Global.Scale, SpriteEffects.None, 0);
 
                 position_text.X = position_text.X + (float)btnTexture.Width * 0.5f * GameSettings.Global.Scale - 14;
                 this.ScreenManager.SpriteBatch.Draw(ico_PlayTexture, position_text, null, Color.White * contentAlphaTime, 0, new Vector2((float)ico_PlayTexture.Width, (float)ico_PlayTexture.Height * 0.5f), GameSettings.Global.Scale, SpriteEffects.None, 0);
@@ -630,19 +630,19 @@ namespace TKara
             }
 
             //draw backanim
-            float i2 = (backAnimTime * 0.2f) % 1;
-            float a = 1;
-            if (i2 < 0.1f) a = (i2) * 10;
-            if (i2 > 0.9f) a = 1 - (i2 - 0.9f) * 10;
+            float tValue = (backAnimTime * 0.2f) % 1;
+            float fade = 1;
+            if (tValue < 0.1f) fade = (tValue) * 10;
+            if (tValue > 0.9f) fade = 1 - (tValue - 0.9f) * 10;
 
-            this.ScreenManager.SpriteBatch.Draw(backanimTexture, new Vector2((basex + w * 0.5f) * GameSettings.Global.Scale, (basey + h * 0.05f + h * i2 * 0.9f) * GameSettings.Global.Scale), null, Color.White * a * contentAlphaTime, 0, new Vector2((float)backanimTexture.Width *0.5f, (float)backanimTexture.Height * 0.5f), GameSettings.Global.Scale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.Draw(backanimTexture, new Vector2((basex + w * 0.5f) * GameSettings.Global.Scale, (basey + h * 0.05f + h * tValue * 0.9f) * GameSettings.Global.Scale), null, Color.White * fade * contentAlphaTime, 0, new Vector2((float)backanimTexture.Width *0.5f, (float)backanimTexture.Height * 0.5f), GameSettings.Global.Scale, SpriteEffects.None, 0);
 
-            i2 = (backAnimTime * 0.15f) % 1;
-            a = 1;
-            if (i2 < 0.1f) a = (i2) * 10;
-            if (i2 > 0.9f) a = 1 - (i2 - 0.9f) * 10;
+            tValue = (backAnimTime * 0.15f) % 1;
+            fade = 1;
+            if (tValue < 0.1f) fade = (tValue) * 10;
+            if (tValue > 0.9f) fade = 1 - (tValue - 0.9f) * 10;
 
-            this.ScreenManager.SpriteBatch.Draw(backanimTexture, new Vector2((basex + w * 0.5f) * GameSettings.Global.Scale, (basey + h * 0.05f + h * i2 * 0.9f) * GameSettings.Global.Scale), null, Color.White * a * contentAlphaTime, 0, new Vector2((float)backanimTexture.Width * 0.5f, (float)backanimTexture.Height * 0.5f), GameSettings.Global.Scale, SpriteEffects.None, 0);
+            this.ScreenManager.SpriteBatch.Draw(backanimTexture, new Vector2((basex + w * 0.5f) * GameSettings.Global.Scale, (basey + h * 0.05f + h * tValue * 0.9f) * GameSettings.Global.Scale), null, Color.White * fade * contentAlphaTime, 0, new Vector2((float)backanimTexture.Width * 0.5f, (float)backanimTexture.Height * 0.5f), GameSettings.Global.Scale, SpriteEffects.None, 0);
 
 
            

@@ -21,15 +21,13 @@ namespace TKara
 			bool foundPattern = false;
 			List<int[]> blocks = new List<int[]>();
 
-			for (int y = 0; y < playField.Length; y++)
+			for (int x = 0; x < playField.Length; x++)
 			{
-				for (int x = 0; x < playField[y].Length; x++)
+				for (int y = 0; y < playField[x].Length; y++)
 				{
 					foreach (Pattern pattern in patterns)
 					{
-						// The loop variables are passed swapped: y goes in as pfX and x as pfY.
-						// This matches indexing playField[y][x] on the outer array.
-						List<int[]> currentBlocks = ContainsPattern(ref playField, y, x, pattern, detectOnly);
+						List<int[]> currentBlocks = ContainsPattern(ref playField, x, y, pattern, detectOnly);
 						if (currentBlocks.Count > 0)
 						{
 							// add to blocks

@@ -103,11 +103,11 @@ namespace TKara
             string extension = ".xml";
 
             Puzzle tempPuzzle = null;
-            string saveFileName = "Content/Puzzles/" + puzzleName + extension;
+            string puzzleFileName = "Content/Puzzles/" + puzzleName + extension;
 
-            using (System.IO.Stream saveFileStream = Game.Activity.Assets.Open(saveFileName))
+            using (System.IO.Stream puzzleFileStream = Game.Activity.Assets.Open(puzzleFileName))
             {
-                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(saveFileStream))
+                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(puzzleFileStream))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(Puzzle));
                     tempPuzzle = (Puzzle)serializer.Deserialize(reader);
@@ -115,7 +115,7 @@ namespace TKara
                         tempPuzzle = new Puzzle();
                     reader.Close();
                 }
-                saveFileStream.Close();
+                puzzleFileStream.Close();
             }
 
             this.AssetName = tempPuzzle.AssetName;

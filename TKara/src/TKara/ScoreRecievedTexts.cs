@@ -15,11 +15,11 @@ namespace TKara
     /// </summary>
     public class ScoreRecievedTexts : DrawableGameComponent
     {
-        private int wantedMultiplier;
-        private int drawnMultiplier;
-        private int drawnNextMultiplier;
-        private String drawnMultiplierString;
-        private String drawnNextMultiplierString;
+        private int wantedScore;
+        private int drawnScore;
+        private int drawnNextScore;
+        private String drawnScoreString;
+        private String drawnNextScoreString;
 
         private float animTime;
         private float animNextTime;
@@ -49,8 +49,8 @@ namespace TKara
 
         public override void Initialize()
         {
-            drawnMultiplier = 0;
-            wantedMultiplier = 0;
+            drawnScore = 0;
+            wantedScore = 0;
 
             animOn = false;
             animTime = 0f;
@@ -98,21 +98,21 @@ namespace TKara
             // the pending total.
             if (animTime == 0 && animOn == false)
             {
-                wantedMultiplier = 0;
+                wantedScore = 0;
             }
-            wantedMultiplier += score;
+            wantedScore += score;
             // When idle, the new total is shown at once; during an animation it is queued until
             // the explosion finishes.
             if (animTime == 0)
             {
                 animNextTime = 0;
                 animOn = true;
-                drawnMultiplier = wantedMultiplier;
-                drawnMultiplierString = string.Format("{0}", drawnMultiplier);
+                drawnScore = wantedScore;
+                drawnScoreString = string.Format("{0}", drawnScore);
 
                 // The origin centres the text for fixed-width glyphs, e.g. 3 digits with tile
                 // width 52 gives x = 78.
-                origin = new Vector2(nrFont.tileWidth * drawnMultiplierString.Length * 0.5f, nrFont.tileHeight * 0.5f);
+                origin = new Vector2(nrFont.tileWidth * drawnScoreString.Length * 0.5f, nrFont.tileHeight * 0.5f);
             }
         }
 
@@ -132,7 +132,7 @@ namespace TKara
             if (animOn)
             {
                 animNextTime = 0f;
-                if (drawnMultiplier < wantedMultiplier)
+                if (drawnScore < wantedScore)
                 {
                     // Ramps faster (1/3 s) when a larger total is waiting, and otherwise takes 1/2
                     // s.
@@ -146,7 +146,7 @@ namespace TKara
                 // more score comes in.
                 if (waitTime > 0 && animTime == 1)
                 {
-                    if (drawnMultiplier < wantedMultiplier)
+                    if (drawnScore < wantedScore)
                         waitTime = 0;
                     else
                         waitTime = Math.Max(0, waitTime - elapsedTime);
@@ -178,13 +178,13 @@ namespace TKara
             }
             else if (animTime > 0)
             {
-                if (drawnMultiplier < wantedMultiplier)
+                if (drawnScore < wantedScore)
                 {
                     // The next string is rebuilt only when the target changes, not every frame.
-                    if (drawnNextMultiplier != wantedMultiplier)
+                    if (drawnNextScore != wantedScore)
                     {
-                        drawnNextMultiplier = wantedMultiplier;
-                        drawnNextMultiplierString = string.Format("{0}", drawnNextMultiplier);
+                        drawnNextScore = wantedScore;
+                        drawnNextScoreString = string.Format("{0}", drawnNextScore);
                     }
                     // The old number fades out while the pending one fades in, so together they
                     // always equal 1.
@@ -197,7 +197,7 @@ namespace TKara
                     {
                         Vector2 textPosition = drawPos;
 
-                        TeakGame.messageEffects.AddParticle(textPosition * GameSettings.Global.Scale, MessageEffectType.ScoreToMeter, drawnMultiplier);
+                        TeakGame.messageEffects.AddParticle(textPosition * GameSettings.Global.Scale, MessageEffectType.ScoreToMeter, drawnScore);
                         
                         // At the end of the fade the value goes to the meter and the explosion
                         // flies toward the energy bar.
@@ -221,15 +221,15 @@ namespace TKara
                 }
 
                 // play the explotion and then see if we should move up
-                if (animTime == 0 && drawnMultiplier < wantedMultiplier)
+                if (animTime == 0 && drawnScore < wantedScore)
                 {
                     animTime = 1;
                     animNextTime = 0;
                     animOn = true;
-                    drawnMultiplier = wantedMultiplier;
-                    drawnMultiplierString = string.Format("{0}", drawnMultiplier);
+                    drawnScore = wantedScore;
+                    drawnScoreString = string.Format("{0}", drawnScore);
 
-                    origin = new Vector2(nrFont.tileWidth * drawnMultiplierString.Length * 0.5f, nrFont.tileHeight * 0.5f);
+                    origin = new Vector2(nrFont.tileWidth * drawnScoreString.Length * 0.5f, nrFont.tileHeight * 0.5f);
                 }
 
 
@@ -257,8 +257,8 @@ namespace TKara
         {
             if (nrFont == null) return;
             // Nothing is drawn when idle with no pending total.
-            if (animTime == 0 && wantedMultiplier <= drawnMultiplier) return;
-            if (drawnMultiplierString == null) return;
+            if (animTime == 0 && wantedScore <= drawnScore) return;
+            if (drawnScoreString == null) return;
 
 
             spriteBatch.Begin();
@@ -279,22 +279,22 @@ namespace TKara
             {
                 scale = (1) * GameSettings.Global.Scale * 0.7f;
             }
-            nrFont.DrawText(spriteBatch, drawnMultiplierString, Position, origin, drawColor, scale);
+            nrFont.DrawText(spriteBatch, drawnScoreString, Position, origin, drawColor, scale);
 
-            if (wantedMultiplier > drawnMultiplier)
+            if (wantedScore > drawnScore)
             {
                 // The pending total shrinks from 1.6 times size to normal while it fades in.
-                if (animNextTime > 0 && drawnNextMultiplier > drawnMultiplier)
+                if (animNextTime > 0 && drawnNextScore > drawnScore)
                 {
                     //2
                     Vector2 Position2 = drawPos * GameSettings.Global.Scale;
                     drawColor = meterLighterColor * Math.Min(1, animNextTime*2);
                     scale = (1.6f - animNextTime * 0.6f) * GameSettings.Global.Scale * 0.7f;
-                    if (drawnNextMultiplierString != null)
+                    if (drawnNextScoreString != null)
                     {
-                        Vector2 origin = new Vector2(nrFont.tileWidth * drawnNextMultiplierString.Length * 0.5f, nrFont.tileHeight * 0.5f);
+                        Vector2 origin = new Vector2(nrFont.tileWidth * drawnNextScoreString.Length * 0.5f, nrFont.tileHeight * 0.5f);
 
-                        nrFont.DrawText(spriteBatch, drawnNextMultiplierString, Position2, origin, drawColor, scale);
+                        nrFont.DrawText(spriteBatch, drawnNextScoreString, Position2, origin, drawColor, scale);
                     }
                 }
             }

@@ -298,17 +298,17 @@ namespace TKara
             if (helpForGameMode && GameSettings.Global.CampaignMode)
             {
                 Color textColorDark = new Color(192, 178, 156) * (1f - TransitionPosition);
-                float f1 = 1.1f * scale;
-                float f2 = 0.8f * scale;
+                float headerTextScale = 1.1f * scale;
+                float infoTextScale = 0.8f * scale;
                 Vector2 tPos = new Vector2();
                 // In campaign mode, text positions follow messageBoxScale, so they track the box
                 // as it shrinks. The other layout below uses the plain scale.
                 tPos.X = GameSettings.Global.screenResolution.X * 0.5f - (messageBoxTexture.Width * 0.5f - 100) * messageBoxScale;
                 tPos.Y = GameSettings.Global.screenResolution.Y * 0.5f - (messageBoxTexture.Height * 0.5f - 140) * messageBoxScale + transitionOffset;
-                ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, headerText, tPos, textColorDark, 0f, Vector2.Zero, f1, SpriteEffects.None, 0f);
+                ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, headerText, tPos, textColorDark, 0f, Vector2.Zero, headerTextScale, SpriteEffects.None, 0f);
 
-                tPos.Y += ScreenManager.Font.MeasureString(headerText).Y * f1 + 20 * scale;
-                ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, infoText, tPos, textColor, 0f, Vector2.Zero, f2, SpriteEffects.None, 0f);
+                tPos.Y += ScreenManager.Font.MeasureString(headerText).Y * headerTextScale + 20 * scale;
+                ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, infoText, tPos, textColor, 0f, Vector2.Zero, infoTextScale, SpriteEffects.None, 0f);
 
                 DrawingManager.DrawFilledRectangle(1f, new Rectangle((int)(GameSettings.Global.screenResolution.X * 0.5f + messageBoxTexture.Width * 0.15f * messageBoxScale), (int)(GameSettings.Global.screenResolution.Y * 0.5f - messageBoxTexture.Height * 0.26f * messageBoxScale + transitionOffset), (int)(messageBoxScale * 3f), (int)(messageBoxScale * messageBoxTexture.Height * 0.53f)), textColorDark, true, spriteBatch);
 
@@ -327,14 +327,14 @@ namespace TKara
             }
             else
             {
-                float f1 = 0.4f * scale;
-                float f2 = 0.96f * scale;
+                float headerTextScale = 0.4f * scale;
+                float infoTextScale = 0.96f * scale;
                 Vector2 tPos = new Vector2();
                 float tileScale = 1f * scale;
 
                 if (helpForGameMode)
                 {
-                    tPos.X = GameSettings.Global.screenResolution.X * 0.5f - ScreenManager.Font.MeasureString(infoText).X * f2 * 0.5f;
+                    tPos.X = GameSettings.Global.screenResolution.X * 0.5f - ScreenManager.Font.MeasureString(infoText).X * infoTextScale * 0.5f;
                 }
                 else
                 {
@@ -344,17 +344,17 @@ namespace TKara
                 tPos.Y = GameSettings.Global.screenResolution.Y * 0.5f - (messageBoxTexture.Height * 0.25f) * scale + transitionOffset;
                 // This vertically centres the text block beside the pattern preview, which is 1.5
                 // tiles down from the pattern's top edge.
-                tPos.Y += GameSettings.CurrentPuzzle.TileSize.X * scale * 1.5f - ScreenManager.Font.MeasureString(infoText).Y * f2 * 0.5f - ScreenManager.FontBold.MeasureString(headerText).Y * f1;
+                tPos.Y += GameSettings.CurrentPuzzle.TileSize.X * scale * 1.5f - ScreenManager.Font.MeasureString(infoText).Y * infoTextScale * 0.5f - ScreenManager.FontBold.MeasureString(headerText).Y * headerTextScale;
 
                 if (!helpForGameMode)
                 {
                     ScreenManager.SpriteBatch.DrawString(ScreenManager.FontBold, headerText, tPos, textColor,
-                        0f, Vector2.Zero, f1, SpriteEffects.None, 0f);
-                    tPos.Y += ScreenManager.FontBold.MeasureString(headerText).Y * f1;
+                        0f, Vector2.Zero, headerTextScale, SpriteEffects.None, 0f);
+                    tPos.Y += ScreenManager.FontBold.MeasureString(headerText).Y * headerTextScale;
                 }
 
                 ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, infoText, tPos, textColor,
-                    0f, Vector2.Zero, f2, SpriteEffects.None, 0f);
+                    0f, Vector2.Zero, infoTextScale, SpriteEffects.None, 0f);
 
                 if (!helpForGameMode)
                 {

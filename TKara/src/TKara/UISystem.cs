@@ -268,14 +268,14 @@ namespace TKara
 			
 			
 			#region Meter Level
-			bool	soundToPlay					= false;
+			bool	meterIsRising					= false;
 			int numberOfBlocks					= 1;
 
 			
 			if (GameSettings.Global.CampaignMode) {
 				numberOfBlocks = GameSettings.mapObjectiveCompletePercent.Length;
 			}
-			int soundPlayIdx					= 0;
+			int risingMeterIdx					= 0;
 			
 			for (int blockNumber = 0; blockNumber < numberOfBlocks; blockNumber++)
 			{
@@ -307,9 +307,9 @@ namespace TKara
 							drawnComboMeterValue[blockNumber] = Math.Min(drawnComboMeterValue[blockNumber] + elapsedTime * 0.05f, levelMeter);
 						}
 						// Only the last rising meter in this frame gets the rise particles,
-						// because soundPlayIdx is overwritten on each pass.
-						soundToPlay				= true;
-						soundPlayIdx			= blockNumber;
+						// because risingMeterIdx is overwritten on each pass.
+						meterIsRising				= true;
+						risingMeterIdx			= blockNumber;
 						
 						// Rising clears the smoke carry-over, so a later drop does not start with
 						// a burst of stale smoke.
@@ -483,12 +483,12 @@ namespace TKara
 					levelMeterStill.Update(elapsedTime);
 				}
 			}
-			if (soundToPlay) {
+			if (meterIsRising) {
 				// The rise emitter goes at the rising meter's leading end. Portrait is offset in Y
 				// and landscape in X, matching the rotation.
 				if (GameSettings.UsePortraitGrid == true) {
-				levelMeterRise.Position								= new Vector2(level1Position[soundPlayIdx].X / GameSettings.Global.Zoom + 3 - transitionXOffset, (level1Position[soundPlayIdx].Y / GameSettings.Global.Scale) + level_meterSourceRectangle.Width * scale.X * 0.5f - transitionYOffset);						} else {
-				levelMeterRise.Position								= new Vector2(level1Position[soundPlayIdx].X / GameSettings.Global.Zoom + level_meterSourceRectangle.Width * scale.X * 0.5f - transitionXOffset, (level1Position[soundPlayIdx].Y  / GameSettings.Global.Scale) - transitionYOffset);
+				levelMeterRise.Position								= new Vector2(level1Position[risingMeterIdx].X / GameSettings.Global.Zoom + 3 - transitionXOffset, (level1Position[risingMeterIdx].Y / GameSettings.Global.Scale) + level_meterSourceRectangle.Width * scale.X * 0.5f - transitionYOffset);						} else {
+				levelMeterRise.Position								= new Vector2(level1Position[risingMeterIdx].X / GameSettings.Global.Zoom + level_meterSourceRectangle.Width * scale.X * 0.5f - transitionXOffset, (level1Position[risingMeterIdx].Y  / GameSettings.Global.Scale) - transitionYOffset);
 				}
 				levelMeterRise.Update(elapsedTime);
 			}
