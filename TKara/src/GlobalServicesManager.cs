@@ -511,22 +511,22 @@ public class GlobalServicesManager : GlobalServicesManagerBase
 
         try
         {
-            string decryptBuilder = _challangeData.data;
+            string challengeDataString = _challangeData.data;
 
-            if (!string.IsNullOrEmpty(decryptBuilder))
+            if (!string.IsNullOrEmpty(challengeDataString))
             {
-                string[] array = decryptBuilder.Split(new char[] { '|' });
-                _dailyChallange.gameMode = (GameMode)int.Parse(array[1]);
-                _dailyChallange.initialLevel = int.Parse(array[2]);
-                _dailyChallange.looseCondition = (LooseConditions)int.Parse(array[3]);
-                _dailyChallange.winConditions = (WinConditions)int.Parse(array[4]);
-                _dailyChallange.rndSeed = int.Parse(array[5]);
-                _dailyChallange.timeormoves = int.Parse(array[6]);
-                _dailyChallange.objectiveAmount = int.Parse(array[7]);
+                string[] fields = challengeDataString.Split(new char[] { '|' });
+                _dailyChallange.gameMode = (GameMode)int.Parse(fields[1]);
+                _dailyChallange.initialLevel = int.Parse(fields[2]);
+                _dailyChallange.looseCondition = (LooseConditions)int.Parse(fields[3]);
+                _dailyChallange.winConditions = (WinConditions)int.Parse(fields[4]);
+                _dailyChallange.rndSeed = int.Parse(fields[5]);
+                _dailyChallange.timeormoves = int.Parse(fields[6]);
+                _dailyChallange.objectiveAmount = int.Parse(fields[7]);
 
-                if (array.Length > 8)
+                if (fields.Length > 8)
                 {
-                    _dailyChallange.objectiveVar = int.Parse(array[8]);
+                    _dailyChallange.objectiveVar = int.Parse(fields[8]);
                 }
             }
         }

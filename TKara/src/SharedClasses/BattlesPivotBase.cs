@@ -63,27 +63,27 @@ namespace SharedClasses
 
             if (isTurn)
             {
-                SolneRix.MinetixGamesServiceReference.TurnInfo[] thearrayn;
+                SolneRix.MinetixGamesServiceReference.TurnInfo[] theturns;
                 switch (_battleListType)
                 {
                     case BattleListType.myTurn:
-                        thearrayn = GameSettings.Global.GlobalServicesManager.Turn_MyTurn;
+                        theturns = GameSettings.Global.GlobalServicesManager.Turn_MyTurn;
                         break;
                     case BattleListType.theirTurn:
-                        thearrayn = GameSettings.Global.GlobalServicesManager.Turn_Waiting;
+                        theturns = GameSettings.Global.GlobalServicesManager.Turn_Waiting;
                         break;
                     default:
-                        thearrayn = GameSettings.Global.GlobalServicesManager.Turn_Completed;
+                        theturns = GameSettings.Global.GlobalServicesManager.Turn_Completed;
                         break;
                 }
-                if (thearrayn != null)
+                if (theturns != null)
                 {
-                    for (int i = 0; i < thearrayn.Length; ++i)
+                    for (int i = 0; i < theturns.Length; ++i)
                     {
                         // itemListIndex is this item's position in the global array for its list,
                         // matched by turnID. If no entry matches, it stays 0 and the item shares
                         // index 0 with the first entry.
-                        if (thearrayn[i].turnID == ((SolneRix.MinetixGamesServiceReference.TurnInfo)_itemDataObject).turnID)
+                        if (theturns[i].turnID == ((SolneRix.MinetixGamesServiceReference.TurnInfo)_itemDataObject).turnID)
                         {
                             itemListIndex = i;
                             break;
@@ -465,13 +465,13 @@ namespace SharedClasses
             Color colorWhite = Color.White;
             float scale = 1.0f;
             float thumbScale = 0.5f;
-            float inactive_animtime = 0.75f;
+            float bigRectanglePart = 0.75f;
             Vector2 tlPos = position;
             bool selected = true;
 
             // The tile is drawn into the target at scale 1 and always as selected, whatever the
             // real state.
-            DrawTile(_spriteBatch, alpha, position, colorWhite, scale, thumbScale, 1.0f, inactive_animtime, tlPos, true, selected);
+            DrawTile(_spriteBatch, alpha, position, colorWhite, scale, thumbScale, 1.0f, bigRectanglePart, tlPos, true, selected);
 
 
             _spriteBatch.End();

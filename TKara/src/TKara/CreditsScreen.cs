@@ -142,19 +142,19 @@ namespace TKara
 
                 float alphaStartY = GameSettings.Global.screenResolution.Y * 0.15f;
                 float alphaEndY = GameSettings.Global.screenResolution.Y - GameSettings.Global.screenResolution.Y * 0.25f;
-                float velY = 40.0f * fontscale;
+                float lineHeight = 40.0f * fontscale;
                 // Fade-in band: alpha rises from 0 to 1 over one line height (40 × scale) that
                 // ends at 15% of screen height. Example: height 1000, scale 1, line at y=130 gives
                 // (130-110)/40 = 0.5.
                 if (pos.Y - MarginWidthHeight.Y < alphaStartY)
                 {
-                    float numerator = pos.Y - MarginWidthHeight.Y - (alphaStartY - velY);
-                    alpha = Math.Max(0.0f, numerator / velY);
+                    float numerator = pos.Y - MarginWidthHeight.Y - (alphaStartY - lineHeight);
+                    alpha = Math.Max(0.0f, numerator / lineHeight);
                 }
                 else if (pos.Y - MarginWidthHeight.Y > alphaEndY)
                 {
-                    float numerator = alphaEndY + velY - (pos.Y - MarginWidthHeight.Y);
-                    alpha = Math.Max(0.0f, numerator / velY);
+                    float numerator = alphaEndY + lineHeight - (pos.Y - MarginWidthHeight.Y);
+                    alpha = Math.Max(0.0f, numerator / lineHeight);
                 }
                 else
                 {

@@ -226,11 +226,11 @@ namespace TKara
                                         if (args.Result == MessageBoxResult.OK)
                                         {
                                             //Rate the app
-                                            string appPackageName = "https://play.google.com/store/apps/details?id=" + Activity.PackageName;
+                                            string storeUrl = "https://play.google.com/store/apps/details?id=" + Activity.PackageName;
                                             // The store page opens before the flag is written. If
                                             // writing the flag fails, the empty catch below
                                             // swallows it, and the player can be asked again.
-                                            Activity.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(appPackageName)));
+                                            Activity.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(storeUrl)));
 
                                             try
                                             {

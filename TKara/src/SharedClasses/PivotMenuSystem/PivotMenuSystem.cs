@@ -669,19 +669,19 @@ namespace SharedClasses.PivotMenuSystem
 			
 			if (name != null && drawTitle && alpha>0)
 			{
-				Color tempHackinessColor = titleColor * alpha;
+				Color titleDrawColor = titleColor * alpha;
                 
 
 				// A pressed title is drawn black as press feedback.
 				if (isNamePressed)
-					tempHackinessColor = Color.Black * alpha;
+					titleDrawColor = Color.Black * alpha;
 
                 if (drawTitleShadow)
                 {
 					_spriteBatch.DrawString(font, name, _position + new Vector2(-2, 2), Color.Black * alpha, 0.0f, Vector2.Zero, 
 						GameSettings.Global.MenuScale * categoryFontScale, SpriteEffects.None, 0.15f);
                 }
-					_spriteBatch.DrawString(font, name, _position, tempHackinessColor, 0.0f, Vector2.Zero, 
+					_spriteBatch.DrawString(font, name, _position, titleDrawColor, 0.0f, Vector2.Zero, 
 						GameSettings.Global.MenuScale * categoryFontScale, SpriteEffects.None, 0.1f);
 				
 			}
@@ -1007,10 +1007,10 @@ namespace SharedClasses.PivotMenuSystem
         {
             
 			lastDrawPosition = _position;
-			Color colorHack = Color.White * _alpha;
-			Color fontHackColor = PivotCategory.tileFontColor * _alpha;
+			Color tileColor = Color.White * _alpha;
+			Color fontColor = PivotCategory.tileFontColor * _alpha;
             if (selectionAlpha > 0)
-                colorHack = Color.Lerp(Color.White, new Color(100, 100, 100), selectionAlpha) * _alpha;
+                tileColor = Color.Lerp(Color.White, new Color(100, 100, 100), selectionAlpha) * _alpha;
 
             // The press is cleared on each draw, so the highlight stays only while HandleInput
             // keeps setting it every frame.
@@ -1030,7 +1030,7 @@ namespace SharedClasses.PivotMenuSystem
 			// Layer depths, from back to front: background 0.4, image 0.3, text 0.1. With a
 			// depth-sorted batch, this keeps text above the tile.
 			_spriteBatch.Draw(_useTexture, _position, backSourceRectangle,
-                colorHack, 0.0f, Vector2.Zero, GameSettings.Global.MenuScale, SpriteEffects.None, 0.4f);
+                tileColor, 0.0f, Vector2.Zero, GameSettings.Global.MenuScale, SpriteEffects.None, 0.4f);
             
             DrawOnBackground(_spriteBatch, _position, _alpha, _selected);
 			
@@ -1050,12 +1050,12 @@ namespace SharedClasses.PivotMenuSystem
                 }
 
 				_spriteBatch.Draw(_useTexture, _position + textureOffset,
-					sourceRectangle, colorHack, 0.0f, texturePivot, scaling, SpriteEffects.None, 0.3f);
+					sourceRectangle, tileColor, 0.0f, texturePivot, scaling, SpriteEffects.None, 0.3f);
 			}
 
             if (name!=null)
             {
-                _spriteBatch.DrawString(PivotCategory.font, name, _position + textOffset, fontHackColor, 0.0f, textPivot, nameScale, SpriteEffects.None, 0.1f);
+                _spriteBatch.DrawString(PivotCategory.font, name, _position + textOffset, fontColor, 0.0f, textPivot, nameScale, SpriteEffects.None, 0.1f);
             }
         }
         protected virtual void DrawOnBackground(SpriteBatch _spriteBatch, Vector2 _position, float _alpha, bool _selected)

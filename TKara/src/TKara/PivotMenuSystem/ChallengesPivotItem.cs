@@ -169,7 +169,7 @@ namespace TKara.PivotMenuSystem
                 new Point((int)((BattlesPivotItemBase.puzzleList_BackgroundTexture.Height - 120 * thumbScale) * scale * 0.5f),
                 (int)((BattlesPivotItemBase.puzzleList_BackgroundTexture.Height - 120 * thumbScale) * scale * 0.5f));
 
-            Rectangle harrationDestination = new Rectangle((int)(_position.X + puzzleList_BackgroundTexture_Offset.X), 
+            Rectangle innerDestination = new Rectangle((int)(_position.X + puzzleList_BackgroundTexture_Offset.X), 
                 (int)(_position.Y + puzzleList_BackgroundTexture_Offset.Y),
                 (int)(BattlesPivotItemBase.puzzleList_BackgroundTexture.Width * scale - (puzzleList_BackgroundTexture_Offset.X * 2)),
                 this.Height * (int)(BattlesPivotItemBase.puzzleList_BackgroundTexture.Height * scale - (puzzleList_BackgroundTexture_Offset.Y * 2)));
@@ -284,20 +284,20 @@ namespace TKara.PivotMenuSystem
                 {
                     colorBlack = Color.Lerp(Color.White, this.tileColor, inactive_animtime) * 0.6f * _alpha;
                 }
-                Rectangle bigReal = harrationDestination;
+                Rectangle panelRect = innerDestination;
                 // The back face is split into two dark panels at bigRectanglePart. The one-pixel
                 // gap between them comes from the -1 here and the +1 and +2 on the second panel.
-                bigReal.Width = (int)(harrationDestination.Width * bigRectanglePart) - 1;
+                panelRect.Width = (int)(innerDestination.Width * bigRectanglePart) - 1;
 
                 _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture,
-                bigReal, blank_Texture, colorBlack,
+                panelRect, blank_Texture, colorBlack,
                 0, Vector2.Zero, SpriteEffects.None, 0.65f);
 
-                bigReal.X = harrationDestination.X + bigReal.Width + 1;
-                bigReal.Width = (harrationDestination.Width - (bigReal.Width + 2));
+                panelRect.X = innerDestination.X + panelRect.Width + 1;
+                panelRect.Width = (innerDestination.Width - (panelRect.Width + 2));
 
                 _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture,
-                bigReal, blank_Texture, colorBlack,
+                panelRect, blank_Texture, colorBlack,
                 0, Vector2.Zero, SpriteEffects.None, 0.65f);
 
                 _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(tlPos.X +
@@ -325,7 +325,7 @@ namespace TKara.PivotMenuSystem
                 }
 
 
-                _position.X = harrationDestination.X + harrationDestination.Width * bigRectanglePart - 1;
+                _position.X = innerDestination.X + innerDestination.Width * bigRectanglePart - 1;
                 
 
                 if (battleInfo.isNews)
@@ -347,7 +347,7 @@ namespace TKara.PivotMenuSystem
                     Color fullColorWhite = colorWhite;
                     // This centers the result crown in the right-hand panel, the part past
                     // bigRectanglePart.
-                    _position.X += harrationDestination.Width * ((1 - bigRectanglePart) * 0.5f) + 1;
+                    _position.X += innerDestination.Width * ((1 - bigRectanglePart) * 0.5f) + 1;
 
                     // Only one row may run the result animation at a time. A row may run it if the
                     // mother pivot already names its turn ID, or if it is waiting to play and no
@@ -453,7 +453,7 @@ namespace TKara.PivotMenuSystem
                 }
                 else
                 {
-                    _position.X += harrationDestination.Width * ((1 - bigRectanglePart) * 0.5f) + 1;
+                    _position.X += innerDestination.Width * ((1 - bigRectanglePart) * 0.5f) + 1;
                     //Draw timer
                     _spriteBatch.Draw(BattleScreenBase.BattleMenuMaterial.Texture, _position,
                         indicator_battletimerTexture,
