@@ -667,15 +667,15 @@ public class GlobalServicesManager : GlobalServicesManagerBase
                         // reader uses it as the social points type.
                         bin.Write(i);
 
-                        var temp = GameSettings.Global.Social_pointscollected[i];
-                        bin.Write(temp == null ? 0 : temp.Keys.Count);
-                        if (temp != null)
+                        var pointsOfType = GameSettings.Global.Social_pointscollected[i];
+                        bin.Write(pointsOfType == null ? 0 : pointsOfType.Keys.Count);
+                        if (pointsOfType != null)
                         {
-                            foreach (var a in temp.Keys)
+                            foreach (var a in pointsOfType.Keys)
                             {
                                 bin.Write(a);
-                                bin.Write(temp[a].Count);
-                                foreach (var b in temp[a])
+                                bin.Write(pointsOfType[a].Count);
+                                foreach (var b in pointsOfType[a])
                                 {
                                     bin.Write(b.Value_int);
                                     bin.Write(b.Value_string == null ? "" : b.Value_string);

@@ -610,23 +610,23 @@ namespace SharedClasses
                 // Ad network content is drawn by the SDK, so only the house ad is drawn here.
                 if (!isAdLoading && current_adtype == AdType.DefaultHouseAd)
                 {
-                    Rectangle tmpcloserec = Rectangle.Empty;
+                    Rectangle inhouse_destrec = Rectangle.Empty;
                     if (inhouse_texture != null)
                     {
 
                         float scale = Math.Min((GameSettings.Global.screenResolution.X / inhouse_srcrec.Width), (GameSettings.Global.screenResolution.Y - backbtn_rectangle.Bottom * 2) / inhouse_srcrec.Height);
                         scale = Math.Min(scale, GameSettings.Global.MenuScale);
-                        tmpcloserec = new Rectangle((int)((GameSettings.Global.screenResolution.X - inhouse_srcrec.Width * scale) * 0.5f), (int)((GameSettings.Global.screenResolution.Y - inhouse_srcrec.Height * scale) * 0.5f), (int)(inhouse_srcrec.Width * scale), (int)((inhouse_srcrec.Height * scale)));
-                        screenManager.SpriteBatch.Draw(inhouse_texture, tmpcloserec, Color.White * contentAlpha * TransitionAlpha);
+                        inhouse_destrec = new Rectangle((int)((GameSettings.Global.screenResolution.X - inhouse_srcrec.Width * scale) * 0.5f), (int)((GameSettings.Global.screenResolution.Y - inhouse_srcrec.Height * scale) * 0.5f), (int)(inhouse_srcrec.Width * scale), (int)((inhouse_srcrec.Height * scale)));
+                        screenManager.SpriteBatch.Draw(inhouse_texture, inhouse_destrec, Color.White * contentAlpha * TransitionAlpha);
                     }
                     if(inhouse_title !=null)
                     {
                         Vector2 titlepos = Vector2.Zero;
                         // With an image, the title sits above its top edge. Without one it is
                         // centred on the screen.
-                        if(tmpcloserec.Height>0)
+                        if(inhouse_destrec.Height>0)
                         {
-                            titlepos = new Vector2(GameSettings.Global.screenResolution.X * 0.5f, tmpcloserec.Top - inhouse_title_pivot.Y * inhouse_title_scale);
+                            titlepos = new Vector2(GameSettings.Global.screenResolution.X * 0.5f, inhouse_destrec.Top - inhouse_title_pivot.Y * inhouse_title_scale);
                         }else
                         {
                             titlepos = new Vector2(GameSettings.Global.screenResolution.X * 0.5f, GameSettings.Global.screenResolution.Y * 0.5f);

@@ -153,18 +153,18 @@ namespace SharedClasses
         /// </summary>
         private int CalculateMaxTextureSize() {
 
-            int MaxTextureSize_ = 0;
+            int maxSize = 0;
             for (int i = 8; i < 20; i++) {
 
                 try {
-                    int val = (int)Math.Pow ((double)2, (double)i);
-                    new Texture2D (this.Game.GraphicsDevice, val, 1);
-                    MaxTextureSize_ = val;
+                    int textureWidth = (int)Math.Pow ((double)2, (double)i);
+                    new Texture2D (this.Game.GraphicsDevice, textureWidth, 1);
+                    maxSize = textureWidth;
 
 
-                    val = val + 1;
-                    new Texture2D (this.Game.GraphicsDevice, val, 1);
-                    MaxTextureSize_ = val;
+                    textureWidth = textureWidth + 1;
+                    new Texture2D (this.Game.GraphicsDevice, textureWidth, 1);
+                    maxSize = textureWidth;
 
 
 
@@ -175,7 +175,7 @@ namespace SharedClasses
 
             }
 
-            return MaxTextureSize_;
+            return maxSize;
         }
 
 

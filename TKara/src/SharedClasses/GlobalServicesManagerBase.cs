@@ -463,12 +463,12 @@ namespace SharedClasses
 
                     for (int i = 0; i < e.friendsData.FriendIDs.Length; i++)
                     {
-                        string ss = e.friendsData.ServiceIDs[i];
-                        if (ss != null && ss.Length == 0)
+                        string serviceId = e.friendsData.ServiceIDs[i];
+                        if (serviceId != null && serviceId.Length == 0)
                         {
-                            ss = null;
+                            serviceId = null;
                         }
-                        GameSettings.Global.ServiceManager.OnlineFriends.Add(new ServiceManagerBase.OnlineFriend() { UserID = e.friendsData.FriendIDs[i], DisplayName = GameSettings.Global.ToDrawableString(e.friendsData.FriendNames[i]), PlayID = ss });
+                        GameSettings.Global.ServiceManager.OnlineFriends.Add(new ServiceManagerBase.OnlineFriend() { UserID = e.friendsData.FriendIDs[i], DisplayName = GameSettings.Global.ToDrawableString(e.friendsData.FriendNames[i]), PlayID = serviceId });
                     }
                 }
             }
@@ -498,18 +498,18 @@ namespace SharedClasses
             GlobalServices.AddFriendCompletedEvent -= GlobalServices_AddFriendCompletedEvent;
             if (e == null || e.friendData == null || e.friendData.DisplayName == null || e.friendData.Error != null)
             {
-                string loginFailed;
+                string findFriendFailed;
                 if (e != null && e.friendData != null && e.friendData.Error != null)
                 {
-                    loginFailed = e.friendData.Error;
+                    findFriendFailed = e.friendData.Error;
                 }
                 else
                 {
-                    loginFailed = "Find Friend Failed!";
+                    findFriendFailed = "Find Friend Failed!";
                 }
                 if (GlobalServices_AddFriendCompletedEH == null)
                 {
-                    GameSettings.Global.DisplayMessage(loginFailed);
+                    GameSettings.Global.DisplayMessage(findFriendFailed);
                 }
             }
             else

@@ -91,11 +91,11 @@ namespace TKara
 			base.Update(elapsedTime, otherScreenHasFocus, coveredByOtherScreen);
 
 			//Update Scroll
-			float a = scrollSpeed.Y;
+			float speedY = scrollSpeed.Y;
 			// A flick keeps moving the list, losing twice the speed per second times elapsed time,
 			// and stops once the speed is within one pixel; the position is then truncated to
 			// whole pixels.
-			if (Math.Abs(a) > 0)
+			if (Math.Abs(speedY) > 0)
 			{
 				if (!skipAutoScroll)
 				{
@@ -103,7 +103,7 @@ namespace TKara
 
 					float limit = 1;
 
-					if ((a > limit || a < -limit))
+					if ((speedY > limit || speedY < -limit))
 					{
 						scrollSpeed -= scrollSpeed * elapsedTime * 2f;
 					}

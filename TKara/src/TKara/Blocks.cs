@@ -1302,7 +1302,7 @@ namespace TKara
             {
                 for (int y = 0; y < GameSettings.nrOfBlocks.Y - 3; y++)
                 {
-                    List<int> blocks = new List<int>();
+                    List<int> windowTypes = new List<int>();
 
                     for (int i = 0; i < 4; i++)
                     {
@@ -1310,14 +1310,14 @@ namespace TKara
                         {
                             if (ignoreInPosition || Blocks.blocks[x][y + i].InPosition())
                             {
-                                blocks.Add(Blocks.blocks[x][y + i].ExplodeAsBlockType);
+                                windowTypes.Add(Blocks.blocks[x][y + i].ExplodeAsBlockType);
                             }
                         }
                     }
 
-                    if (blocks.Count == 4)
+                    if (windowTypes.Count == 4)
                     {
-                        blocks.Sort();
+                        windowTypes.Sort();
 
                         int cnt = 0;
                         int val = -1;
@@ -1325,9 +1325,9 @@ namespace TKara
                         int mbX = 0;
                         int mbY = 0;
 
-                        for (int l = 0; l < blocks.Count; l++)
+                        for (int l = 0; l < windowTypes.Count; l++)
                         {
-                            if (val != blocks[l])
+                            if (val != windowTypes[l])
                             {
                                 // The list is sorted, so equal types are adjacent. cnt is the
                                 // length of the run that just ended. Four equal types means a
@@ -1339,7 +1339,7 @@ namespace TKara
                                 }
 
                                 cnt = 0;
-                                val = blocks[l];
+                                val = windowTypes[l];
                             }
                             cnt += 1;
                         }
@@ -1435,7 +1435,7 @@ namespace TKara
             {
                 for (int x = 0; x < GameSettings.nrOfBlocks.X - 3; x++)
                 {
-                    List<int> blocks = new List<int>();
+                    List<int> windowTypes = new List<int>();
 
                     for (int i = 0; i < 4; i++)
                     {
@@ -1443,14 +1443,14 @@ namespace TKara
                         {
                             if (ignoreInPosition || Blocks.blocks[x + i][y].InPosition())
                             {
-                                blocks.Add(Blocks.blocks[x + i][y].ExplodeAsBlockType);
+                                windowTypes.Add(Blocks.blocks[x + i][y].ExplodeAsBlockType);
                             }
                         }
                     }
 
-                    if (blocks.Count == 4)
+                    if (windowTypes.Count == 4)
                     {
-                        blocks.Sort();
+                        windowTypes.Sort();
 
                         int cnt = 0;
                         int val = -1;
@@ -1458,9 +1458,9 @@ namespace TKara
                         int mbX = 0;
                         int mbY = 0;
 
-                        for (int l = 0; l < blocks.Count; l++)
+                        for (int l = 0; l < windowTypes.Count; l++)
                         {
-                            if (val != blocks[l])
+                            if (val != windowTypes[l])
                             {
                                 if (cnt >= 4 || (cnt > 2 && ContainsCorrectMovableBlock(true, val, x, y, out mbX, out mbY)))
                                 {
@@ -1469,7 +1469,7 @@ namespace TKara
                                 }
 
                                 cnt = 0;
-                                val = blocks[l];
+                                val = windowTypes[l];
                             }
 
                             cnt += 1;
@@ -1574,19 +1574,19 @@ namespace TKara
             {
                 for (int y = 0; y < _blocksSize.Y - 3; y++)
                 {
-                    List<int> blocks = new List<int>();
+                    List<int> windowTypes = new List<int>();
 
                     for (int i = 0; i < 4; i++)
                     {
                         if (_blocks[x, y + i] >= 0)
                         {
-                            blocks.Add(_blocks[x, y + i]);
+                            windowTypes.Add(_blocks[x, y + i]);
                         }
                     }
 
-                    if (blocks.Count == 4)
+                    if (windowTypes.Count == 4)
                     {
-                        blocks.Sort();
+                        windowTypes.Sort();
 
                         int cnt = 0;
                         int val = -1;
@@ -1594,9 +1594,9 @@ namespace TKara
                         int mbX = 0;
                         int mbY = 0;
 
-                        for (int l = 0; l < blocks.Count; l++)
+                        for (int l = 0; l < windowTypes.Count; l++)
                         {
-                            if (val != blocks[l])
+                            if (val != windowTypes[l])
                             {
                                 if (cnt >= 4 || (cnt > 2 && ContainsCorrectMovableBlock(_blocks, false, val, x, y, out mbX, out mbY)))
                                 {
@@ -1604,7 +1604,7 @@ namespace TKara
                                 }
 
                                 cnt = 0;
-                                val = blocks[l];
+                                val = windowTypes[l];
                             }
                             cnt += 1;
                         }
@@ -1655,19 +1655,19 @@ namespace TKara
             {
                 for (int x = 0; x < _blocksSize.X - 3; x++)
                 {
-                    List<int> blocks = new List<int>();
+                    List<int> windowTypes = new List<int>();
 
                     for (int i = 0; i < 4; i++)
                     {
                         if (_blocks[x + i, y] >= 0)
                         {
-                            blocks.Add(_blocks[x + i, y]);
+                            windowTypes.Add(_blocks[x + i, y]);
                         }
                     }
 
-                    if (blocks.Count == 4)
+                    if (windowTypes.Count == 4)
                     {
-                        blocks.Sort();
+                        windowTypes.Sort();
 
                         int cnt = 0;
                         int val = -1;
@@ -1675,9 +1675,9 @@ namespace TKara
                         int mbX = 0;
                         int mbY = 0;
 
-                        for (int l = 0; l < blocks.Count; l++)
+                        for (int l = 0; l < windowTypes.Count; l++)
                         {
-                            if (val != blocks[l])
+                            if (val != windowTypes[l])
                             {
                                 if (cnt >= 4 || (cnt > 2 && ContainsCorrectMovableBlock(_blocks, true, val, x, y, out mbX, out mbY)))
                                 {
@@ -1685,7 +1685,7 @@ namespace TKara
                                 }
 
                                 cnt = 0;
-                                val = blocks[l];
+                                val = windowTypes[l];
                             }
 
                             cnt += 1;

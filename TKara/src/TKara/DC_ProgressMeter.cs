@@ -170,15 +170,15 @@ namespace TKara
 
             for (int i = 0; i < medals_srcRec.Length; i++)
             {
-                float x = medals_percent[i];
+                float medalPercent = medals_percent[i];
                 Rectangle srcRec = medals_srcRec[i];
 
                 // Medals not yet reached are drawn at 40% opacity.
-                Color color = Color.White * _alpha * ((currPercent < x) ? 0.4f : 1.0f);
+                Color color = Color.White * _alpha * ((currPercent < medalPercent) ? 0.4f : 1.0f);
 
                 // Each medal is centred on its threshold along the fill, with its bottom edge at
                 // the bottom of the fill.
-                _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(pos.X + (float)sp_meter_srcRec.Width * (borderSize + (2.0f - borderSize * 2.0f) * x) * scale, pos.Y + (float)dc_meterfill_srcRec.Height * 0.5f * scale), new Rectangle?(srcRec), color, 0.0f, new Vector2((float)srcRec.Width * 0.5f, (float)srcRec.Height * 1.0f), scale, SpriteEffects.None, layerDepth);
+                _spriteBatch.Draw(GameSettings.Global.MenuMaterial.Texture, new Vector2(pos.X + (float)sp_meter_srcRec.Width * (borderSize + (2.0f - borderSize * 2.0f) * medalPercent) * scale, pos.Y + (float)dc_meterfill_srcRec.Height * 0.5f * scale), new Rectangle?(srcRec), color, 0.0f, new Vector2((float)srcRec.Width * 0.5f, (float)srcRec.Height * 1.0f), scale, SpriteEffects.None, layerDepth);
             }
         }
 

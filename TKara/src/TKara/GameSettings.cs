@@ -1506,12 +1506,12 @@ namespace TKara
                             }
                         }
 
-                        for (int y = 1; y < nrOfBlocks.X - 1; y++)
+                        for (int x = 1; x < nrOfBlocks.X - 1; x++)
                         {
-                            for (int x = 3; x < nrOfBlocks.Y - 3; x++)
+                            for (int y = 3; y < nrOfBlocks.Y - 3; y++)
                             {
-                                mb1[y, x] = 2;
-                                mbc1[y, x] = new Color(240, 146, 0);
+                                mb1[x, y] = 2;
+                                mbc1[x, y] = new Color(240, 146, 0);
                             }
                         }
 
@@ -4546,18 +4546,18 @@ namespace TKara
                 Social_pointscollected[(int)sptype] = new Dictionary<int,List<SharedItem>>();
             }
 
-            Dictionary<int, List<SharedItem>> type = Social_pointscollected[(int)sptype];
-            if (!type.ContainsKey(key))
+            Dictionary<int, List<SharedItem>> sharesByKey = Social_pointscollected[(int)sptype];
+            if (!sharesByKey.ContainsKey(key))
             {
-                type.Add(key, new List<SharedItem>());
+                sharesByKey.Add(key, new List<SharedItem>());
             }
             else
             {
-                for (int i = 0; i < type[key].Count; i++)
+                for (int i = 0; i < sharesByKey[key].Count; i++)
                 {
-                    if ((value_string != null && type[key][i].Value_string == value_string) || (value_int >= 0 && type[key][i].Value_int == value_int))
+                    if ((value_string != null && sharesByKey[key][i].Value_string == value_string) || (value_int >= 0 && sharesByKey[key][i].Value_int == value_int))
                     {
-                        share = type[key][i];
+                        share = sharesByKey[key][i];
                         break;
                     }
                 }
@@ -4568,7 +4568,7 @@ namespace TKara
                 share = new SharedItem();
                 share.Value_string = value_string;
                 share.Value_int = value_int;
-                type[key].Add(share);
+                sharesByKey[key].Add(share);
 
                 // The "+points" notification appears only for a newly created entry and never
                 // while rebuilding from loaded data, so restoring saved shares does not announce
@@ -4579,7 +4579,7 @@ namespace TKara
                     {
                         // The first battle win against a user shows the full amount and later ones
                         // show a fifth. With an amount of 100, the second win shows "+20".
-                        SharedClasses.NotificationManagerBase.Global.Add("+" + (SocialPointsAmount[(int)SharedItem.SocialPointsType.winbattleagainstnewopponent] / (type[key].Count > 1 ? 5 : 1)).ToString(), 0, social_notification_itemtype);
+                        SharedClasses.NotificationManagerBase.Global.Add("+" + (SocialPointsAmount[(int)SharedItem.SocialPointsType.winbattleagainstnewopponent] / (sharesByKey[key].Count > 1 ? 5 : 1)).ToString(), 0, social_notification_itemtype);
                     }
                     else SharedClasses.NotificationManagerBase.Global.Add("+"+SocialPointsAmount[(int)sptype].ToString(), 0, social_notification_itemtype);
                 }
@@ -4621,17 +4621,17 @@ namespace TKara
         }
         public bool socialpoints_HasValue(SharedItem.SocialPointsType _socialpointstype, SharedItem.SocialNetworkEnum _socialnetwork, int _key, int _value_int, string _value_string)
         {
-            Dictionary<int, List<SharedItem>> type = Social_pointscollected[(int)_socialpointstype];
-            if (type != null && type.ContainsKey(_key))
+            Dictionary<int, List<SharedItem>> sharesByKey = Social_pointscollected[(int)_socialpointstype];
+            if (sharesByKey != null && sharesByKey.ContainsKey(_key))
             {
-                for (int i = 0; i < type[_key].Count; i++)
+                for (int i = 0; i < sharesByKey[_key].Count; i++)
                 {
-                    if ((_value_string != null && type[_key][i].Value_string == _value_string) || (_value_int >= 0 && type[_key][i].Value_int == _value_int))
+                    if ((_value_string != null && sharesByKey[_key][i].Value_string == _value_string) || (_value_int >= 0 && sharesByKey[_key][i].Value_int == _value_int))
                     {
                         // Passing SocialNetworkEnum.Length as the network means "on any network".
                         // The length check guards against OnNetwork arrays that are shorter than
                         // the current enum.
-                        if ((_socialnetwork == SharedItem.SocialNetworkEnum.Length) || ((type[_key][i].OnNetwork.Length > (int)_socialnetwork) && (type[_key][i].OnNetwork[(int)_socialnetwork])))
+                        if ((_socialnetwork == SharedItem.SocialNetworkEnum.Length) || ((sharesByKey[_key][i].OnNetwork.Length > (int)_socialnetwork) && (sharesByKey[_key][i].OnNetwork[(int)_socialnetwork])))
                         {
                             return true;
                         }

@@ -49,10 +49,10 @@ namespace TKara
 
 		public KillerBlock(int xIn, int yIn) 	{ Reset(xIn, yIn); }
 		
-		public KillerBlock(int xIn, int yIn,int zIn, int moves)
+		public KillerBlock(int xIn, int yIn,int killInMovesIn, int moves)
 		{
 			Reset(xIn, yIn);
-			killInMoves = zIn;
+			killInMoves = killInMovesIn;
 			killInMovesString = killInMoves.ToString();
 			// The round ends once GameSettings.moves reaches the starting moves plus the
 			// countdown.

@@ -756,7 +756,7 @@ namespace TKara
 			mainFontScale = 2.2f * fontScale;
 			spriteBatch.DrawString(ScreenManager.Font, infoMessage, messagePosition, celebrateNumberColor, 0, Vector2.Zero, mainFontScale, SpriteEffects.None, 0);
 			
-			int k = 0;
+			int locksDrawn = 0;
 			if (newPattern != null)
 			{
 				float patternScale = 1.0f;
@@ -803,12 +803,12 @@ namespace TKara
 							// Locks go on the first nrofLocks blocks drawn. The first row is
 							// skipped unless there are at least four locks, and with a single lock
 							// the first column is skipped too.
-							if(k < nrofLocks)
+							if(locksDrawn < nrofLocks)
 							{
 								if ((j != 0 || nrofLocks >= 4) && (i != 0 || nrofLocks != 1))
 								{
 									spriteBatch.Draw(GameSettings.ObjectMaterial.Texture, messagePosition, lockTexture, colorWhite * contentAlphaTime, 0.0f, Vector2.Zero, blockScale, SpriteEffects.None, 0);
-									k++;
+									locksDrawn++;
 								}
 							}
 						}

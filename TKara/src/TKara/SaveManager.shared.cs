@@ -134,17 +134,17 @@ namespace TKara
             {
                 writer.Write(GameSettings.DisplayHelp);
                 int nrOfScoresDone = 0;
-                for (int maxDif = 0; maxDif < GameSettings.Global.LocalScores.Length; maxDif++)
+                for (int dif = 0; dif < GameSettings.Global.LocalScores.Length; dif++)
                 {
-                    foreach (ScoreboardEntry entry in GameSettings.Global.LocalScores[maxDif])
+                    foreach (ScoreboardEntry entry in GameSettings.Global.LocalScores[dif])
                         if (entry != null && (entry.username != null || entry.userid > 0)) nrOfScoresDone++;
                 }
                 writer.Write(nrOfScoresDone);
-                for (int maxDif = 0; maxDif < GameSettings.Global.LocalScores.Length; maxDif++)
-                    foreach (ScoreboardEntry entry in GameSettings.Global.LocalScores[maxDif])
+                for (int dif = 0; dif < GameSettings.Global.LocalScores.Length; dif++)
+                    foreach (ScoreboardEntry entry in GameSettings.Global.LocalScores[dif])
                         if (entry != null && (entry.username != null || entry.userid > 0))
                         {
-                            writer.Write((byte)maxDif);
+                            writer.Write((byte)dif);
                             entry.Write(writer);
                             if (!hasData) hasData = true;
                         }
@@ -509,12 +509,12 @@ namespace TKara
 				{
 					if (puzzle != null)
 					{
-						string temp_filepath = savePath + _from_serviceid + puzzle + extention;
-						string perm_filepath = savePath + _to_serviceid + puzzle + extention;
+						string from_filepath = savePath + _from_serviceid + puzzle + extention;
+						string to_filepath = savePath + _to_serviceid + puzzle + extention;
 						try
 						{
 							bool overwrite = false;
-							storageContainerS.CopyFile(temp_filepath, perm_filepath, overwrite, supportsRoamingSettings);
+							storageContainerS.CopyFile(from_filepath, to_filepath, overwrite, supportsRoamingSettings);
 						}
 						catch
 						{

@@ -425,9 +425,9 @@ namespace TKara
 				txt = logonString;
 			}
 
-			Color shadowcolor = new Color(237, 233, 173);
+			Color pressedFontColor = new Color(237, 233, 173);
 			float font_scale = 0.5f * GameSettings.Global.MenuScale;
-			Color drawFontColor = profileTouchDown ? shadowcolor : new Color(229, 221, 209);
+			Color drawFontColor = profileTouchDown ? pressedFontColor : new Color(229, 221, 209);
 			int nrOfNewMessages = GameSettings.Global.GlobalServicesManager.Turn_HasNews + GameSettings.Global.GlobalServicesManager.Challenges_HasNews;
 			// Reset each frame to the picture width; the counter width is added below so the hit
 			// area in ClickedOnProfile covers it.

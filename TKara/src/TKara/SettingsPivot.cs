@@ -19,8 +19,8 @@ namespace TKara
 
         SettingCategory settingsCategory;
 
-        public SettingsPivot(string _name, PivotMenuScreen _motherPivot, SettingCategory _settingsCategory)
-            : base(_name, _motherPivot)
+        public SettingsPivot(string _name, PivotMenuScreen _motherScreen, SettingCategory _settingsCategory)
+            : base(_name, _motherScreen)
         {
             settingsCategory = _settingsCategory;
         }

@@ -42,7 +42,7 @@ namespace TKara{
 		    Vector2 drawPosition = _position;
 			// With a start depth of 0 all layers share depth 0; otherwise each layer is drawn
 			// 0.001 lower than the one before.
-			float set_layerDepth = (_startLayerDepth == 0) ? 0f : 0.001f;
+			float layerDepthStep = (_startLayerDepth == 0) ? 0f : 0.001f;
 			float layerDepth = _startLayerDepth;
 			
 			//make a scale for the widget, this gets adjusted based on device width
@@ -55,7 +55,7 @@ namespace TKara{
 			//brights
 			_spriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(drawPosition.X - scaleOffset.X, drawPosition.Y), sp_ico_srcRec, Color.White * _alpha, 0f, new Vector2(0f, sp_ico_srcRec.Height * 0.5f), s, SpriteEffects.None, layerDepth);
 			//buff
-			layerDepth -= set_layerDepth;
+			layerDepth -= layerDepthStep;
 			
 			drawPosition.X += -scaleOffset.X + (sp_ico_srcRec.Width*s);
 			_spriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(drawPosition.X, drawPosition.Y), sp_meter_srcRec, Color.White * _alpha, 0f, new Vector2(0f, sp_meter_srcRec.Height * 0.5f), s, SpriteEffects.None, layerDepth);
@@ -63,7 +63,7 @@ namespace TKara{
 			// widths.
 			_spriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(drawPosition.X + (sp_meter_srcRec.Width*s), drawPosition.Y), sp_meter_srcRec, Color.White * _alpha, 0f, new Vector2(0f, sp_meter_srcRec.Height * 0.5f), s, SpriteEffects.FlipHorizontally, layerDepth);
 			//buff
-			layerDepth -= set_layerDepth;
+			layerDepth -= layerDepthStep;
 
 			//fillers....
 			float totalMeterPointsAdjusted = 700;
@@ -76,13 +76,13 @@ namespace TKara{
 				_spriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(drawPosition.X + ((sp_meter_srcRec.Width*startOffset)*s), drawPosition.Y), sp_meterfill_srcRec, Color.Red * 0.6f * _alpha, 0f, new Vector2(0f, sp_meterfill_srcRec.Height * 0.5f), new Vector2((sp_meter_srcRec.Width * ((2f)-(startOffset*2)) * (socialPointsRequired/totalMeterPointsAdjusted))*s, s), SpriteEffects.None, layerDepth);
 			}
 			//buff
-			layerDepth -= set_layerDepth;
+			layerDepth -= layerDepthStep;
 			
 			// Fill grows with SocialPoints up to 700; for example 350 points fills half of the
 			// usable width.
 			_spriteBatch.Draw(Global.MenuMaterial.Texture, new Vector2(drawPosition.X + ((sp_meter_srcRec.Width*startOffset)*s), drawPosition.Y), sp_meterfill_srcRec, Color.White * _alpha, 0f, new Vector2(0f, sp_meterfill_srcRec.Height * 0.5f), new Vector2((sp_meter_srcRec.Width * ((2f)-(startOffset*2)) * (Math.Min(1f, Global.SocialPoints/totalMeterPointsAdjusted)))*s, s), SpriteEffects.None, layerDepth);
 			//buff
-			layerDepth -= set_layerDepth;
+			layerDepth -= layerDepthStep;
 
 			//icons..
 			float spIconPoints = limitedMoves_socialPoints;

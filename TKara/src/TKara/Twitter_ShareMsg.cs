@@ -76,7 +76,7 @@ namespace TKara
             box_back_color = new Color(30, 79, 106);
             exitOnClick = false;
 
-            string searchString = StringsBase.Get("social_btn_post");
+            string shareBtnString = StringsBase.Get("social_btn_post");
             blank_srcRec = Global.MenuMaterial.GetTileByName("blank").SourceRectangle;
 
             descriptionString = StringsBase.Get("social_tw_msg_checkout");
@@ -84,7 +84,7 @@ namespace TKara
             if (socialpointstype == GameSettings.SharedItem.SocialPointsType.follow)
             {
                 message = StringsBase.Get("social_tw_follow");
-                searchString = StringsBase.Get("social_btn_follow");
+                shareBtnString = StringsBase.Get("social_btn_follow");
             }
             else if (_socialpointstype == GameSettings.SharedItem.SocialPointsType.sharemedalonmywall || _socialpointstype == GameSettings.SharedItem.SocialPointsType.sharescoreonmywall)
             {
@@ -114,7 +114,7 @@ namespace TKara
             socialHelper = SocialHelperBase.Instance;
 
             AddButton(true, null, 100 + 75, StringsBase.Get("com_btn_cancel"));
-            AddButton(false, "share", 1, 100 + 250, searchString, Global.MenuMaterial.GetTileByName("menuico_twitter").SourceRectangle, 0.30f, new Color(49, 100, 127), Color.White, Color.White);
+            AddButton(false, "share", 1, 100 + 250, shareBtnString, Global.MenuMaterial.GetTileByName("menuico_twitter").SourceRectangle, 0.30f, new Color(49, 100, 127), Color.White, Color.White);
         }
         /// <summary>
         /// Load 

@@ -183,8 +183,8 @@ namespace TKara.PivotMenuSystem
             // shows as "Flood ".
             if (achievementInfo.Name.Contains("["))
             {
-                int colon = achievementInfo.Name.IndexOf("[");
-                name = achievementInfo.Name.Substring(0, colon);
+                int bracketIndex = achievementInfo.Name.IndexOf("[");
+                name = achievementInfo.Name.Substring(0, bracketIndex);
             }
             else
             {

@@ -54,7 +54,7 @@ namespace TKara.PivotMenuSystem
 			// rectangle to hit-test.
 			if (ButtonInButtonSelected != null && sourceRectangle != null)
 			{
-				bool buttonActivated = false, buttonClicked = false;
+				bool buttonActivated = false, buttonHeld = false;
 				Vector2 mousePos = _input.GetMousePosition();
 				// Half-extents of the icon at menu scale; the hit box is centred on bibPos, so a
 				// 52x52 icon at scale 1 gives a 52x52 box from bibPos - (26,26).
@@ -65,14 +65,14 @@ namespace TKara.PivotMenuSystem
 				{
 					buttonActivated = true;
 				}
-				else if (!buttonClicked && _input.IsMouseDown() && SharedClasses.InputHelper.ClickedOnObject(mousePos, bibPos - bibTouchArea, (int)(bibTouchArea.X * 2), (int)(bibTouchArea.Y * 2)))
+				else if (!buttonHeld && _input.IsMouseDown() && SharedClasses.InputHelper.ClickedOnObject(mousePos, bibPos - bibTouchArea, (int)(bibTouchArea.X * 2), (int)(bibTouchArea.Y * 2)))
 				{
-					buttonClicked = true;
+					buttonHeld = true;
 				}
 
 				// A held press over the icon only blocks the tile's own selection; only a new
 				// click raises the event.
-				if (buttonActivated || buttonClicked)
+				if (buttonActivated || buttonHeld)
 				{
 					if (buttonActivated && ButtonInButtonSelected != null)
 					{

@@ -233,7 +233,7 @@ namespace TKara.PivotMenuSystem
                 new Vector2(scale), SpriteEffects.None, 0.45f);
 
             // game mode
-            float currScalee = planetTileHeight * 0.43f;
+            float gameModeIconHeight = planetTileHeight * 0.43f;
 
 
             drawPos = backPosition;
@@ -242,7 +242,7 @@ namespace TKara.PivotMenuSystem
             // The icon is scaled to 43% of the strip height, whatever its source size.
             _spriteBatch.Draw(CampaignPlanetsScreen.CampaignTilesMaterial.Texture, drawPos, gameModeSourceRectangle, planetColor, 0,
                 new Vector2(0, gameModeSourceRectangle.Height * 0.5f),
-                new Vector2(currScalee / gameModeSourceRectangle.Height),
+                new Vector2(gameModeIconHeight / gameModeSourceRectangle.Height),
                 SpriteEffects.None, 0.4f);
             
             // game mode title

@@ -75,11 +75,11 @@ namespace TKara.PivotMenuSystem
             // stacking up.
             if (addedTileSize != currSize)
             {
-                Rectangle tile150x150 = (currSize == 1) ? menuTile_310x150SourceRectangle : menuTile_310x310SourceRectangle;
+                Rectangle challengesTileSourceRectangle = (currSize == 1) ? menuTile_310x150SourceRectangle : menuTile_310x310SourceRectangle;
             
                 menuItems.Clear();
 
-                PivotMenuItem challengesInfo = new ChallengesInfoItem(this, tile150x150);
+                PivotMenuItem challengesInfo = new ChallengesInfoItem(this, challengesTileSourceRectangle);
                 challengesInfo.Selected += new EventHandler<EventArgs>(challanges_selected);
                 AddMenuItem(challengesInfo);
 
