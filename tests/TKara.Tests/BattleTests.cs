@@ -524,6 +524,21 @@ namespace TKara.Tests
 			game.RunUntil(() => GameFixture.Top is PauseMenuScreen || GameFixture.Top is SpecialBlockHelpScreen);
 			game.Do(() => { if (GameFixture.Top is SpecialBlockHelpScreen help) help.ExitScreen(); });
 			game.RunUntil(() => GameFixture.Top is PauseMenuScreen pause && GameFixture.Field<Vector2>(pause, "resetButtonPos") != Vector2.Zero);
+			// A turn read without its bonus array: the panel still sums the scores and draws a
+			// finished match.
+			game.Do(() =>
+			{
+				var bonus = data.SBonus;
+				data.SBonus = null;
+				data.Completed = true;
+				var pause = GameFixture.Top;
+				try
+				{
+					pause.Update(0.03f, false, false);
+					try { pause.Draw(0.03f); } catch { pause.ScreenManager.SpriteBatch.End(); throw; }
+				}
+				finally { data.SBonus = bonus; data.Completed = false; }
+			});
 			game.Do(() =>
 			{
 				var pause = GameFixture.Top;

@@ -679,9 +679,9 @@ namespace TKara
                         for (int i = 0; i < turn_current_score.Length; i++)
                         {
                             ulong turnScore = GameSettings.Global.GlobalServicesManager.Turn_CurrentData_decoded.Score[i];
-                            // SBonus may be shorter than Score. Missing or non-positive bonuses
-                            // add nothing.
-                            if (GameSettings.Global.GlobalServicesManager.Turn_CurrentData_decoded.SBonus.Length > i)
+                            // SBonus may be missing or shorter than Score. Missing or non-positive
+                            // bonuses add nothing.
+                            if (GameSettings.Global.GlobalServicesManager.Turn_CurrentData_decoded.SBonus != null && GameSettings.Global.GlobalServicesManager.Turn_CurrentData_decoded.SBonus.Length > i)
                             {
                                 if (GameSettings.Global.GlobalServicesManager.Turn_CurrentData_decoded.SBonus[i] > 0)
                                 {
@@ -1001,7 +1001,7 @@ namespace TKara
                     float bonusAnimAlphaP2 = 0;
                     string bonusName = null;
 
-                    if (turnComplete)
+                    if (turnComplete && GameSettings.Global.GlobalServicesManager.Turn_CurrentData_decoded.SBonus != null)
                     {
                         // Bonus labels fade in after the winner bonus changes and are shown only
                         // for players whose SBonus is positive.
